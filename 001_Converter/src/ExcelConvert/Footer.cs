@@ -1,0 +1,8 @@
+namespace Converter.ExcelConvert
+{
+    public class Footer
+    {
+        public double? Area;
+        public string Margin;
+    }
+}

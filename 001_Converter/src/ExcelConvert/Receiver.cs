@@ -1,0 +1,35 @@
+using System;
+using System.Xml.Linq;
+
+namespace Converter.ExcelConvert
+{
+    public class Receiver : Transmitter
+    {
+        private static object __locker = new object();
+
+        /// <summary>
+        /// Id is always written, even when it is Guid.Empty; Code is not written, although Parse
+        /// reads it.
+        /// </summary>
+        public override XElement ToXElement()
+        {
+            var e = new XElement("Receiver");
+            if (Name != null) e.Add(new XAttribute("Name", Name));
+            e.Add(new XAttribute("Id", Id));
+            return e;
+        }
+
+        public static Receiver Parse(XElement e)
+        {
+            lock (__locker)
+            {
+                var r = new Receiver();
+                if (e.Attribute("Name") != null) r.Name = e.Attribute("Name").Value;
+                // An Id that is not in Guid format makes the Guid constructor throw.
+                if (e.Attribute("Id") != null) r.Id = new Guid(e.Attribute("Id").Value);
+                if (e.Attribute("Code") != null) r.Code = e.Attribute("Code").Value;
+                return r;     
+            }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Shared.Base;
+
+namespace System.Collections.ObjectModel
+{
+    public abstract class BaseWrapper<T> : BasePropertyChanged
+    {
+        private T _data;
+        public T Data
+        {
+            get { return _data; }
+            set
+            {
+                _data = value;
+                RaisePropertyChanged("Data");
+            }
+        }
+
+        protected BaseWrapper(T data)
+        {
+            Data = data;
+        }
+    }
+}

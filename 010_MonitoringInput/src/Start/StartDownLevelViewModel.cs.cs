@@ -1,0 +1,16 @@
+using MonitoringInput.UpdatePack;
+
+namespace MonitoringInput.Start
+{
+    /// <summary>
+    /// Adds nothing to the base; the only difference is that it passes DownLevelFirst as the level.
+    /// </summary>
+    public class StartDownLevelViewModel : BaseLevelViewModel<StartDownLevelWindow>
+    {
+
+        public StartDownLevelViewModel(StartDownLevelWindow owner)
+            : base(owner, AppLevelEnum.DownLevelFirst)
+        {
+        }
+    }
+}
