@@ -1,6 +1,6 @@
 using Shared.Base;
 
-namespace System.Collections.ObjectModel
+namespace Shared.Base
 {
     public abstract class BaseWrapper<T> : BasePropertyChanged
     {
