@@ -35,7 +35,7 @@ namespace WordWork
 
 
         private Microsoft.Office.Interop.Word.Application m_word = null;
-        public Microsoft.Office.Interop.Word.Application Word { get { return m_word; } }
+        public Microsoft.Office.Interop.Word.Application WordApplication { get { return m_word; } }
 
         private Microsoft.Office.Interop.Word.Document m_document = null;
         public Microsoft.Office.Interop.Word.Document Document { get { return m_document; } }
