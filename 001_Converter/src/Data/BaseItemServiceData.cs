@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using Contracts;
-using Contracts.Extentions;
 using Shared.Base;
 
 namespace Converter.Data

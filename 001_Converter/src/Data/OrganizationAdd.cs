@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Shared;
 using Shared.Utils;
 using System.Windows;
-using Monitoring.WordWork;
 
 using System.Xml.Linq;
 

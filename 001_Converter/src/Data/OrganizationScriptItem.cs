@@ -2,7 +2,6 @@ using System;
 using Shared;
 using Shared.Utils;
 using System.Windows;
-using Monitoring.WordWork;
 
 using System.Xml.Linq;
 using Contracts;

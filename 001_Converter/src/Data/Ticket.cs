@@ -40,7 +40,7 @@ namespace Converter.Data
                     return "Ошибка проверки отчета";
                 else if (TicketType == TicketTypeEnum.NotifySuccess)
                     return "Отчет проверен успешно";
-                else if (TicketType == TicketTypeEnum.PeriodComplete)
+                else if (TicketType == TicketTypeEnum.ClosePeriod)
                     return "Отчетный период закрыт";
                 else
                     return "Не определено";

@@ -45,7 +45,8 @@ namespace Converter.Data
 
         public override string FileExtention
         {
-            get { return MREQUEST_EXTENTION; }
+            // Was MREQUEST_EXTENTION, so user information was saved, and then read, as a request.
+            get { return USERINFO_EXTENTION; }
         }
 
         /// <summary>

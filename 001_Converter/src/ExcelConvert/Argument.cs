@@ -2,7 +2,6 @@ using System;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Contracts;
-using Contracts.Helper;
 
 namespace Converter.ExcelConvert
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml.Linq;
 using Contracts;
 using Converter.Support;
-using Shared.Support;
 using Shared.Base;
 
 namespace Converter.ExcelConvert

@@ -5,7 +5,6 @@ using System.Xml.Linq;
 using System.Collections.ObjectModel;
 using Shared.Base;
 using Contracts;
-using Contracts.Helper;
 
 namespace Converter.ExcelConvert
 {
@@ -61,7 +60,8 @@ namespace Converter.ExcelConvert
             {
                 StringBuilder b = new StringBuilder();
                 foreach (var part in Parts)
-                    b.Append(part.GetValue(root) as string);
+                    // Appended as object: "as string" dropped numeric parts, such as a year.
+                    b.Append(part.GetValue(root));
                 return b.ToString();
             }
         }

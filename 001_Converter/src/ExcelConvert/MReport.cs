@@ -5,8 +5,6 @@ using System.Xml.Linq;
 
 using Shared.Base;
 using Contracts;
-using Contracts.Helper;
-using Contracts.ExcelConvert;
 
 namespace Converter.ExcelConvert
 {

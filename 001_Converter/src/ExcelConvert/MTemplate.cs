@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using Converter.Properties;
 using Converter.Service;
 using Contracts;
 using Excel = Microsoft.Office.Interop.Excel;

@@ -3,7 +3,6 @@ using System.Xml.Linq;
 using System.Collections.ObjectModel;
 using Shared.Base;
 using Contracts;
-using Contracts.Helper;
 
 namespace Converter.ExcelConvert
 {

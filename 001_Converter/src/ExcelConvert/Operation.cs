@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Contracts;
-using Contracts.Helper;
 
 namespace Converter.ExcelConvert
 {

@@ -1,0 +1,200 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Converter;
+using Converter.Data;
+using Converter.ExcelConvert;
+using Xunit;
+using U = Converter.Utils;
+
+namespace Tests
+{
+    public class ConverterTests
+    {
+        static readonly DateTime At = new DateTime(2024, 3, 5, 9, 7, 2);
+
+        static string NewDir()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        }
+
+        static Interval January()
+        {
+            return new Interval { Key = "1", Name = "Январь", Start = new Start { Month = 1, Day = 1 }, End = new End { Month = 1, Day = 31 } };
+        }
+
+        static PwdRequest Request()
+        {
+            return new PwdRequest
+            {
+                Id = Guid.NewGuid(), CodeFrom = "A1", CodeTo = "B2", NameFrom = "Район", NameTo = "Область", IdFrom = Guid.NewGuid(), IdTo = Guid.NewGuid(),
+                Author = "Иванов", CreationDate = At, Description = "Рост в 5 раз", IdTemplate = Guid.NewGuid(), IdReport = Guid.NewGuid(), CodeTemplate = "F1",
+                Cell = new Cell { Row = 3, Col = 2, Value = 5 }, Transport = TransportEnum.ByPhone, ReportName = "Форма 1", Year = 2024, Interval = January()
+            };
+        }
+
+        static PermissionOnEmptyRequest EmptyRequest()
+        {
+            return new PermissionOnEmptyRequest
+            {
+                Id = Guid.NewGuid(), CodeFrom = "A1", CodeTo = "B2", Author = "Иванов", CreationDate = At, Description = "Нет отчета", Transport = TransportEnum.ByPhone,
+                Year = 2024, CodeTemplate = "F1", RevisionTemplate = "2", MemberCode = "A1.3", MemberName = "Школа", Interval = January()
+            };
+        }
+
+        [Fact]
+        public void ExchangeDocumentsComeBackFromTheirFilesUnderTheirOwnExtension()
+        {
+            var dir = NewDir();
+            var request = Request();
+            var response = PwdResponse.CreateFromRequest(request);
+            response.CreationDate = At;
+            response.Author = "Петров";
+            response.Description = "Разрешено";
+            response.Kod = "12345";
+            var emptyRequest = EmptyRequest();
+            var emptyResponse = PermissionOnEmptyResponse.CreateFromRequest(emptyRequest);
+            emptyResponse.CreationDate = At;
+            emptyResponse.Kod = "678";
+            var template = new Template { Id = Guid.NewGuid(), Name = "F1", Revision = "2", Code = "F1", SendDate = At, StartedAt = At, CreationDate = At, CodeFrom = "B2", CodeTo = "A1" };
+            var ticket = new Ticket { Id = Guid.NewGuid(), CodeFrom = "B2", CodeTo = "A1", CreationDate = At, TicketType = TicketTypeEnum.ClosePeriod, SourceData = template,
+                Data = "Период закрыт", Period = new Period { Name = "Месяц", Year = 2024, Interval = January() }, CheckSum = "4242" };
+            var user = new UserInformation { Id = Guid.NewGuid(), CodeFrom = "A1", CodeTo = "B2", CreationDate = At, ResponsibleFullName = "Иванов И.И.", ResponsiblePost = "Инженер",
+                Phones = new ObservableCollection<Phone>(), EMails = new ObservableCollection<Email>() };
+            var docs = new (BaseItemServiceData Doc, string Ext, Func<string, BaseItemData> Parse)[]
+            {
+                (request, ".mreq", PwdRequest.ParseFromFile), (response, ".mres", PwdResponse.ParseFromFile),
+                (emptyRequest, ".mreqe", PermissionOnEmptyRequest.ParseFromFile), (emptyResponse, ".mrespe", PermissionOnEmptyResponse.ParseFromFile),
+                (ticket, ".mtic", Ticket.ParseFromFile), (user, ".mufo", UserInformation.ParseFromFile)
+            };
+            foreach (var d in docs)
+            {
+                d.Doc.SaveToFile(dir);
+                var file = Path.Combine(dir, d.Doc.FileName);
+                Assert.Equal(d.Ext, Path.GetExtension(file)); // the program tells a document's kind by it
+                Assert.Equal(d.Doc.ToXElement().ToString(), d.Parse(file).ToXElement().ToString());
+            }
+            Assert.Equal("Отчетный период закрыт", Ticket.ParseFromFile(Path.Combine(dir, ticket.FileName)).TicketTypeText);
+
+            var script = new Script("OrganizationTree") { CodeFrom = "B2", Description = "Новая школа" };
+            var add = new OrganizationAdd();
+            add.OrganizationList.Add(new Organization { Id = Guid.NewGuid(), Name = "Школа", Code = "A1.3", ParentCode = "A1" });
+            script.OrganizationScriptItemList.Add(add);
+            var scriptFile = Path.Combine(dir, "ОргДерево_B2.mdata");
+            U.WriteFile(scriptFile, script.ToXElement().ToString());
+            Assert.Equal(script.ToXElement().ToString(), Script.ParseFromFile(scriptFile).ToXElement().ToString());
+        }
+
+        [Fact]
+        public void PhoneCodeOfTheAnsweringSideIsAcceptedOnlyForTheSameRequest()
+        {
+            // The requester keeps its request; the other side answers from the request file.
+            var dir = NewDir();
+            var request = Request();
+            request.SaveToFile(dir);
+            var received = PwdRequest.ParseFromFile(Path.Combine(dir, request.FileName));
+            string kod = U.GenerateResponseKod(received.Cell, received.IdTemplate, received.CodeFrom, received.CodeTo, TransportEnum.ByPhone, received.Year, received.Interval);
+            Assert.Equal(kod, U.GenerateResponseKod(request.Cell, request.IdTemplate, request.CodeFrom, request.CodeTo, TransportEnum.ByPhone, request.Year, request.Interval));
+            Assert.Equal(31, request.Interval.End.Day); // the interval is not changed by the code
+            Assert.NotEqual(kod, U.GenerateResponseKod(request.Cell, request.IdTemplate, request.CodeFrom, request.CodeTo, TransportEnum.CSTU, request.Year, request.Interval));
+            Assert.NotEqual(kod, U.GenerateResponseKod(new Cell { Row = 3, Col = 2, Value = 6 }, request.IdTemplate, request.CodeFrom, request.CodeTo, TransportEnum.ByPhone, request.Year, request.Interval));
+            Assert.NotEqual(kod, U.GenerateResponseKod(request.Cell, Guid.NewGuid(), request.CodeFrom, request.CodeTo, TransportEnum.ByPhone, request.Year, request.Interval));
+
+            var empty = EmptyRequest();
+            empty.SaveToFile(dir);
+            var got = PermissionOnEmptyRequest.ParseFromFile(Path.Combine(dir, empty.FileName));
+            string emptyKod = U.GenerateCheckSumForEmptyReport(got.CodeFrom, got.CodeTo, got.CodeTemplate, got.RevisionTemplate, got.MemberCode, TransportEnum.ByPhone, got.Year, got.Interval);
+            Assert.Equal(emptyKod, U.GenerateCheckSumForEmptyReport(empty.CodeFrom, empty.CodeTo, empty.CodeTemplate, empty.RevisionTemplate, empty.MemberCode, TransportEnum.ByPhone, empty.Year, empty.Interval));
+            Assert.NotEqual(emptyKod, U.GenerateCheckSumForEmptyReport(empty.CodeFrom, empty.CodeTo, empty.CodeTemplate, empty.RevisionTemplate, "A1.4", TransportEnum.ByPhone, empty.Year, empty.Interval));
+            Assert.NotEqual(emptyKod, U.GenerateCheckSumForEmptyReport(empty.CodeFrom, empty.CodeTo, empty.CodeTemplate, empty.RevisionTemplate, empty.MemberCode, TransportEnum.Http, empty.Year, empty.Interval));
+        }
+
+        static Argument Arg(PartTypeEnum type, object value)
+        {
+            return new Argument { ArgumentContentType = type, Value = value };
+        }
+
+        [Fact]
+        public void FileNameRuleJoinsTextReferencesAndOperationsOfTheTemplate()
+        {
+            var root = new MTemplate { Models = new Models { Name = "F1", Code = "A17" }, Period = new Period { Name = "Месяц", Year = 2024 } }.ToXElement();
+            var year = new Reference { Element = "Period", Attribute = "Year" };
+            var nextYear = new Operation { Name = OperationValueEnum.Addition, Arguments = new[] { Arg(PartTypeEnum.Reference, year), Arg(PartTypeEnum.Value, "1") }.ToList() };
+            var rule = new FileNameCreationRule
+            {
+                Parts = new ObservableCollection<Part>
+                {
+                    new Part { PartType = PartTypeEnum.Value, Value = "Отчет_" },
+                    new Part { PartType = PartTypeEnum.Reference, Value = new Reference { Element = "Models", Attribute = "Code" } },
+                    new Part { PartType = PartTypeEnum.Value, Value = "_" },
+                    new Part { PartType = PartTypeEnum.Operation, Value = nextYear }
+                }
+            };
+            Assert.Equal("Отчет_A17_2025", rule.GetValue(root));
+
+            nextYear.Name = OperationValueEnum.Subtraction;
+            nextYear.Arguments[0] = Arg(PartTypeEnum.Reference, new Reference { Element = "Models", Attribute = "Code" });
+            Assert.Throws<InvalidOperationException>(() => rule.GetValue(root)); // text cannot be subtracted
+        }
+
+        const string Book = @"<?xml version='1.0'?>
+<Workbook xmlns='urn:schemas-microsoft-com:office:spreadsheet' xmlns:ss='urn:schemas-microsoft-com:office:spreadsheet' xmlns:x='urn:schemas-microsoft-com:office:excel'>
+ <ExcelWorkbook xmlns='urn:schemas-microsoft-com:office:excel'/>
+ <Styles/>
+ <Worksheet ss:Name='Data'>
+  <Table ss:ExpandedColumnCount='3' ss:ExpandedRowCount='2'>
+   <Column ss:Width='60'/><Column ss:Width='40'/>
+   <Row ss:Height='20'><Cell ss:MergeAcross='1'><Data ss:Type='String'>Итого</Data></Cell><Cell><Data ss:Type='Number'>5</Data></Cell></Row>
+   <Row><Cell ss:Formula='=Ref!R1C1&gt;5'><Data ss:Type='Boolean'>1</Data></Cell><Cell ss:Formula='=Ref!R1C1*2'><Data ss:Type='Number'>14</Data></Cell></Row>
+  </Table>
+  <ConditionalFormatting xmlns='urn:schemas-microsoft-com:office:excel'>
+   <Range>R2C1</Range><Condition><Value1>R2C1</Value1><Format Style='color:#9C0006;background:#FFC7CE'/></Condition>
+  </ConditionalFormatting>
+ </Worksheet>
+ <Worksheet ss:Name='Ref'><Table><Row><Cell><Data ss:Type='Number'>7</Data></Cell></Row></Table></Worksheet>
+</Workbook>";
+
+        [Fact]
+        public void WorkbookBecomesATemplateWithSheetsCellsSourcesAndConditions()
+        {
+            // No named style here: converting one names WPF's Color, which Mono cannot load.
+            var dir = NewDir();
+            var book = Path.Combine(dir, "Форма.xls");
+            File.WriteAllText(book, Book);
+
+            var template = MTemplate.ParseFromExcelFile(book, new[] { "NoReadOnly" }, null);
+            Assert.False(File.Exists(book + ".xml"));
+            Assert.Equal(new[] { "Data", "Ref" }, template.Models.ModelList.Select(m => m.SheetName));
+            var data = template.Models.ModelList[0];
+            Assert.Equal((2, 3), (data.Rows, data.Columns));
+            var id = template.Sources.Single().SheetNames.Single().ID; // both formulas share one source
+            Assert.Equal(new[] { "={" + id + "}R1C1>5", "={" + id + "}R1C1*2" }, data.Cells.Where(c => c.Row == 1).Select(c => c.Formula));
+            Assert.Equal("={" + id + "}R1C1>5", data.ConditionalFormattings.Single().Conditions.Single().Value);
+
+            // Saved as the template wizard does it
+            template.SendingData = new SendingData { Sender = new Sender { Name = "Область", Id = Guid.NewGuid() } };
+            template.Models.GUID = Guid.NewGuid();
+            var file = Path.Combine(dir, "F1$1.mrpt");
+            U.WriteFile(file, template.ToXElement().ToString());
+            Assert.Equal(CheckSumValidEnum.None, U.ValidateCheckSum(file));
+            U.SaveCheckSum(file);
+            Assert.Equal(CheckSumValidEnum.Valid, U.ValidateCheckSum(file));
+            var root = XElement.Parse(U.ReadFile(file));
+            Assert.Equal(uint.Parse(root.Element("Properties").Element("CheckSum").Value), MTemplate.GetChecksum(file));
+            Assert.Equal(MTemplate.GetChecksum(file), Template.ParseFromFile(file).FileData.FileCheckSum);
+
+            var source = root.Element("Sources").Element("Source").Element("SheetName");
+            Assert.Equal(("Ref", id.ToString()), (source.Value, source.Attribute("ID").Value));
+            var cells = root.Element("Models").Element("Model").Element("Cells").Elements("Cell").ToList();
+            Assert.Equal("<Cell Row=\"0\" Column=\"0\" ColumnSpan=\"2\" IsReadonly=\"true\" Width=\"100\" Height=\"20\"><Data Type=\"String\">Итого</Data></Cell>", cells[0].ToString(SaveOptions.DisableFormatting));
+            Assert.Equal("2", cells[1].Attribute("Column").Value);
+            var format = root.Descendants("ConditionalFormatting").Single();
+            Assert.Equal(("R1C0", "background:#FFC7CE"), (format.Element("Range").Value, format.Element("Condition").Element("Format").Attribute("Style").Value));
+
+            U.WriteFile(file, U.ReadFile(file).Replace("Итого", "Всего"));
+            Assert.Equal(CheckSumValidEnum.Invalid, U.ValidateCheckSum(file));
+        }
+    }
+}
