@@ -10,19 +10,19 @@ namespace MonitoringInput
     public enum CheckReportEnum
     {
         /// <summary>
-        /// Zero, so a freshly created or default field reads as None.
+        /// Zero, so a freshly created or default field reads as NoStatus.
         /// </summary>
-        None,
+        NoStatus,
         InvalidCheckSum,
         NoCheckSum,
-        Valid,
-        Invalid,
-        Calculating,
-        WrongTemplateVersion,
-        NotUploaded,
-        IsFGODifferent,
+        OK,
+        Error,
+        InProcess,
+        WrongReportTemplateVersion,
+        ReportNotUploadDate,
+        DiffFGO,
         InvalidSubtree,
-        Unknown
+        Unchcked
     }
     
 }

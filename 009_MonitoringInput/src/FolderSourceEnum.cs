@@ -8,7 +8,7 @@ namespace MonitoringInput
     [Serializable]
     public enum FolderSourceEnum
     {
-        ReportFolder, 
-        ArcFolder
+        Local,
+        Arc
     }
 }

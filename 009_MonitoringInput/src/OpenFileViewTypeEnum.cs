@@ -9,6 +9,9 @@ namespace MonitoringInput
     public enum OpenFileViewTypeEnum
     {
         Template, 
-        Report
+        Report,
+        Reports,
+        Tree,
+        ViewTemplateBook
     }
 }

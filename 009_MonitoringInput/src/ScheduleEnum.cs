@@ -3,13 +3,13 @@ using System;
 namespace MonitoringInput
 {
     /// <summary>
-    /// EveryStartProgramm is zero, so a default schedule means running at each start.
+    /// EveryStart is zero, so a default schedule means running at each start.
     /// </summary>
     [Serializable]
     public enum ScheduleEnum
     {
-        EveryStartProgramm, 
-        EveryDay,
+        EveryStart,
+        EveryFirstDay,
         Interval
     }
 }

@@ -3,12 +3,12 @@ using System;
 namespace MonitoringInput
 {
     /// <summary>
-    /// Setup is zero, so an unset start action defaults to Setup.
+    /// Settings is zero, so an unset start action defaults to Settings.
     /// </summary>
     [Serializable]
     public enum StartAppActionEnum
     {
-        Setup,
+        Settings,
         Normal
     }
 }

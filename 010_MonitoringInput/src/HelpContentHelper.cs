@@ -38,7 +38,7 @@ namespace MonitoringInput
                         return null;
                     }
 
-                    var xConfigFile = XElement.Parse(Utils.ReadFile(strSrcConTree));
+                    var xConfigFile = XElement.Parse(Converter.Utils.ReadFile(strSrcConTree));
                     // Takes the first HelpItems whose AppLevelCode equals the level's enum name,
                     // for example "Top". A HelpItems element without that attribute throws and
                     // lands in the catch.

@@ -17,7 +17,7 @@ namespace MonitoringInput
 	/// <summary>
 	/// Логика взаимодействия для Model.xaml
 	/// </summary>
-	public partial class Model : Window
+	public partial class ModelWindow : Window
 	{
         #region Поля
 		ModelObj ModelObj;
@@ -44,7 +44,7 @@ namespace MonitoringInput
         #endregion
 
         #region Конструктор(ы)
-        public Model(ModelObj _modelObj)
+        public ModelWindow(ModelObj _modelObj)
         {
             ModelObj = _modelObj;
             Old_Name = ModelObj.Models_Name;

@@ -1,4 +1,3 @@
-using Monitoring.Common;
 using System;
 using System.Collections.Generic;
 

@@ -12,7 +12,6 @@ using ReportData;
 using System.Xml.Linq;
 using System.IO;
 using Utils;
-using Monitoring.Common;
 using Monitoring.Common.Dialogs;
 using Wintellect.PowerCollections;
 
@@ -21,7 +20,7 @@ namespace MonitoringInput
     /// <summary>
     /// Логика взаимодействия для Report.xaml
     /// </summary>
-    public partial class Report : Window
+    public partial class ReportWindow : Window
     {
         /// <summary>
         /// Builds one bordered grid element for a cell and places it by the cell's row, column and

@@ -13,7 +13,7 @@ using ReportData;
 
 namespace MonitoringInput
 {
-    public partial class Report : Window
+    public partial class ReportWindow : Window
     {
         /// <summary>
         /// Updates or adds one setter per font property whose value is set on the cell, and leaves

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Data;
-using MonitoringInput.CalendarDayControl;
 using MonitoringInput.Dialogs;
 using MonitoringInput.OrgStructure;
 using MonitoringInput.Outgoing;
@@ -19,11 +18,14 @@ using Converter.ExcelConvert;
 using MonitoringInput.ExternalData;
 using System.Xml.Linq;
 using Converter;
+using Border = System.Windows.Controls.Border;
 using Cell = ReportData.Cell;
+using Interval = Converter.ExcelConvert.Interval;
+using Model = ReportData.Model;
 
 namespace MonitoringInput
 {
-	public partial class Report : Window
+	public partial class ReportWindow : Window
 	{
 		Cell GetCurCell(bool _updateSource = false)
 		{
@@ -201,7 +203,7 @@ namespace MonitoringInput
 				},
 				Interval = new Interval()
 				{
-					Start = new Start() { Day = ReportObj.Interval.Start.First, Month = ReportObj.Interval.Start.Second },
+					Start = new Converter.ExcelConvert.Start() { Day = ReportObj.Interval.Start.First, Month = ReportObj.Interval.Start.Second },
 					End = new End() { Day = ReportObj.Interval.End.First, Month = ReportObj.Interval.End.Second },
 					Key = ReportObj.Interval.Key.ToString(),
 					Name = ReportObj.Interval.Name,

@@ -20,7 +20,7 @@ namespace MonitoringInput
     /// <summary>
     /// Логика взаимодействия для Report.xaml
     /// </summary>
-    public partial class Report
+    public partial class ReportWindow
     {
         #region Обработчики событий
         /// <summary>

@@ -12,7 +12,6 @@ using MonitoringInput.Distribute;
 using Utils;
 using System.Windows.Media.Imaging;
 using System.Windows.Interop;
-using Monitoring.Common;
 using Monitoring.Common.Dialogs;
 using System.Windows.Threading;
 using Wintellect.PowerCollections;
@@ -25,7 +24,7 @@ namespace MonitoringInput
     /// <summary>
     /// Логика взаимодействия для Report.xaml
     /// </summary>
-    public partial class Report : Window
+    public partial class ReportWindow : Window
     {
         /// <summary>
         /// Консолидация данных

@@ -16,9 +16,6 @@ using MonitoringInput.Dialogs;
 using MonitoringInput.Distribute;
 using MonitoringInput.ExternalData;
 using MonitoringInput.Outgoing;
-using MonitoringInput.PackingOfFiles;
-using MonitoringInput.UpdateChecker;
-using MonitoringInput.WebService;
 using ReportData;
 using Utils;
 using Application = System.Windows.Application;
@@ -33,7 +30,7 @@ using Visibility = System.Windows.Visibility;
 
 namespace MonitoringInput
 {
-    public partial class Report
+    public partial class ReportWindow
     {
         #region Events
 
@@ -43,9 +40,9 @@ namespace MonitoringInput
             // the displayed child. Enabling the command additionally needs the selected cell to
             // carry a child error and the file checksum to be valid.
             var if_childerror = ReportObj.Children.Count > 0 && ReportObj.Models.Any(o => !o.IsWord && o.Cells.Any(c => c.IsErrorChild)) && ReportObj.Models_GUID == Cur_ReportObj.ReportObj.Models_GUID;
-            // needselect: false means querying the cell here must not change the selection,
-            // because CanExecute runs whenever WPF requeries commands.
-            var cur_cell = this.GetCurCell(needselect: false);
+            // _updateSource: false means querying the cell here must not write the text box into
+            // the cell, because CanExecute runs whenever WPF requeries commands.
+            var cur_cell = this.GetCurCell(_updateSource: false);
             var cur_model = this.GetCurrentModel();
             e.CanExecute = cur_cell != null && cur_cell.IsErrorChild && this.ReportObj.IsValidFile;
             this.B_FindChildError.Visibility = if_childerror ? Visibility.Visible : Visibility.Collapsed;
@@ -147,7 +144,7 @@ namespace MonitoringInput
             // Finds a received period-closing ticket that matches this report's template id, year
             // and interval key. Year and key are compared as strings. Without such a ticket the
             // command silently does nothing.
-            var ticket = LocalStorage.Storage.Instance.Tickets.Receive.FirstOrDefault(o => o.TicketType == TicketTypeEnum.TicketClosePeriod && ((Template)o.SourceData).Id == ReportObj.Models_GUID_Template && o.Period.Year.ToString() == ReportObj.Properties_Year && o.Period.Interval.Key == ReportObj.Interval.Key.ToString());
+            var ticket = LocalStorage.Storage.Instance.Tickets.Receive.FirstOrDefault(o => o.TicketType == TicketTypeEnum.ClosePeriod && ((Template)o.SourceData).Id == ReportObj.Models_GUID_Template && o.Period.Year.ToString() == ReportObj.Properties_Year && o.Period.Interval.Key == ReportObj.Interval.Key.ToString());
             if (ticket != null)
             {
                 // Each distribution member gets its own clone of the ticket, readdressed to that

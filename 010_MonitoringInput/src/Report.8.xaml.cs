@@ -14,8 +14,6 @@ using ReportData;
 using Shared;
 using Utils;
 using Wintellect.PowerCollections;
-using Monitoring.WordWork;
-using Report_Import_Shared;
 using LocalStorage;
 using System.Xml.Linq;
 using System.Reflection.Emit;
@@ -26,7 +24,7 @@ using Contracts;
 
 namespace MonitoringInput
 {
-    public partial class Report : System.Windows.Window
+    public partial class ReportWindow : System.Windows.Window
     {
     }
 

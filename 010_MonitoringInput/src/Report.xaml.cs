@@ -22,14 +22,17 @@ using MonitoringInput.Distribute;
 using Utils;
 using Application = Microsoft.Office.Interop.Excel.Application;
 using Color = System.Windows.Media.Color;
-using ExcelConvert = Converter.ExcelConvert.ExcelConvert;
 using TextBox = System.Windows.Controls.TextBox;
+using Border = System.Windows.Controls.Border;
+using Cell = ReportData.Cell;
+using Paragraph = ReportData.Paragraph;
+using Model = ReportData.Model;
 
 namespace MonitoringInput {
     /// <summary>
     /// Логика взаимодействия для Report.xaml
     /// </summary>
-    public partial class Report: Window {
+    public partial class ReportWindow: Window {
         #region Visibility
         public Visibility IsUserReport { get; set; }
         public Visibility IsUserHeader { get; set; }
@@ -40,12 +43,12 @@ namespace MonitoringInput {
 
         #region Поля
         
-        private readonly ReportObj ReportObj;
+        private ReportObj ReportObj;
         List<Bind> addBinding = new List<Bind>();
         private Dictionary<string, ReportObj> SourceReportObj = new Dictionary<string, ReportObj> ();
         private readonly Dictionary<Cell, TextBox> AllTextBoxs = new Dictionary<Cell, TextBox> ();
         private List<Child> AllReports = new List<Child>();
-        private readonly Child Cur_ReportObj;
+        private Child Cur_ReportObj;
         private Dictionary<Child, string> AllPrevPeriodFileName = new Dictionary<Child, string> ();
         private string PrevPeriodFileName;
 
@@ -76,7 +79,7 @@ namespace MonitoringInput {
         /// <summary>
         /// Конструктор
         /// </summary>
-        public Report(ReportObj _reportObj, BaseUser _runUser) {
+        public ReportWindow(ReportObj _reportObj, BaseUser _runUser) {
             ReportObj = _reportObj;
             Cur_ReportObj = new Child(ReportObj, ReportObj.SendingData_Sender_Name, ReportObj.SendingData_Sender_Code, false);
             RunUser = _runUser;

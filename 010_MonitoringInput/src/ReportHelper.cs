@@ -13,7 +13,6 @@ using System.IO;
 using Converter.Data;
 using Converter.ExcelConvert;
 using MonitoringInput.Wrappers;
-using Utils = Converter.Utils;
 using Wintellect.PowerCollections;
 using LocalStorage;
 using static ReportData.ReportObj;
@@ -66,7 +65,7 @@ namespace MonitoringInput
                         // A file is only rewritten when at least one of the six fields differs, so
                         // files that already match keep their content and checksum.
                         var changed = false;
-                        var report = MReport.Parse(XElement.Parse(Utils.ReadFile(file.FullFileName)));
+                        var report = MReport.Parse(XElement.Parse(Converter.Utils.ReadFile(file.FullFileName)));
 
                         if (report.SendingData.Sender.Code != CurrentUser.Instance.Code)
                         {
@@ -110,11 +109,11 @@ namespace MonitoringInput
                             // Clearing the attributes first lets the write succeed on a file that
                             // was marked read-only.
                             File.SetAttributes(file.FullFileName, FileAttributes.Normal);
-                            Utils.WriteFile(file.FullFileName, report.ToXElement().ToString());
+                            Converter.Utils.WriteFile(file.FullFileName, report.ToXElement().ToString());
                             // The checksum is saved after the content is written, so it covers the
                             // new XML. Writing the content without this step would leave the
                             // stored checksum out of date.
-                            Utils.SaveCheckSum(file.FullFileName);
+                            Converter.Utils.SaveCheckSum(file.FullFileName);
                         }
                     }
 
@@ -294,9 +293,9 @@ namespace MonitoringInput
                 foreach (var f in files)
                 {
                     var wrapper = CommonWrapper.ParseFromFile(f);
-                    // Only wrappers whose DocType is Template1251 are returned. Any other .mrpt
+                    // Only wrappers whose DocType is Template are returned. Any other .mrpt
                     // content is dropped without a message.
-                    if (wrapper.DocType == Converter.DocTypeEnum.Template1251) result.Add(wrapper);
+                    if (wrapper.DocType == Converter.DocTypeEnum.Template) result.Add(wrapper);
                 }
                 return result;
             }

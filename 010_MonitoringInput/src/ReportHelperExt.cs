@@ -13,7 +13,6 @@ using System.IO;
 using Converter.Data;
 using Converter.ExcelConvert;
 using MonitoringInput.Wrappers;
-using Utils = Converter.Utils;
 using Wintellect.PowerCollections;
 using LocalStorage;
 
@@ -46,7 +45,7 @@ namespace MonitoringInput
                 var templateFiles = Directory.GetFiles(ConfigHelper.TemplateFolder, "*", SearchOption.AllDirectories).Where(a => Path.GetExtension(a) == ".mrpt");
                 //раскладываем по макетам
                 var q = templateFiles
-                    .Select(file => new { file, e = XElement.Parse(Utils.ReadFile(file)) })
+                    .Select(file => new { file, e = XElement.Parse(Converter.Utils.ReadFile(file)) })
                     .Select(a => new { a, code = a.e.Element("Models").Attribute("Code").Value })
                     .Select(a => new { a, startedAt = a.a.e.Element("Models").Attribute("StartedAt") })
                     .Select(a => new { code = a.a.code, a.startedAt, a.a })
@@ -234,7 +233,7 @@ namespace MonitoringInput
                 //коллекция с минимальной разницей и макетом
                 //в тч - с отрицательным значением бливкой к нулю
                 var q =
-                    files.Select(file => new {file, e = XElement.Parse(Utils.ReadFile(file))})
+                    files.Select(file => new {file, e = XElement.Parse(Converter.Utils.ReadFile(file))})
                         .Select(a => new {a, code = a.e.Element("Models").Attribute("Code").Value})
                         .Select(
                             a =>

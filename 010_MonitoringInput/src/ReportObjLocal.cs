@@ -8,7 +8,6 @@ using System.Windows;
 using Wintellect.PowerCollections;
 using Utils;
 using Converter;
-using ExtentedFileLoader;
 using MonitoringInput.Dictionary;
 using System.IO;
 using System.Drawing;
@@ -26,7 +25,7 @@ namespace MonitoringInput {
             // GUID, year and interval key.
             ro.IsSuccess = Storage.Instance.Tickets.Receive.Any (o => {
                 return o.TicketType == TicketTypeEnum.ExportReport &&
-                o.SourceData.Id == ro.Models_GUID_Template &&
+                ((Converter.Data.Template)o.SourceData).Id == ro.Models_GUID_Template &&
                 o.Period.Year.ToString () == ro.Properties_Year && o.Period.Interval.Key == ro.Interval.Key.ToString ();
             });
         }
@@ -57,7 +56,7 @@ namespace MonitoringInput {
                     // Builds a file pattern of the form name$revision$sender$period$*.rptm, so any
                     // file whose remaining suffix differs still matches the previous report.
                     var prev_report_regex = string.Format ("{0}${1}${2}${3}$*{4}", ro.Models_Name, ro.Models_Revision, ro.SendingData_Sender_Code, ReportObj.GetPeriod (prev_year.ToString (), prev_interval), ".rptm");
-                    var report_path = Report.GetActualFileNameStatic (prev_report_regex);
+                    var report_path = ReportWindow.GetActualFileNameStatic (prev_report_regex);
                     if (report_path != null)
                         prev_reportObj = new ReportObjLocal (report_path).ro;
                 }
@@ -214,7 +213,7 @@ namespace MonitoringInput {
                                     }
                                     if (prev_interval != null) {
                                         var prev_report_regex = string.Format ("{0}${1}${2}${3}$*{4}", target_name, target_version, ro.SendingData_Sender_Code, ReportObj.GetPeriod (prev_year.ToString (), prev_interval), ".rptm");
-                                        var report_path = Report.GetActualFileNameStatic (prev_report_regex);
+                                        var report_path = ReportWindow.GetActualFileNameStatic (prev_report_regex);
                                         if (report_path != null) {
                                             // Previous reports are cached by path, so each file is
                                             // loaded once per call, however many cells refer to

@@ -152,7 +152,7 @@ namespace ReportData
 
       // The checksum is checked before parsing, and a mismatch only clears IsValidFile. The file
       // is still loaded, so callers must read IsValidFile themselves.
-      IsValidFile = Utils.ValidateCheckSum(_file_name) == CheckSumValidEnum.Valid;
+      IsValidFile = Converter.Utils.ValidateCheckSum(_file_name) == CheckSumValidEnum.Valid;
       XmlDocument doc = new XmlDocument();
       doc.Load(_file_name);
       if (doc.DocumentElement != null)

@@ -60,6 +60,15 @@ namespace ReportData
         /// </summary>
         public bool IsData { get { return !IsReadonly || IsPrevPeriod; } }
         /// <summary>
+        /// Column of a value cell (one to be filled in); 0 for a read-only cell.
+        /// </summary>
+        public int RealColumn { get { return IsReadonly ? 0 : Column; } }
+        /// <summary>
+        /// A read-only cell computed by a formula other than a previous-period link: a result that
+        /// is added up in consolidation like the values.
+        /// </summary>
+        public bool IsResultValue { get { return IsReadonly && !string.IsNullOrEmpty(Formula) && !IsPrevPeriod; } }
+        /// <summary>
         /// The owner must be a Model; otherwise the cast throws. The result is true only when the
         /// owning report allows empty previous-period values and this cell is a previous-period
         /// link.

@@ -49,6 +49,10 @@ namespace ReportData
         public List<Dimension> DColumn { get; set; }
         public List<Dimension> DRow { get; set; }
         /// <summary>
+        /// A sheet with no cell to fill in.
+        /// </summary>
+        public bool IsReadonly { get { return Cells == null || Cells.All(o => o.IsReadonly); } }
+        /// <summary>
         /// Конвертирует xml-узел в объект отчета
         /// </summary>
         /// <param name="_node"></param>

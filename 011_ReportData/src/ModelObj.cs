@@ -187,9 +187,9 @@ namespace ReportData
         }
       string file_name = Path.Combine(string.IsNullOrEmpty(_file_Dir) ? Config_SaveDirModel : _file_Dir, name);
       doc.Save(file_name);
-      // Utils.SaveCheckSum gets the path only after Save, so it works on the finished file. The
+      // Converter.Utils.SaveCheckSum gets the path only after Save, so it works on the finished file. The
       // CheckSum element above carries the text kept from loading.
-      Utils.SaveCheckSum(file_name);
+      Converter.Utils.SaveCheckSum(file_name);
       MessageBox.Show("Сохранение выполнено!", "Сохранение шаблона", MessageBoxButton.OK, MessageBoxImage.Information);
       return MessageBoxResult.Yes;
     }

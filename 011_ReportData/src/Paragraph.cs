@@ -18,8 +18,14 @@ namespace ReportData
 
         public List<Paragraph> Paragraphs { get; set; }
 
+        /// <summary>
+        /// Position in the document, as text; a single paragraph has the same Number.
+        /// </summary>
+        public string Number { get; private set; }
+
         public ParagraphOrTable(XmlNode _node, int _number)
         {
+            Number = _number.ToString();
             if (_node.Name == "Paragraph")
             {
                 this.Paragraph = new Paragraph(_node, _number.ToString());

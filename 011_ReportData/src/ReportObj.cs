@@ -95,7 +95,7 @@ namespace ReportData
 
             // When the file has no root element, the object stays empty and Children stays an
             // empty list.
-            XmlDocument doc = BaseReportObj.LoadFromFile(_file_name);
+            XmlDocument doc = LoadFromFile(_file_name);
             if (doc.DocumentElement != null)
             {
                 // The root is read by GetObj only; the base part of the root is not read here,

@@ -8,14 +8,14 @@ namespace Converter.ExcelConvert
         private static object __locker = new object();
 
         /// <summary>
-        /// Id is always written, even when it is Guid.Empty; Code is not written, although Parse
-        /// reads it.
+        /// Id is always written, even when it is Guid.Empty; Code only when it is set.
         /// </summary>
         public override XElement ToXElement()
         {
             var e = new XElement("Sender");
             if (Name != null) e.Add(new XAttribute("Name", Name));
             e.Add(new XAttribute("Id", Id));
+            if (Code != null) e.Add(new XAttribute("Code", Code));
             return e;
         }
 

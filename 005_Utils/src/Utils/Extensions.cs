@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Text;
 
@@ -38,6 +39,31 @@ namespace Utils
         {
             int result;
             return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : 0;
+        }
+
+        /// <summary>
+        /// The integer an object holds or writes; 0 for null or when it holds none.
+        /// </summary>
+        public static int ToInt(this object o)
+        {
+            return o is int ? (int)o : o == null ? 0 : o.ToString().ToInt();
+        }
+
+        /// <summary>
+        /// A date written as yyyyMMdd (as in report periods) or in any form DateTime.Parse reads.
+        /// </summary>
+        public static DateTime ToDateTime(this string s)
+        {
+            DateTime result;
+            return DateTime.TryParseExact(s, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out result) ? result : DateTime.Parse(s);
+        }
+
+        /// <summary>
+        /// The value of the object's public property of the given name, by reflection.
+        /// </summary>
+        public static T GetProperty<T>(this object o, string name)
+        {
+            return (T)o.GetType().GetProperty(name).GetValue(o, null);
         }
     }
 }

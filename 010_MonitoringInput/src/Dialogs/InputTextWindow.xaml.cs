@@ -5,7 +5,6 @@ namespace MonitoringInput.Dialogs {
     using System.Windows;
     using System.Windows.Controls;
     using Converter;
-    using Monitoring.Common.Entities;
     using System.Windows.Controls.Primitives;
 
     #endregion

@@ -3,10 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using ReportData;
 using Utils;
-using Monitoring.Common.Entities;
 using MonitoringInput.Wrappers;
 using MonitoringInput.ExternalData;
-using MonitoringInput.Dictionaries;
 
 namespace MonitoringInput.Dialogs {
     /// <summary>

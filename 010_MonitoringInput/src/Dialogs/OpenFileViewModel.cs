@@ -89,12 +89,12 @@ namespace MonitoringInput.Dialogs
 
         public bool IsTemplateViewVisible
         {
-            get { return OpenFileViewType == OpenFileViewTypeEnum.TemplateView; }
+            get { return OpenFileViewType == OpenFileViewTypeEnum.Template; }
         }
 
         public bool IsReportViewVisible
         {
-            get { return OpenFileViewType == OpenFileViewTypeEnum.ReportView; }
+            get { return OpenFileViewType == OpenFileViewTypeEnum.Report; }
         }
 
         /// <summary>

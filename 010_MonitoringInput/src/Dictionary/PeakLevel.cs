@@ -2,11 +2,8 @@ using System;
 using System.IO;
 using System.Xml.Linq;
 using System.Collections.Generic;
-using Monitoring.Common.Entities;
 using System.Collections;
 using Converter;
-using Monitoring.Common.ExchangeEntities;
-using MonitoringInput.Dictionaries;
 
 namespace MonitoringInput.Dictionary {
     /// <summary>

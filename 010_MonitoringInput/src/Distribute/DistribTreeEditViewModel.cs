@@ -178,7 +178,7 @@ namespace MonitoringInput.Distribute {
 			Member	newMember = new Member(Guid.NewGuid(), "");
 
 			MemberEditWindow	memberEditWindow = new MemberEditWindow();
-			MemberEditViewModel	memberEditViewModel = new MemberEditViewModel(memberEditWindow, newMember, new AppLevelEnum[]{ AppLevelEnum.First, AppLevelEnum.Second }, false, false, false, null);
+			MemberEditViewModel	memberEditViewModel = new MemberEditViewModel(memberEditWindow, newMember, new AppLevelEnum[]{ AppLevelEnum.Down, AppLevelEnum.Middle }, false, false, false, null);
 			memberEditWindow.ViewModel = memberEditViewModel;
 			memberEditWindow.Owner = _owner;
 			memberEditWindow.ShowDialog();
@@ -256,14 +256,14 @@ namespace MonitoringInput.Distribute {
 			AppLevelEnum	parentViewAppLevel = SelectedTreeItem.AppLevel;
 			// A first-level node cannot have children. With the user's consent the parent is
 			// raised to the second level before the dialog opens.
-			if (SelectedTreeItem.AppLevel == AppLevelEnum.First) {
+			if (SelectedTreeItem.AppLevel == AppLevelEnum.Down) {
 				MessageBoxResult	result = MessageBox.Show(
 					@"Для ""первичного"" уровня нельзя создавать дочерниые узлы дерева." + "\r\n" +
 					@"Заменить уровень на ""промежуточный"", чтобы добавить узел?",
 					"Мониторирнг", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
 				if (result == MessageBoxResult.No) return; 
 				
-				SelectedTreeItem.AppLevel = AppLevelEnum.Second;
+				SelectedTreeItem.AppLevel = AppLevelEnum.Middle;
 				HasChangesTreeItems = true;
 			}
 
@@ -433,7 +433,7 @@ namespace MonitoringInput.Distribute {
 		public DelegateCommand UpdateFolderCommand { get; set; }
 		void onUpdateFolderCommand(object data) {
 			// Every folder name is reset to the node's full code, and the tree is saved at once.
-			Member.UpdateCollectionItems(TreeItems, a => {
+			Member.Execute(TreeItems, a => {
 				a.DownloadFolder.Name = a.Code;
 				a.UploadFolder.Name = a.Code;
 			});
@@ -530,7 +530,7 @@ namespace MonitoringInput.Distribute {
 				File.Delete(distFilePath);
 			}
 
-			Utils.WriteFile(distFilePath, _dataScenario.ToXElement().ToString());
+			Converter.Utils.WriteFile(distFilePath, _dataScenario.ToXElement().ToString());
 
 			// The script is also kept in the sent list, and local storage is saved right away.
 			Storage.Instance.Scripts.Send.Add(
@@ -922,7 +922,7 @@ namespace MonitoringInput.Distribute {
 			if (currentUserMember != null) currentUserMember.IsChecked = true;
 
 			var xTree = Member.ToXElement(TreeItems);
-			Utils.WriteFile(ConfigHelper.TreeFullFileName, xTree.ToString());
+			Converter.Utils.WriteFile(ConfigHelper.TreeFullFileName, xTree.ToString());
 
 			HasChangesTreeItems = false;
 

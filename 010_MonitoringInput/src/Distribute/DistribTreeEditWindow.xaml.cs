@@ -8,14 +8,7 @@ namespace MonitoringInput.Distribute {
     using System.Windows.Media;
     using Microsoft.Win32;
     using Converter;
-    using Shared.Extensions;
-    using Monitoring.Common.Entities;
-    using Monitoring.Common.ExchangeEntities;
-    using MonitoringInput.Dictionaries;
     
-    using RDEntities = Monitoring.Common.DataEntities;
-    using ExEntities = Monitoring.Common.ExchangeEntities;
-    using Monitoring.Common.ExchangeHelpers;
 
 	#endregion
 

@@ -211,13 +211,13 @@ namespace MonitoringInput.Distribute
 
         private void initMtemplate(string mTemplateFileName)
         {
-            string mt = Utils.ReadFile(mTemplateFileName);
+            string mt = Converter.Utils.ReadFile(mTemplateFileName);
             _mTemplateElement = XElement.Parse(mt);
         }
 
         private void initMemberCollection(string distributionFileName)
         {
-            string s = Utils.ReadFile(distributionFileName);
+            string s = Converter.Utils.ReadFile(distributionFileName);
             XElement element = XElement.Parse(s);
             Members = new ObservableCollection<Member>();
             // Sorting is applied to the view only, so Members keeps the order of the distribution
@@ -248,9 +248,9 @@ namespace MonitoringInput.Distribute
                 File.SetAttributes(fileName, FileAttributes.Normal);
                 File.Delete(fileName);
             }
-            Utils.WriteFile(fileName, _mTemplateElement.ToString());
+            Converter.Utils.WriteFile(fileName, _mTemplateElement.ToString());
             // The checksum is written after the file itself, so it covers the final content.
-            Utils.SaveCheckSum(fileName);
+            Converter.Utils.SaveCheckSum(fileName);
             return fileName;
         }
         #endregion

@@ -218,14 +218,14 @@ namespace MonitoringInput.Distribute
             IsTransitVisible = isTransitVisible;
             CanChangeSubtree = сanChangeSubtree;
             AppLevelWrappers = new ObservableCollection<AppLevelWrapper>();
-            // Levels are listed as Federal, Intermediate, Initial, so a new member defaults to the
+            // Levels are listed as Top, Middle, Down, so a new member defaults to the
             // highest level that is not excluded.
-            if (!exceptAppLevels.Contains(AppLevelEnum.Federal))
-                AppLevelWrappers.Add(new AppLevelWrapper(AppLevelEnum.Federal, "Федеральный уровень"));
-            if (!exceptAppLevels.Contains(AppLevelEnum.Intermediate))
-                AppLevelWrappers.Add(new AppLevelWrapper(AppLevelEnum.Intermediate, "Промежуточный уровень"));
-            if (!exceptAppLevels.Contains(AppLevelEnum.Initial))
-                AppLevelWrappers.Add(new AppLevelWrapper(AppLevelEnum.Initial, "Первичный уровень"));
+            if (!exceptAppLevels.Contains(AppLevelEnum.Top))
+                AppLevelWrappers.Add(new AppLevelWrapper(AppLevelEnum.Top, "Федеральный уровень"));
+            if (!exceptAppLevels.Contains(AppLevelEnum.Middle))
+                AppLevelWrappers.Add(new AppLevelWrapper(AppLevelEnum.Middle, "Промежуточный уровень"));
+            if (!exceptAppLevels.Contains(AppLevelEnum.Down))
+                AppLevelWrappers.Add(new AppLevelWrapper(AppLevelEnum.Down, "Первичный уровень"));
             if (Member != null)
             {
                 // Member.Id must be in GUID format or this throws FormatException.

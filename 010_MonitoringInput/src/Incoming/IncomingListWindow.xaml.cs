@@ -3,12 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Shared;
-using Monitoring.Common.DataModel;
-using Monitoring.Common.TBE;
-using Monitoring.Common.CEBE;
-using Monitoring.Common.UOK;
-using Monitoring.Common.PEOK;
-using Monitoring.Common.CO;
 
 
 namespace MonitoringInput.Incoming

@@ -6,7 +6,6 @@ namespace MonitoringInput.Incoming
     using Shared;
     using Converter;
     using Shared.Command;
-    using Converter.ViewModel;
 
 
     public partial class MergeMembersWindow : Window

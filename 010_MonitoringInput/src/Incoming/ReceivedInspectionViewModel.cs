@@ -310,7 +310,7 @@ namespace MonitoringInput.Incoming
         
             }
             var obj = new ReportObjLocal(fileName).ro;
-            var dlg = new Report(obj, _user);
+            var dlg = new ReportWindow(obj, _user);
             dlg.Owner = _owner;
             dlg.ShowDialog();
         }
@@ -357,11 +357,11 @@ namespace MonitoringInput.Incoming
                 //Формирование консолидированного отчета
 
                 var reportData = ReportHelper.GetReportDataForCreateNew(SelectedCommonWrapper.FullFileName, Year, SelectedInterval, _user);
-                var da = Report.SumReport(
+                var da = ReportWindow.SumReport(
                     reportData,
                     child);
 
-                var dlg = new Report(da, _user);
+                var dlg = new ReportWindow(da, _user);
                 dlg.Owner = _owner;
                 dlg.ShowDialog();
 

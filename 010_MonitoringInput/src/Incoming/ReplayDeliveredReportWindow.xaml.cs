@@ -5,7 +5,6 @@ namespace MonitoringInput.Incoming
     using System.Windows.Data;
     using System.Windows.Controls;
     using Shared;
-    using Monitoring.Common.Data;
     using Converter;
     using System;
     using System.Collections.Generic;
@@ -63,7 +62,7 @@ namespace MonitoringInput.Incoming
                 // Kod is recomputed only for a non-null selection, so clearing the selection keeps
                 // the last code shown. Data that is not a Report reaches the checksum as null.
                 if (SelectedCommonWrapper != null)
-                    Kod = Utils.GetReportStorageItemCheckSum(SelectedCommonWrapper.Data as Converter.Data.Report, true);
+                    Kod = Converter.Utils.GetReportStorageItemCheckSum(SelectedCommonWrapper.Data as Converter.Data.Report, true);
 
             }
         }

@@ -299,7 +299,7 @@ namespace MonitoringInput.Incoming
 		{
 			var cell = Request.Cell.Clone();
 			// Kod must be set before getResponse, because the response copies this.Kod.
-			Kod = Utils.GenerateResponseKod(cell, SelectedTemplate.Id, SelectedMember.Code, CurrentUser.Instance.Code, TransportEnum.SystemMonitoring, Request.Year, Request.Interval, true).ToString();
+			Kod = Converter.Utils.GenerateResponseKod(cell, SelectedTemplate.Id, SelectedMember.Code, CurrentUser.Instance.Code, TransportEnum.SystemMonitoring, Request.Year, Request.Interval, true).ToString();
 
 			var ret = getResponse(cell);
 

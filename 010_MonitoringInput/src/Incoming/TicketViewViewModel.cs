@@ -88,13 +88,13 @@ namespace MonitoringInput.Incoming
                 // An unknown ticket type gives an empty caption.
                 switch (Ticket.TicketType)
                 {
-                    case TicketTypeEnum.Incorrect:
+                    case TicketTypeEnum.NotifyDataReceivedWithError:
                         return "Данные приняты с ошибкой";
-                    case TicketTypeEnum.Success:
+                    case TicketTypeEnum.NotifyDataReceivedWithSuccess:
                         return "Данные приняты успешно";
-                    case TicketTypeEnum.IncorrectReport:
+                    case TicketTypeEnum.NotifyError:
                         return "Отчет проверен с ошибкой";
-                    case TicketTypeEnum.SuccessReport:
+                    case TicketTypeEnum.NotifySuccess:
                         return "Отчет проверен успешно";
 
                     default:
@@ -105,7 +105,7 @@ namespace MonitoringInput.Incoming
         public bool IsSuccessTicket
         {
             // Both the data success type and the report success type count as success.
-            get { return Ticket.TicketType == TicketTypeEnum.Success || Ticket.TicketType == TicketTypeEnum.SuccessReport; }
+            get { return Ticket.TicketType == TicketTypeEnum.NotifyDataReceivedWithSuccess || Ticket.TicketType == TicketTypeEnum.NotifySuccess; }
         }
         public bool IsTemplateSource
         {
@@ -215,7 +215,7 @@ namespace MonitoringInput.Incoming
 
                 // The found file is loaded and shown modally, owned by this window.
                 ReportData.ReportObj ro = new ReportObjLocal(fileName).ro;
-                var reportWindow = new Report(ro, ExternalData.CurrentUser.Instance);
+                var reportWindow = new ReportWindow(ro, ExternalData.CurrentUser.Instance);
                 reportWindow.Owner = this._owner;
                 reportWindow.ShowDialog();
                 return;

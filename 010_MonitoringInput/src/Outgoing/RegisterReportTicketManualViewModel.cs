@@ -151,7 +151,7 @@ namespace MonitoringInput.Outgoing
 			var sendedReports = Storage.Instance.Reports.Send.Where(sendedReport => sendedReport.Year == this.Report.Year
 																				 && sendedReport.Period.Interval.Equals(this.Report.Period.Interval)).OrderBy(sendedReport => sendedReport.SendDate).ToList();
 
-			var finded = sendedReports.Where(sendedReport => Kod == Utils.GetReportStorageItemCheckSum(sendedReport, true)).ToList();
+			var finded = sendedReports.Where(sendedReport => Kod == Converter.Utils.GetReportStorageItemCheckSum(sendedReport, true)).ToList();
 
 			if (finded.Count > 1)
 			{
@@ -179,8 +179,8 @@ namespace MonitoringInput.Outgoing
 					IsVisibleOk = true;
 					Info = String.Format("Подтверждена доставка отчета, отправленного {0}. " +
 					                     "Выбранный отчет имеет дату отправки {1}, отличающуюся от даты отчета, который подтвержден.",
-						Utils.GetDMYfullTimeString(DeliveredReport.SendDate),
-						Utils.GetDMYfullTimeString(this.Report.SendDate));
+						Converter.Utils.GetDMYfullTimeString(DeliveredReport.SendDate),
+						Converter.Utils.GetDMYfullTimeString(this.Report.SendDate));
 				}
 			}
 		}

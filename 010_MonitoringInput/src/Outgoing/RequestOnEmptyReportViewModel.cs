@@ -8,7 +8,6 @@ using Converter.Data;
 using MonitoringInput.ExternalData;
 using Shared.Base;
 using Shared.Command;
-using Shared.Logger;
 
 namespace MonitoringInput.Outgoing
 {
@@ -214,7 +213,7 @@ namespace MonitoringInput.Outgoing
 			var transport = TransportEnum.CSTU;
 			if (IsUsePhone) transport = TransportEnum.ByPhone;
 
-			return kod == Utils.GenerateCheckSumForEmptyReport(PermissionOnEmptyRequest.CodeFrom, PermissionOnEmptyRequest.CodeTo, PermissionOnEmptyRequest.CodeTemplate,
+			return kod == Converter.Utils.GenerateCheckSumForEmptyReport(PermissionOnEmptyRequest.CodeFrom, PermissionOnEmptyRequest.CodeTo, PermissionOnEmptyRequest.CodeTemplate,
 				PermissionOnEmptyRequest.RevisionTemplate, PermissionOnEmptyRequest.MemberCode, transport, PermissionOnEmptyRequest.Year,
 				PermissionOnEmptyRequest.Interval, true);
 		}

@@ -5,7 +5,6 @@ using Converter.Data;
 using MonitoringInput.ExternalData;
 using Shared.Base;
 using Shared.Command;
-using Shared.Logger;
 
 namespace MonitoringInput.Outgoing
 {
@@ -179,7 +178,7 @@ namespace MonitoringInput.Outgoing
 			var transport = TransportEnum.CSTU;
 			if (IsUsePhone) transport = TransportEnum.ByPhone;
 
-			return kod == Utils.GenerateResponseKod(Request.Cell, Request.IdTemplate, Request.CodeFrom, Request.CodeTo, transport, Request.Year, Request.Interval, true);
+			return kod == Converter.Utils.GenerateResponseKod(Request.Cell, Request.IdTemplate, Request.CodeFrom, Request.CodeTo, transport, Request.Year, Request.Interval, true);
 		}
 	}
 }

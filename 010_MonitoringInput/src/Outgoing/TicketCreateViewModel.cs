@@ -52,7 +52,7 @@ namespace MonitoringInput.Outgoing
 		{
 			get
 			{
-				return Ticket.SourceDataType == SourceDataTypeEnum.TemplateDocument;
+				return Ticket.SourceDataType == SourceDataTypeEnum.Template;
 			}
 		}
 
@@ -60,7 +60,7 @@ namespace MonitoringInput.Outgoing
 		{
 			get
 			{
-				return Ticket.SourceDataType == SourceDataTypeEnum.ReportDocument;
+				return Ticket.SourceDataType == SourceDataTypeEnum.Report;
 			}
 		}
 
@@ -68,8 +68,8 @@ namespace MonitoringInput.Outgoing
 		{
 			get
 			{
-				if (Ticket.SourceDataType == SourceDataTypeEnum.ReportDocument) return "Отчет";
-				if (Ticket.SourceDataType == SourceDataTypeEnum.TemplateDocument) return "Шаблон";
+				if (Ticket.SourceDataType == SourceDataTypeEnum.Report) return "Отчет";
+				if (Ticket.SourceDataType == SourceDataTypeEnum.Template) return "Шаблон";
 				return "Не определено";
 			}
 		}

@@ -1,16 +1,11 @@
 using Converter;
 using Converter.Data;
-using Ext.Data;
-using ExternalData.Files;
-using FENDEVIO.Converter.Data;
 using LocalStorage;
-using Monitoring.WorkData.Client.Core;
 using MonitoringInput.Dialogs;
 using MonitoringInput.ExternalData;
 using MonitoringInput.Properties;
 using Shared.Base;
 using Shared.Command;
-using Shared.Helpers;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -292,7 +287,7 @@ namespace MonitoringInput.ResponseWindows
             // covers the sender and receiver codes, template code and revision, sub-member code,
             // HTTP transport, year and interval, so a change in any of them gives a different
             // code.
-            Kod = Utils.GenerateCheckSumForEmptyReport(Request.CodeFrom, Request.CodeTo, Request.CodeTemplate, Request.RevisionTemplate, SelectedSubMember.Code, TransportEnum.Http, Request.Year, Request.Interval, true);
+            Kod = Converter.Utils.GenerateCheckSumForEmptyReport(Request.CodeFrom, Request.CodeTo, Request.CodeTemplate, Request.RevisionTemplate, SelectedSubMember.Code, TransportEnum.Http, Request.Year, Request.Interval, true);
             var response = getResponse(request);
             // The lookup runs before the new response is added, so it finds only earlier
             // permissions with the same parameters and code. The new response is stored either

@@ -176,7 +176,7 @@ namespace MonitoringInput.ResponseWindows
 
       // The code depends on the organisation, the current user, the template code and revision,
       // the sub-unit, the transport, the year and the period.
-      Kod = Utils.GenerateCheckSumForEmptyReport(SelectedMember.Code, CurrentUser.Instance.Code, SelectedTemplate.Code, SelectedTemplate.Revision, SelectedSubMember.Code, TransportEnum.DPU_ASU_ZPS_OGD, Year, SelectedInterval, true);
+      Kod = Converter.Utils.GenerateCheckSumForEmptyReport(SelectedMember.Code, CurrentUser.Instance.Code, SelectedTemplate.Code, SelectedTemplate.Revision, SelectedSubMember.Code, TransportEnum.ByPhone, Year, SelectedInterval, true);
       var response = getResponse(request);
       // This search runs before the new response is added, so it only sees earlier entries. The
       // most recent match gives the date shown in the warning.
@@ -334,7 +334,7 @@ namespace MonitoringInput.ResponseWindows
 
       foreach (string file in files.Where(a => Path.GetExtension(a) == ".mrpt"))
       {
-        var xml = XElement.Parse(Utils.ReadFile(file));
+        var xml = XElement.Parse(Converter.Utils.ReadFile(file));
         var x = xml.Element(XName.Get("Models"));
 
         if (x == null)
@@ -381,7 +381,7 @@ namespace MonitoringInput.ResponseWindows
         CodeFrom = CurrentUser.Instance.Code,
         NameTo = SelectedMember.Name,
         CodeTo = SelectedMember.Code,
-        Transport = TransportEnum.DPU_ASU_ZPS_OGD,
+        Transport = TransportEnum.ByPhone,
         CodeTemplate = SelectedTemplate.Code,
         RevisionTemplate = SelectedTemplate.Revision,
         Year = Year,
@@ -414,7 +414,7 @@ namespace MonitoringInput.ResponseWindows
         Interval = SelectedInterval.Clone(),
         NameFrom = SelectedMember.Name,
         NameTo = CurrentUser.Instance.OrganizationName,
-        Transport = TransportEnum.DPU_ASU_ZPS_OGD,
+        Transport = TransportEnum.ByPhone,
         Year = Year,
         MemberCode = SelectedSubMember.Code,
         MemberName = SelectedSubMember.Name,

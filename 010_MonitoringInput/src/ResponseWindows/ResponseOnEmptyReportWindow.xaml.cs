@@ -1,5 +1,4 @@
 using Converter.Data;
-using Converter.ResourceStringRegisters;
 using LocalStorage;
 using MonitoringInput.Distribute;
 using MonitoringInput.ExternalData;

@@ -306,7 +306,7 @@ namespace MonitoringInput.ResponseWindows
             // The code depends on the cell (including its spoken Value), template, both
             // organization codes, year and interval. The same inputs can give the same code again,
             // which the history lookup reports.
-            Kod = Utils.GenerateResponseKod(cell, SelectedTemplate.Id, SelectedMember.Code, CurrentUser.Instance.Code, TransportEnum.Verbal, Year, SelectedInterval, true).ToString();
+            Kod = Converter.Utils.GenerateResponseKod(cell, SelectedTemplate.Id, SelectedMember.Code, CurrentUser.Instance.Code, TransportEnum.ByPhone, Year, SelectedInterval, true).ToString();
 
             #region history kod
             // The lookup must run before the new response is added; otherwise it would always find
@@ -471,7 +471,7 @@ namespace MonitoringInput.ResponseWindows
             var files = Directory.GetFiles(ConfigHelper.TemplateFolder, "*", SearchOption.AllDirectories).Where(a => Path.GetExtension(a) == ".mrpt");
             foreach (var s in files)
             {
-                XElement x1 = XElement.Parse(Utils.ReadFile(s));
+                XElement x1 = XElement.Parse(Converter.Utils.ReadFile(s));
                 XElement models = x1.Element("Models");
                 // Files without a Models element are skipped. A Models element without a GUID
                 // attribute throws when the Guid is built.
@@ -519,7 +519,7 @@ namespace MonitoringInput.ResponseWindows
                 NameTo = SelectedMember.Name,
                 CodeTo = SelectedMember.Code,
                 ReportName = SelectedTemplate.FullName,
-                Transport = TransportEnum.Verbal,
+                Transport = TransportEnum.ByPhone,
                 CodeTemplate = SelectedTemplate.Code,
                 Year = Year
             };
@@ -550,7 +550,7 @@ namespace MonitoringInput.ResponseWindows
                NameFrom = SelectedMember.Name,
                NameTo = CurrentUser.Instance.OrganizationName,
                ReportName = SelectedTemplate.FullName,
-               Transport = TransportEnum.Verbal,
+               Transport = TransportEnum.ByPhone,
                Year = Year
            };
             return request;

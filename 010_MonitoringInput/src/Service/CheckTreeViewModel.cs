@@ -5,7 +5,6 @@ using Shared.Command;
 using System.Windows;
 using MonitoringInput.Distribute;
 using System.IO;
-using Converter.Reports;
 using MonitoringInput.UpdatePack;
 using System.Collections.ObjectModel;
 

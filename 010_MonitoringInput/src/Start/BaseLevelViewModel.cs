@@ -17,7 +17,6 @@ using ReportData;
 using Converter;
 using Converter.ExcelConvert;
 using Converter.Data;
-using Converter.ConfigSection;
 using MonitoringInput.Dialogs;
 using MonitoringInput.Managers;
 using MonitoringInput.Distribute;
@@ -36,7 +35,6 @@ using MonitoringInput.TemplateEdit;
 using Shared.Command;
 using Shared.Base;
 using ExternalData = MonitoringInput.ExternalData;
-using Monitoring.Common;
 
 namespace MonitoringInput.Start
 {
@@ -305,9 +303,9 @@ namespace MonitoringInput.Start
 				{
 					string fullFileName = fileData.Wrapper.FullFileName;
 					ReportObj reportObj = new ReportObjLocal(fullFileName).ro;
-					Report window = fileData.IsCurrentUserSelected
-						              ? new Report(reportObj, ExternalData.CurrentUser.Instance)
-						              : new Report(reportObj, fileData.SelectedUser);
+					ReportWindow window = fileData.IsCurrentUserSelected
+						              ? new ReportWindow(reportObj, ExternalData.CurrentUser.Instance)
+						              : new ReportWindow(reportObj, fileData.SelectedUser);
 					window.Owner = _owner;
 					window.ShowDialog();
 					remindeForNewReport();
@@ -446,7 +444,7 @@ namespace MonitoringInput.Start
 			if(fileData != null)
 			{
 				ModelObj modelObj = new ModelObj(fileData.Wrapper.FullFileName);
-				Model wnd = new Model(modelObj);
+				ModelWindow wnd = new ModelWindow(modelObj);
 				wnd.Owner = _owner;
 				wnd.ShowDialog();
 			}
@@ -845,13 +843,13 @@ namespace MonitoringInput.Start
 
 			AppLevelWrappers = new ObservableCollection<AppLevelWrapper>()
 				{
-					new AppLevelWrapper(AppLevelEnum.Low, "Первичный уровень"),
+					new AppLevelWrapper(AppLevelEnum.Down, "Первичный уровень"),
 					new AppLevelWrapper(AppLevelEnum.Middle, "Промежуточный уровень"),
-					new AppLevelWrapper(AppLevelEnum.High, "Федеральный уровень")
+					new AppLevelWrapper(AppLevelEnum.Top, "Федеральный уровень")
 				};
 
-			// Single throws when appLevel matches none of the three wrappers, so only Low, Middle
-			// and High are accepted.
+			// Single throws when appLevel matches none of the three wrappers, so only Down, Middle
+			// and Top are accepted.
 			SelectedAppLevelWrapper = AppLevelWrappers.Single(a => a.AppLevel == _appLevel);
 
 			#region Инициализация команд
@@ -1224,7 +1222,7 @@ namespace MonitoringInput.Start
 
 					wrp = CommonWrapper.ParseFromFile(f);
 					//Проверяем наличие файлов адресованных владельцу
-					if(wrp.DocType != DocTypeEnum.XElem)
+					if(wrp.DocType != DocTypeEnum.Unknown)
 					{
 						// An empty CodeTo counts as addressed to the current user. Otherwise the
 						// file counts when it is addressed to the current user or to a code that
@@ -1275,11 +1273,11 @@ namespace MonitoringInput.Start
 			remindeForNewReport();
 		}
 
-		private void createReport(String templateFileName, int year, Interval selectedInterval, ExternalData.BaseUser user)
+		private void createReport(String templateFileName, int year, Converter.ExcelConvert.Interval selectedInterval, ExternalData.BaseUser user)
 		{
 			ReportObj reportObj = ReportHelper.GetReportDataForCreateNew(templateFileName, year, selectedInterval, user);
 
-			Report report = new Report(reportObj, user);
+			ReportWindow report = new ReportWindow(reportObj, user);
 			report.Owner = _owner;
 			report.ShowDialog();
 		}

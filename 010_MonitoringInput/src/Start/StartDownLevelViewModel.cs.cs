@@ -3,13 +3,13 @@ using MonitoringInput.UpdatePack;
 namespace MonitoringInput.Start
 {
     /// <summary>
-    /// Adds nothing to the base; the only difference is that it passes DownLevelFirst as the level.
+    /// Adds nothing to the base; the only difference is that it passes Down as the level.
     /// </summary>
     public class StartDownLevelViewModel : BaseLevelViewModel<StartDownLevelWindow>
     {
 
         public StartDownLevelViewModel(StartDownLevelWindow owner)
-            : base(owner, AppLevelEnum.DownLevelFirst)
+            : base(owner, AppLevelEnum.Down)
         {
         }
     }

@@ -79,7 +79,7 @@ namespace MonitoringInput.Start
         /// <param name="owner">Окно, для которого предназначено
         /// представление данных</param>
         public StartMiddleLevelViewModel(StartMiddleLevelWindow owner)
-            : base(owner, AppLevelEnum.MiddleLevel)
+            : base(owner, AppLevelEnum.Middle)
         {
             MakeDataUpdatePackCommand = new DelegateCommand(new Action<object>(onMakeDataUpdatePackCommand), new Func<object,bool>(canMakeDataUpdatePackCommand));
         }

@@ -170,7 +170,7 @@ namespace MonitoringInput.Start
         /// <param name="owner">Окно, для которого предназначено
         /// представление данных</param>
         public StartTopLevelViewModel(StartTopLevelWindow owner)
-            : base(owner, AppLevelEnum.TopLevel)
+            : base(owner, AppLevelEnum.Top)
         {
             ConvertExcelFileToTemplateCommand = new DelegateCommand(onConvertExcelFileToTemplateCommand, canConvertExcelFileToTemplateCommand);
             MakeDataUpdatePackCommand = new DelegateCommand(onMakeDataUpdatePackCommand, canMakeDataUpdatePackCommand);

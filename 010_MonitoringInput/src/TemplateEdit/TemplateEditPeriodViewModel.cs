@@ -9,9 +9,7 @@ using System.Windows;
 using ReportData;
 using MonitoringInput.ExternalData;
 using System.Xml.Serialization;
-using Monitoring.Common;
 using System.Xml.XPath;
-using MonitoringInput.Views;
 using Converter.ExcelConvert;
 
 #endregion
@@ -66,7 +64,7 @@ namespace MonitoringInput.TemplateEdit
             CancelCommand = new DelegateCommand(onCancelCommand, canCancelCommand);
                         
             // Throws here if the file cannot be read or parsed, before the window is shown.
-            XElement xmlElement = XElement.Parse(Utils.ReadFile(_templateFileName));
+            XElement xmlElement = XElement.Parse(Converter.Utils.ReadFile(_templateFileName));
             Period = Period.Parse(xmlElement.Element("Period"));
         }
         #endregion
@@ -75,7 +73,7 @@ namespace MonitoringInput.TemplateEdit
         {
             // Reads the file again at save time, so other changes made since opening are kept and
             // only Period is replaced.
-            XElement xmlElement = XElement.Parse(Utils.ReadFile(_templateFileName));
+            XElement xmlElement = XElement.Parse(Converter.Utils.ReadFile(_templateFileName));
             XElement periodElement = xmlElement.Element("Period");
             periodElement.Remove();
             XElement modelsElement = xmlElement.Element("Models");
@@ -83,9 +81,9 @@ namespace MonitoringInput.TemplateEdit
             // throws.
             modelsElement.AddBeforeSelf(Period.ToXElement());
 
-            Utils.WriteFile(_templateFileName, xmlElement.ToString());
+            Converter.Utils.WriteFile(_templateFileName, xmlElement.ToString());
             // The checksum is taken after the write, so it matches the saved content.
-            Utils.SaveCheckSum(_templateFileName);
+            Converter.Utils.SaveCheckSum(_templateFileName);
         }
         #endregion
     }

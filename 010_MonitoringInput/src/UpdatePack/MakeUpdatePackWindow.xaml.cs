@@ -238,7 +238,7 @@ namespace MonitoringInput.UpdatePack
                     string filesXmlFileName = Path.Combine(tempDir, FILES_XML);
                     // Written after every copy has succeeded, so the map lists only files that are
                     // in the pack.
-                    Utils.WriteFile(filesXmlFileName, root.ToString());
+                    Converter.Utils.WriteFile(filesXmlFileName, root.ToString());
 
                     //Создаем архив со всем содержимым (файлы пакета и карта файлов пакета)
                     Zip.Zip.ZipFiles(tempDir, acrFileName, null);

@@ -4,7 +4,6 @@ using Converter.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Monitoring.Common;
 using System.Windows.Media;
 using System.Xml.Linq;
 using System.Windows;
@@ -14,6 +13,7 @@ using MonitoringInput;
 using MonitoringInput.Distribute;
 using Microsoft.Win32;
 using Zip;
+using Shared.Base;
 
 namespace MonitoringInput.Wrappers
 {
@@ -166,7 +166,7 @@ namespace MonitoringInput.Wrappers
 
 		public bool IsRequest
 		{
-			get { return DocType == DocTypeEnum.PwdRequest; }
+			get { return DocType == DocTypeEnum.Request; }
 		}
 
 		public bool IsPermissionOnEmptyRequest
@@ -176,7 +176,7 @@ namespace MonitoringInput.Wrappers
 
 		public bool IsResponse
 		{
-			get { return DocType == DocTypeEnum.PwdResponse; }
+			get { return DocType == DocTypeEnum.Response; }
 		}
 
 		public bool IsPermissionOnEmptyResponses
@@ -191,7 +191,7 @@ namespace MonitoringInput.Wrappers
 
 		public bool IsChangeData
 		{
-			get { return DocType == DocTypeEnum.Script; }
+			get { return DocType == DocTypeEnum.ChangeData; }
 		}
 
 		public bool IsDataPack
@@ -418,27 +418,27 @@ namespace MonitoringInput.Wrappers
 			{
 				Dictionary<DocTypeEnum, string> dictionaryDocType = new Dictionary<DocTypeEnum, string>
 				                                                    	{
-				                                                    		{DocTypeEnum.None, "Не определен"},
+				                                                    		{DocTypeEnum.Unknown, "Не определен"},
 				                                                    		{DocTypeEnum.Report, "Отчет"},
-				                                                    		{DocTypeEnum.PwdRequest, "Запрос"},
-				                                                    		{DocTypeEnum.PwdResponse, "Ответ"},
+				                                                    		{DocTypeEnum.Request, "Запрос"},
+				                                                    		{DocTypeEnum.Response, "Ответ"},
 				                                                    		{DocTypeEnum.Template, "Шаблон"},
 				                                                    		{DocTypeEnum.Ticket, "Квитанция"},
-				                                                    		{DocTypeEnum.User, "Пользователь"},
-				                                                    		{DocTypeEnum.Script, "Изменение данных"},
+				                                                    		{DocTypeEnum.UserInfo, "Пользователь"},
+				                                                    		{DocTypeEnum.ChangeData, "Изменение данных"},
 				                                                    		{DocTypeEnum.PermissionOnEmptyRequest, "Запрос на отсутствие отчета организации в консолидированном отчете"},
 				                                                    		{DocTypeEnum.PermissionOnEmptyResponse, "Ответ на запрос об отсутствии отчета организации в консолидированном отчете"},
 				                                                    		{DocTypeEnum.DataPack, "Пакет обновления данных"}
 				                                                    	};
 
 				BaseItemData data = null;
-				DocTypeEnum docType = DocTypeEnum.None;
+				DocTypeEnum docType = DocTypeEnum.Unknown;
 				string warningText = null;
 				string errorText = null;
 				DateTime creationDate = DateTime.Now;
 				string senderText = null;
 
-				CheckSumValidEnum checkSum = CheckSumValidEnum.NoCheckSum;
+				CheckSumValidEnum checkSum = CheckSumValidEnum.None;
 				CheckReportEnum checkReportResult = CheckReportEnum.Unchcked;
 
 				switch (Path.GetExtension(fileName))
@@ -451,12 +451,12 @@ namespace MonitoringInput.Wrappers
 						// Unchcked result.
 						checkSum = Converter.Utils.ValidateCheckSum(fileName);
 						creationDate = (data as Report).StoreDate;
-						if (checkSum == CheckSumValidEnum.NoCheckSum)
+						if (checkSum == CheckSumValidEnum.None)
 						{
 							warningText = string.Format("В документе не указана контрольная сумма");
 							checkReportResult = CheckReportEnum.NoCheckSum;
 						}
-						else if (checkSum == CheckSumValidEnum.InvalidCheckSum)
+						else if (checkSum == CheckSumValidEnum.Invalid)
 						{
 							errorText = string.Format("В документе указана ошибочная контрольная сумма");
 							checkReportResult = CheckReportEnum.InvalidCheckSum;
@@ -467,12 +467,12 @@ namespace MonitoringInput.Wrappers
 						data = Template.ParseFromFile(fileName);
 						checkSum = Converter.Utils.ValidateCheckSum(fileName);
 						creationDate = (data as Template).CreationDate;
-						if (checkSum == CheckSumValidEnum.NoCheckSum)
+						if (checkSum == CheckSumValidEnum.None)
 						{
 							warningText = string.Format("В документе не указана контрольная сумма");
 							checkReportResult = CheckReportEnum.NoCheckSum;
 						}
-						else if (checkSum == CheckSumValidEnum.InvalidCheckSum)
+						else if (checkSum == CheckSumValidEnum.Invalid)
 						{
 							errorText = string.Format("В документе указана ошибочная контрольная сумма");
 							checkReportResult = CheckReportEnum.InvalidCheckSum;
@@ -481,12 +481,12 @@ namespace MonitoringInput.Wrappers
 					case ".mreq":
 						data = PwdRequest.ParseFromFile(fileName);
 						creationDate = (data as PwdRequest).CreationDate;
-						docType = DocTypeEnum.PwdRequest;
+						docType = DocTypeEnum.Request;
 						break;
 					case ".mres":
 						data = PwdResponse.ParseFromFile(fileName);
 						creationDate = (data as PwdResponse).CreationDate;
-						docType = DocTypeEnum.PwdResponse;
+						docType = DocTypeEnum.Response;
 						break;
 					case ".mtic":
 						data = Ticket.ParseFromFile(fileName);
@@ -496,12 +496,12 @@ namespace MonitoringInput.Wrappers
 					case ".mufo":
 						data = Converter.Data.UserInformation.ParseFromFile(fileName);
 						creationDate = (data as Converter.Data.UserInformation).CreationDate;
-						docType = DocTypeEnum.User;
+						docType = DocTypeEnum.UserInfo;
 						break;
 					case ".mdata":
 						data = Converter.Data.Script.ParseFromFile(fileName);
 						creationDate = (data as Converter.Data.Script).CreationDate;
-						docType = DocTypeEnum.Script;
+						docType = DocTypeEnum.ChangeData;
 						break;
 					case ".mreqe":
 						data = PermissionOnEmptyRequest.ParseFromFile(fileName);

@@ -1,4 +1,3 @@
-using Monitoring.Common;
 using Converter;
 using Converter.Data;
 using MonitoringInput.Distribute;
@@ -8,8 +7,8 @@ using MonitoringInput;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Ext = Converter.Extention;
 using System.Windows.Controls;
+using Shared.Base;
 
 namespace MonitoringInput.Wrappers
 {

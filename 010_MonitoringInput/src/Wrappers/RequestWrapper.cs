@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
-using Monitoring.Common;
 using Converter;
 using Converter.Data;
 using System.Windows;
 using MonitoringInput;
 using System.Windows.Controls;
 using System.IO;
+using Shared.Base;
 
 namespace MonitoringInput.Wrappers
 {

@@ -33,6 +33,7 @@ namespace MonitoringInput.Wrappers
                 else if (Data.GetType().FullName == typeof(Converter.Data.Template).FullName) return Converter.DocTypeEnum.Template;
                 else if (Data.GetType().FullName == typeof(Converter.Data.PermissionOnEmptyRequest).FullName) return Converter.DocTypeEnum.PermissionOnEmptyRequest;
                 else if (Data.GetType().FullName == typeof(Converter.Data.PermissionOnEmptyResponse).FullName) return Converter.DocTypeEnum.PermissionOnEmptyResponse;
+                else if (Data.GetType().FullName == typeof(Converter.Data.UserInformation).FullName) return Converter.DocTypeEnum.UserInfo;
                 else throw new InvalidOperationException(string.Format("Непредвиденный тип данных исходного класса: {0}", Data.GetType().FullName));
             }
         }
@@ -62,6 +63,7 @@ namespace MonitoringInput.Wrappers
                 else if (DocType == Converter.DocTypeEnum.Template) return "Шаблон";
                 else if (DocType == Converter.DocTypeEnum.PermissionOnEmptyRequest) return "Запрос на разрешение отсутствующего отчета в консолидированном отчете";
                 else if (DocType == Converter.DocTypeEnum.PermissionOnEmptyResponse) return "Ответ на отсутствующий отчет в консолидированном отчете";
+                else if (DocType == Converter.DocTypeEnum.UserInfo) return "Пользователь";
                 else return "Не определено";
             }
         }
@@ -174,7 +176,7 @@ namespace MonitoringInput.Wrappers
                 else
                 {
                     var reportObj = new ReportObjLocal(fileName);
-                    var window = new Report(reportObj.ro, user);
+                    var window = new ReportWindow(reportObj.ro, user);
                     window.Owner = owner;
                     window.ShowDialog();
                 }
@@ -186,7 +188,7 @@ namespace MonitoringInput.Wrappers
                 string fileName = ReportHelper.GetTemplateFileNames(a => a.Code == template.Code && a.Revision == template.Revision && a.Id == template.Id).FirstOrDefault();
 
                 // Stays null when no file was found, and no editor is shown.
-                Model window = null;
+                ModelWindow window = null;
                 if (fileName == null)
                 {
                     var msg = string.Format("Не найден файл для шаблона с параметрами: Code={0}, Revision={1}, Id={2}\r\nВозможно файл был удален", template.Code, template.Revision, template.Id);
@@ -196,7 +198,7 @@ namespace MonitoringInput.Wrappers
                 else
                 {
                     var templateObj = new ReportData.ModelObj(fileName);
-                    window = new Model(templateObj);
+                    window = new ModelWindow(templateObj);
                     window.Owner = owner;
                     window.ShowDialog();
                 }

@@ -1,4 +1,5 @@
 using Converter.Data;
+using Shared.Base;
 
 namespace MonitoringInput.Wrappers
 {

@@ -181,9 +181,9 @@ namespace MonitoringInput.Wizard.DistributeTemplate
             // The period is applied just before serializing, so the file reflects the current
             // selection.
             applySelectedPeriod();
-            Utils.WriteFile(fileName, this.MTemplate.ToXElement().ToString());
+            Converter.Utils.WriteFile(fileName, this.MTemplate.ToXElement().ToString());
             // The checksum is computed after the content is written, so it covers the final file.
-            Utils.SaveCheckSum(fileName);
+            Converter.Utils.SaveCheckSum(fileName);
             MessageBox.Show("Файл шаблона сформирован.", "MonitoringInput", MessageBoxButton.OK, MessageBoxImage.Information);
         }
         private bool canDownloadCommand(object data)
@@ -242,9 +242,9 @@ namespace MonitoringInput.Wizard.DistributeTemplate
                     // The owner is read before Close so the editor can be parented to it.
                     var wnd = _owner.Owner;
                     _owner.Close();
-                    Utils.SaveCheckSum(MTemplate.DownloadFileName);
+                    Converter.Utils.SaveCheckSum(MTemplate.DownloadFileName);
                     var modelData = new ReportData.ModelObj(MTemplate.DownloadFileName);
-                    var model = new Model(modelData);
+                    var model = new ModelWindow(modelData);
                     model.Owner = wnd;
                     model.ShowDialog();
                 }

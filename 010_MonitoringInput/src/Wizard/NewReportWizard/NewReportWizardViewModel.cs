@@ -2,7 +2,6 @@ using Converter;
 using Converter.ExcelConvert;
 using MonitoringInput.Distribute;
 using MonitoringInput.ExternalData;
-using MonitoringInput.Helpers;
 using MonitoringInput.Wizard.NewReportWizard.Forms;
 using MonitoringInput.Wrappers;
 using Shared.Command;
@@ -15,7 +14,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
-using Monitoring.Common;
 
 namespace MonitoringInput.Wizard.NewReportWizard
 {

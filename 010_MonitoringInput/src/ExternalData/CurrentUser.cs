@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MonitoringInput.Distribute;
+
+namespace MonitoringInput.ExternalData
+{
+    /// <summary>
+    /// The organisation this installation works as.
+    /// </summary>
+    public class CurrentUser : BaseUser
+    {
+        private static readonly object __locker = new object();
+        private static CurrentUser __instance;
+
+        public override string RootName
+        {
+            get { return "CurrentUser"; }
+        }
+
+        public static CurrentUser Instance
+        {
+            get
+            {
+                lock (__locker)
+                    return __instance ??= Load<CurrentUser>();
+            }
+        }
+
+        /// <summary>
+        /// The organisations below this one in the working tree: its children, with the children of
+        /// transit nodes in their place; removed ones left out.
+        /// </summary>
+        public IEnumerable<Member> ChildrenListWithUnderTransit
+        {
+            get
+            {
+                var own = Member.Find(Member.LoadCollection(), a => a.Code == Code && !a.IsRemoved).FirstOrDefault();
+                return Member.GetNotTransitChildren(own).Where(a => !a.IsRemoved).ToList();
+            }
+        }
+
+        /// <summary>
+        /// False until a user has been saved, that is on the first start.
+        /// </summary>
+        public static bool IsStorageFileExist
+        {
+            get { return File.Exists(ConfigHelper.UserStorageFileName); }
+        }
+    }
+}
