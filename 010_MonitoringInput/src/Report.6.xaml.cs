@@ -118,7 +118,7 @@ namespace MonitoringInput
         private static void SumStatic(ReportObj _reportObj, List<Child> _allReport, Dictionary<string, string> _files)
         {
             // Excel:Шаг 1. Очищаем все ячейки в каждом потомке
-            foreach (var cell in _reportObj.Models.Where(o => !o.IsWord && !o.IsReadonly).SelectMany(o => o.Cells)) cell.Value = "0";
+            foreach (var cell in _reportObj.Models.Where(o => !o.IsWord && !o.IsReadonly).SelectMany(o => o.Cells).Where(o => !o.IsReadonly)) cell.Value = "0";
 
             // Word:Шаг 1. Очищаем все параграфы документов
             foreach (var models in _reportObj.Models.Where(o => o.IsWord))
