@@ -1267,7 +1267,8 @@ namespace MonitoringInput.Start
 			NewReportWizardViewModel vm = new NewReportWizardViewModel(wnd);
 			wnd.ViewModel = vm;
 			wnd.Owner = _owner;
-			wnd.ShowDialog();
+			// With no templates the wizard has already closed its window, which cannot be shown then.
+			if(vm.ReportPeriodType.Count > 0) wnd.ShowDialog();
 			if(vm.DialogResult == MessageBoxResult.OK)
 				createReport(vm.TemplateFileName, vm.Year, vm.SelectedInterval.Clone(), vm.User);
 			remindeForNewReport();
