@@ -46,7 +46,8 @@ namespace Tests
             var fileName = Path.Combine(In, file);
             Converter.Utils.WriteFile(fileName, $@"<Root><SendingData><Sender Name=""A"" Id=""{Guid.NewGuid()}"" Code=""02.1"" />
 <Receiver Name=""B"" Id=""{Guid.NewGuid()}"" Code=""02"" /></SendingData><Models GUID=""{(isReport ? Guid.NewGuid() : IdTemplate)}"" Name=""F1""
-Revision=""1"" FullName=""Form 1"" Code=""A17"" UploadDate=""2024-05-01T10:00:00"" /><Properties><Year>2024</Year></Properties></Root>");
+Revision=""1"" FullName=""Form 1"" Code=""A17"" UploadDate=""2024-05-01T10:00:00"" /><Properties><Year>2024</Year></Properties>
+<Period Name=""Квартал"">{Request().Interval.ToXElement()}</Period></Root>");
             if (checkSum) Converter.Utils.SaveCheckSum(fileName);
             return fileName;
         }
@@ -152,6 +153,22 @@ Revision=""1"" FullName=""Form 1"" Code=""A17"" UploadDate=""2024-05-01T10:00:00
             var response = PwdResponse.CreateFromRequest(request);    // as the report window stores it
             Assert.Equal(spoken, Resolved(response));
             Assert.NotEqual(spoken, Kod(request, "02.1", "02", TransportEnum.File));
+        }
+
+        [Fact] // 02 reads the code of its copy out (ReplayDeliveredReportViewModel); the sender looks it up (RegisterReportTicketManualViewModel)
+        public void DeliveryCodeByPhoneFindsTheSentVersion()
+        {
+            var report = Report.ParseFromFile(Form("r.rptm", true));
+            var older = (Report)report.Clone();
+            older.SendDate = older.SendDate.AddDays(-1);
+            Storage.Instance.Reports.Send.Add(older);
+            Storage.Instance.Reports.Send.Add(report);    // as the report window journals an upload
+            var journal = Reports.Parse(Storage.Instance.Reports.ToXElement());   // as the storage file keeps it
+
+            var spoken = Converter.Utils.GetReportStorageItemCheckSum(report);
+            var found = journal.Send.Where(a => a.Year == report.Year && a.Period.Interval.Equals(report.Period.Interval)
+                && Converter.Utils.GetReportStorageItemCheckSum(a) == spoken);
+            Assert.Equal(report.SendDate, found.Single().SendDate);
         }
 
         [Fact]

@@ -127,7 +127,7 @@ namespace Tests
 
             var members = ConfigHelper.DistributeMembers.ToList();
             Assert.Equal(new[] { "01.1.1", "01.2" }, members.Select(a => a.Code));
-            Assert.Equal(Path.Combine(ConfigHelper.OutgoingRootFolder, "01.2"), members[1].UploadFolder.FullName);
+            Assert.Equal(Path.Combine(ConfigHelper.OutgoingDownLevelFolder, "01.2"), members[1].UploadFolder.FullName);
         }
     }
 }

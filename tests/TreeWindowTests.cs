@@ -85,7 +85,7 @@ namespace Tests
 
             foreach (var code in new[] { "01.1", "01.2" })
             {
-                var file = Path.Combine(ConfigHelper.OutgoingRootFolder, code, "F1$1.0.mrpt");
+                var file = Path.Combine(ConfigHelper.OutgoingDownLevelFolder, code, "F1$1.0.mrpt");
                 Assert.Equal(CheckSumValidEnum.Valid, U.ValidateCheckSum(file));
                 Assert.Equal("F1", Template.ParseFromFile(file).Code);
             }

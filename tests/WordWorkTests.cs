@@ -54,13 +54,12 @@ namespace Tests
             word.CloseDocument();
 
             Assert.Equal("Document", doc.Name);
-            Assert.Equal(new[] { "Head", "Name: ___", "c1", "" }, Texts(doc));
+            Assert.Equal(new[] { "Head", "Name: ___", "c1|", "" }, Texts(doc)); // one Row per cell paragraph, as ReportData reads tables
             Assert.Equal(new[] { "true", "false" }, doc.Elements("Paragraph").Take(2).Select(p => (string)p.Attribute("IsReadonly")));
             var head = doc.Element("Paragraph");
             Assert.Equal("wdAlignParagraphRight", (string)head.Element("ParagraphFormat").Attribute("Alignment"));
             Assert.Equal("-1", (string)head.Element("Range").Element("Font").Attribute("Bold"));
             Assert.Equal(14f, float.Parse((string)head.Element("Range").Element("Font").Attribute("Size")));
-            Assert.Equal(2, doc.Element("Table").Element("Row").Elements("Col").Count());
         }
     }
 }

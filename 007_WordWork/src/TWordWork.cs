@@ -155,10 +155,12 @@ namespace WordWork
                     continue;
                 }
                 // The table is written whole at its first paragraph, and its other paragraphs are skipped.
+                // Each paragraph of its cells, row by row, becomes a Row with one Col: the form
+                // ReportData.ParagraphOrTable reads (one paragraph a row) and writes back.
                 Word.Table table = range.Tables[1];
-                root.Add(new XElement("Table", table.Rows.Cast<Word.Row>().Select(row => new XElement("Row",
-                    row.Cells.Cast<Word.Cell>().Select(cell => new XElement("Col",
-                        cell.Range.Paragraphs.Cast<Word.Paragraph>().Select(GetParagraphXElement)))))));
+                root.Add(new XElement("Table", table.Rows.Cast<Word.Row>().SelectMany(row => row.Cells.Cast<Word.Cell>())
+                    .SelectMany(cell => cell.Range.Paragraphs.Cast<Word.Paragraph>())
+                    .Select(p => new XElement("Row", new XElement("Col", GetParagraphXElement(p))))));
                 i += table.Range.Paragraphs.Count - 1;
             }
             return root;

@@ -9,9 +9,6 @@ namespace MonitoringInput
     public enum OpenFileViewTypeEnum
     {
         Template, 
-        Report,
-        Reports,
-        Tree,
-        ViewTemplateBook
+        Report
     }
 }

@@ -456,8 +456,9 @@ namespace MonitoringInput
 			// the contact data just edited. The copy below reads the saved file from ReportFolder.
 			Save(false, false);
 			// The file is copied into the outgoing folder and the working copy is removed.
-			// fileName and copyFileName are built from the same GetFileName, so the report then
-			// exists only in the outgoing folder.
+			// fileName was built before the upload date was set, so it names the unsent working
+			// copy; the sent copy (copyFileName, with the upload stamp) stays in ReportFolder,
+			// where the previous-period and journal searches find it.
 			File.Copy(copyFileName, shortFileName, overWrite);
 			File.Delete(fileName);
 			Converter.Data.Report report = GetReportInfo(shortFileName);

@@ -118,7 +118,9 @@ namespace MonitoringInput
         private static void SumStatic(ReportObj _reportObj, List<Child> _allReport, Dictionary<string, string> _files)
         {
             // Excel:Шаг 1. Очищаем все ячейки в каждом потомке
-            foreach (var cell in _reportObj.Models.Where(o => !o.IsWord && !o.IsReadonly).SelectMany(o => o.Cells).Where(o => !o.IsReadonly)) cell.Value = "0";
+            // The result cells are added up below like the values, so they are cleared too; else a
+            // repeated consolidation would add the children onto the earlier totals.
+            foreach (var cell in _reportObj.Models.Where(o => !o.IsWord && !o.IsReadonly).SelectMany(o => o.Cells).Where(o => !o.IsReadonly || o.IsResultValue)) cell.Value = "0";
 
             // Word:Шаг 1. Очищаем все параграфы документов
             foreach (var models in _reportObj.Models.Where(o => o.IsWord))

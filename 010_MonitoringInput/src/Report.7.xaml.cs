@@ -200,7 +200,7 @@ namespace MonitoringInput
         private void cUpdateTemplate(object sender, ExecutedRoutedEventArgs e) {
             if(MessageBox.Show("Вы уверены, что хотите обновить шаблон?", "Подтверждение операции", MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
             {
-                var rs = OpenFileWindow.Show(Owner, ConfigHelper.TemplateFolder, new[] { ".mrpt" }, SearchOption.AllDirectories, "Выбор нового шаблона", OpenFileViewTypeEnum.ViewTemplateBook);
+                var rs = OpenFileWindow.Show(Owner, ConfigHelper.TemplateFolder, new[] { ".mrpt" }, SearchOption.AllDirectories, "Выбор нового шаблона", OpenFileViewTypeEnum.Template);
                 if (rs != null)
                 {
                     var file = rs.Wrapper.FullFileName;

@@ -54,7 +54,7 @@ namespace MonitoringInput
                         new[] {".rptm"},
                         SearchOption.TopDirectoryOnly,
                         "Выберите отчеты в которых нужно установить реквизиты текущей организации",
-                        OpenFileViewTypeEnum.Reports);
+                        OpenFileViewTypeEnum.Report);
 
                     // If the dialog is cancelled, the method returns with no message. The backup
                     // already made is left in place.
@@ -65,7 +65,8 @@ namespace MonitoringInput
                         // A file is only rewritten when at least one of the six fields differs, so
                         // files that already match keep their content and checksum.
                         var changed = false;
-                        var report = MReport.Parse(XElement.Parse(Converter.Utils.ReadFile(file.FullFileName)));
+                        var root = XElement.Parse(Converter.Utils.ReadFile(file.FullFileName));
+                        var report = MReport.Parse(root);
 
                         if (report.SendingData.Sender.Code != CurrentUser.Instance.Code)
                         {
@@ -109,7 +110,11 @@ namespace MonitoringInput
                             // Clearing the attributes first lets the write succeed on a file that
                             // was marked read-only.
                             File.SetAttributes(file.FullFileName, FileAttributes.Normal);
-                            Converter.Utils.WriteFile(file.FullFileName, report.ToXElement().ToString());
+                            // Only SendingData is replaced in the file as read: MReport does not carry
+                            // every part of a report (conditional formats, comments, children's
+                            // permissions, OrgMembers, Tree), so its ToXElement would drop them.
+                            root.Element("SendingData").ReplaceWith(report.SendingData.ToXElement());
+                            Converter.Utils.WriteFile(file.FullFileName, root.ToString());
                             // The checksum is saved after the content is written, so it covers the
                             // new XML. Writing the content without this step would leave the
                             // stored checksum out of date.

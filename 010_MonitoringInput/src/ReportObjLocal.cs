@@ -21,10 +21,10 @@ namespace MonitoringInput {
 
         public ReportObjLocal(string _file_name) {
             ro = new ReportObj(_file_name);
-            // The report counts as successful when a received export ticket matches its template
-            // GUID, year and interval key.
+            // The report counts as successful (its period closed) when a received close-period
+            // ticket matches its template GUID, year and interval key.
             ro.IsSuccess = Storage.Instance.Tickets.Receive.Any (o => {
-                return o.TicketType == TicketTypeEnum.ExportReport &&
+                return o.TicketType == TicketTypeEnum.ClosePeriod &&
                 ((Converter.Data.Template)o.SourceData).Id == ro.Models_GUID_Template &&
                 o.Period.Year.ToString () == ro.Properties_Year && o.Period.Interval.Key == ro.Interval.Key.ToString ();
             });

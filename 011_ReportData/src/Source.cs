@@ -165,8 +165,8 @@ namespace ReportData
 
         public Operation(XmlNode _node)
         {
-            if(_node.Attributes!=null && _node.Attributes["Value"]!=null)
-                Name=_node.Attributes["Value"].Value;
+            if(_node.Attributes!=null && _node.Attributes["Name"]!=null)
+                Name=_node.Attributes["Name"].Value;
             Arguments =new List<object>();
             foreach (XmlNode xmlNode in _node.ChildNodes)
                 if (xmlNode != null)

@@ -42,7 +42,7 @@ namespace MonitoringInput.Dialogs {
         /// </summary>
         private void Button_Select_Click(object sender, RoutedEventArgs e) {
             OpenFileData data = OpenFileWindow.Show(this.Owner, ConfigHelper.TemplateFolder, new string[] { ".mrpt" },
-            SearchOption.AllDirectories, "Выбор шаблона", OpenFileViewTypeEnum.Tree, false);
+            SearchOption.AllDirectories, "Выбор шаблона", OpenFileViewTypeEnum.Template, false);
 
             if (data != null) {
                 this.Model = new ModelObj(data.Wrapper.FullFileName);

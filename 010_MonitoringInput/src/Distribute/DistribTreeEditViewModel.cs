@@ -271,7 +271,7 @@ namespace MonitoringInput.Distribute {
 
 
 			MemberEditWindow		memberEditWindow = new MemberEditWindow();
-			MemberEditViewModel memberEditViewModel = new MemberEditViewModel(memberEditWindow, newMember, new AppLevelEnum[] { default(AppLevelEnum) }, false, true, false, Member.GetCodePrefix(SelectedTreeItem));
+			MemberEditViewModel memberEditViewModel = new MemberEditViewModel(memberEditWindow, newMember, new AppLevelEnum[] { AppLevelEnum.Top }, false, true, false, Member.GetCodePrefix(SelectedTreeItem));
 			memberEditWindow.ViewModel = memberEditViewModel;
 			memberEditWindow.Owner = _owner;
 			memberEditWindow.ShowDialog();
@@ -336,10 +336,10 @@ namespace MonitoringInput.Distribute {
 			if (SelectedTreeItem == null || SelectedTreeItem.IsRemoved || (SelectedTreeItem != null && !SelectedTreeItem.CanEditNode)) return;
 
 			var	availableLevels = new AppLevelEnum[] { };
-			// A root node gets no selectable levels; any other node gets the default level only.
+			// The levels left out of the choice: none for a root node; the federal level for any other node.
 			Member	parent = Member.GetParent(TreeItems, new Guid(SelectedTreeItem.Id));
 			if (parent != null)
-				availableLevels = new AppLevelEnum[] { default(AppLevelEnum) };
+				availableLevels = new AppLevelEnum[] { AppLevelEnum.Top };
 
 			MemberEditWindow	memberEditWindow = new MemberEditWindow();
 			// Whether the subtree can be changed starts as true only when the node is its own

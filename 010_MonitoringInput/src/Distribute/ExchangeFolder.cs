@@ -27,11 +27,11 @@ namespace MonitoringInput.Distribute
     }
 
     /// <summary>
-    /// Folder of the files sent to the member, under the outgoing root.
+    /// Folder of the files sent to the member, under the outgoing folder of the level below.
     /// </summary>
     public class UploadFolder : ExchangeFolder
     {
-        protected override string RootFolder { get { return ConfigHelper.OutgoingRootFolder; } }
+        protected override string RootFolder { get { return ConfigHelper.OutgoingDownLevelFolder; } }
     }
 
     /// <summary>

@@ -1238,8 +1238,8 @@ namespace MonitoringInput.Start
 					}
 					else
 					{
-						// XElem documents count as incoming without any check of the addressee.
-						isExistsFile = true;
+						// A file of no known kind is of an invalid format, as in the incoming list.
+						errsLst.Add(f);
 					}
 				}
 				catch(Exception ex)

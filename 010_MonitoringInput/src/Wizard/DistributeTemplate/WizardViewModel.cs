@@ -184,6 +184,8 @@ namespace MonitoringInput.Wizard.DistributeTemplate
             Converter.Utils.WriteFile(fileName, this.MTemplate.ToXElement().ToString());
             // The checksum is computed after the content is written, so it covers the final file.
             Converter.Utils.SaveCheckSum(fileName);
+            // The written file is the one FinishCommand opens and DownloadFileUC keeps.
+            MTemplate.DownloadFileName = fileName;
             MessageBox.Show("Файл шаблона сформирован.", "MonitoringInput", MessageBoxButton.OK, MessageBoxImage.Information);
         }
         private bool canDownloadCommand(object data)
