@@ -196,5 +196,42 @@ namespace Tests
             U.WriteFile(file, U.ReadFile(file).Replace("Итого", "Всего"));
             Assert.Equal(CheckSumValidEnum.Invalid, U.ValidateCheckSum(file));
         }
+
+        // The data files shipped beside the program (copied into this output folder with it)
+        static string Shipped(params string[] path) => Path.Combine(new[] { AppDomain.CurrentDomain.BaseDirectory }.Concat(path).ToArray());
+
+        [Fact]
+        public void ShippedCellParseRewritesAbsoluteReferencesZeroBasedAndKeepsRelativeOnes()
+        {
+            var book = Path.Combine(NewDir(), "Форма.xls");
+            File.WriteAllText(book, Book.Replace("ss:ExpandedRowCount='2'>", "ss:ExpandedRowCount='3'>").Replace("</Row>\n  </Table>", @"</Row>
+   <Row><Cell ss:Formula='=SUM(R[-2]C:R[-1]C)-R1C3'/><Cell ss:Formula='=ROUND(RC[-1]/R2C[-1],2)&amp;&quot;R1C1&quot;'/><Cell ss:Formula='=RC2+R1C'/></Row>
+  </Table>").Replace("<Range>R2C1</Range><Condition><Value1>R2C1</Value1>", "<Range>R2C1:R3C2</Range><Condition><Value1>RC&gt;R1C3*R[1]C</Value1>"));
+
+            var model = MTemplate.ParseFromExcelFile(book, new[] { "NoReadOnly" }, Shipped("Service", "CellParse.xml")).Models.ModelList[0];
+            var id = model.Cells.Single(c => c.Row == 1 && c.Column == 0).Formula.Substring(1, 38);
+            Assert.Equal(new[] { "=" + id + "R0C0>5", "=" + id + "R0C0*2", "=SUM(R[-2]C:R[-1]C)-R0C2", "=ROUND(RC[-1]/R1C[-1],2)&\"R1C1\"", "=RC1+R0C" },
+                model.Cells.Where(c => c.Formula != null).Select(c => c.Formula));
+            var condition = model.ConditionalFormattings.Single().Conditions.Single().Value;
+            Assert.Equal("RC>R0C2*R[1]C", condition);
+            // the report resolves every operand starting with R against the cell checked
+            Assert.Equal(new[] { "RC", "R0C2", "R[1]C", "*", ">" }, Utils.PostfixNotationExpression.ConvertToPostfixNotation(condition));
+        }
+
+        [Fact]
+        public void ShippedPeriodsChainTheQuartersAndTheYear()
+        {
+            // read as the template wizard reads it
+            var periods = XElement.Parse(File.ReadAllText(Shipped("ExcelConvert", "Data", "Periods.xml"))).Elements("Period").Select(Period.Parse).ToList();
+            Assert.Equal(new[] { "Квартальный", "Годовой" }, periods.Select(p => p.Name));
+            var quarters = periods[0];
+            Assert.Equal(new[] { "I квартал", "II квартал", "III квартал", "IV квартал" }, quarters.Intervals.Select(i => i.Name));
+            Assert.Equal("I квартал", quarters.FindNextInterval(quarters.Intervals[3]).Name);
+            Assert.Equal("IV квартал", quarters.FindPrevInterval(quarters.Intervals[0]).Name);
+            Assert.Equal("II квартал", quarters.Intervals.Single(i => i.ContainsDate(2024, new DateTime(2024, 6, 30, 12, 0, 0))).Name);
+            var year = periods[1].Intervals.Single();
+            Assert.Equal(("Годовой период", year), (year.Name, periods[1].FindNextInterval(year)));
+            Assert.All(periods.SelectMany(p => p.Intervals), i => Assert.Equal<CalendarDay>(i.End, i.Present));
+        }
     }
 }
