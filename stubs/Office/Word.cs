@@ -212,22 +212,31 @@ namespace Microsoft.Office.Interop.Word
         }
     }
 
-    public class Paragraphs : IEnumerable
+    /// <summary>Base of Paragraphs, Tables, Rows and Cells: a list counted and enumerated as Word's collections are.</summary>
+    public abstract class Items<T> : IEnumerable
     {
-        private readonly IList<Paragraph> list;
+        internal readonly IList<T> List;
 
-        internal Paragraphs(IList<Paragraph> list)
+        internal Items(IList<T> list)
         {
-            this.list = list;
+            List = list;
         }
 
-        public int Count { get { return list.Count; } }
-        public Paragraph this[int Index] { get { return list[Index - 1]; } }
+        public int Count { get { return List.Count; } }
 
         public IEnumerator GetEnumerator()
         {
-            return list.GetEnumerator();
+            return List.GetEnumerator();
         }
+    }
+
+    public class Paragraphs : Items<Paragraph>
+    {
+        internal Paragraphs(IList<Paragraph> list) : base(list)
+        {
+        }
+
+        public Paragraph this[int Index] { get { return List[Index - 1]; } }
     }
 
     public class Font
@@ -442,17 +451,13 @@ namespace Microsoft.Office.Interop.Word
         }
     }
 
-    public class Tables : IEnumerable
+    public class Tables : Items<Table>
     {
-        private readonly IList<Table> list;
-
-        internal Tables(IList<Table> list)
+        internal Tables(IList<Table> list) : base(list)
         {
-            this.list = list;
         }
 
-        public int Count { get { return list.Count; } }
-        public Table this[int Index] { get { return list[Index - 1]; } }
+        public Table this[int Index] { get { return List[Index - 1]; } }
 
         /// <summary>
         /// A table at the range's paragraph: before it when it is empty, else after it with a new empty
@@ -472,11 +477,6 @@ namespace Microsoft.Office.Interop.Word
             at.Doc.Selection.Select((Paragraph)table.RowList[0].CellList[0].Blocks[0], 0, 0);
             return table;
         }
-
-        public IEnumerator GetEnumerator()
-        {
-            return list.GetEnumerator();
-        }
     }
 
     public class Table
@@ -494,16 +494,11 @@ namespace Microsoft.Office.Interop.Word
         public Range Range { get { return new Range(Document.AllParagraphs(new object[] { this }).ToList(), this); } }
     }
 
-    public class Rows : IEnumerable
+    public class Rows : Items<Row>
     {
-        private readonly List<Row> list;
-
-        internal Rows(List<Row> list)
+        internal Rows(List<Row> list) : base(list)
         {
-            this.list = list;
         }
-
-        public int Count { get { return list.Count; } }
 
         /// <summary>
         /// Removes the rows (a table left without rows goes too); the selection moves to the next row,
@@ -511,20 +506,15 @@ namespace Microsoft.Office.Interop.Word
         /// </summary>
         public void Delete()
         {
-            Table table = list[0].Table;
-            int index = table.RowList.IndexOf(list[0]);
-            table.RowList.RemoveAll(list.Contains);
+            Table table = List[0].Table;
+            int index = table.RowList.IndexOf(List[0]);
+            table.RowList.RemoveAll(List.Contains);
             if (table.RowList.Count == 0)
                 table.Anchor.Container.Remove(table);
             Paragraph next = index < table.RowList.Count
                 ? Document.AllParagraphs(table.RowList[index].CellList[0].Blocks).First()
                 : table.Anchor;
             table.Anchor.Doc.Selection.Select(next, 0, 0);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return list.GetEnumerator();
         }
     }
 
@@ -548,20 +538,10 @@ namespace Microsoft.Office.Interop.Word
         public Cells Cells { get { return new Cells(CellList); } }
     }
 
-    public class Cells : IEnumerable
+    public class Cells : Items<Cell>
     {
-        private readonly List<Cell> list;
-
-        internal Cells(List<Cell> list)
+        internal Cells(List<Cell> list) : base(list)
         {
-            this.list = list;
-        }
-
-        public int Count { get { return list.Count; } }
-
-        public IEnumerator GetEnumerator()
-        {
-            return list.GetEnumerator();
         }
     }
 

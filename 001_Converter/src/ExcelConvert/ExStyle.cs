@@ -33,17 +33,7 @@ namespace Converter.ExcelConvert
                 e.Add(xAlignment);
             }
             if (Font != null)
-            {
-                // Flags are written only when set, as the report side writes them
-                var xFont = new XElement("Font");
-                if (Font.Color.HasValue) xFont.Add(new XAttribute("Color", ColorToStr(Font.Color.Value)));
-                if (Font.FontName != null) xFont.Add(new XAttribute("FontName", Font.FontName));
-                if (Font.IsBold) xFont.Add(new XAttribute("IsBold", true));
-                if (Font.Size > 0) xFont.Add(new XAttribute("Size", Font.Size));
-                if (Font.IsUnderline) xFont.Add(new XAttribute("IsUnderline", true));
-                if (Font.IsItalic) xFont.Add(new XAttribute("IsItalic", true));
-                e.Add(xFont);
-            }
+                e.Add(Font.ToXElement());
             if (Background != null)
                 e.Add(new XElement("Background", new XAttribute("Color", ColorToStr(Background.Color))));
             if (Borders != null && Borders.Count > 0)
@@ -74,12 +64,9 @@ namespace Converter.ExcelConvert
             if (x != null)
             {
                 res.Font = new ExFont();
+                res.Font.Read(x);
+                // A style's colour is checked and kept as "#RRGGBB"
                 if (x.Attribute("Color") != null) res.Font.Color = Utils.ColorFromStr(x.Attribute("Color").Value);
-                if (x.Attribute("FontName") != null) res.Font.FontName = x.Attribute("FontName").Value;
-                if (x.Attribute("Size") != null) res.Font.Size = int.Parse(x.Attribute("Size").Value);
-                res.Font.IsBold = x.Attribute("IsBold") != null && bool.Parse(x.Attribute("IsBold").Value);
-                res.Font.IsUnderline = x.Attribute("IsUnderline") != null && bool.Parse(x.Attribute("IsUnderline").Value);
-                res.Font.IsItalic = x.Attribute("IsItalic") != null && bool.Parse(x.Attribute("IsItalic").Value);
             }
             x = e.Element("Background");
             if (x != null && x.Attribute("Color") != null)
@@ -116,13 +103,51 @@ namespace Converter.ExcelConvert
         public Color Color { get; set; }
     }
 
-    public class ExFont
+    /// <summary>
+    /// Font of a style, and of each formatted run (DataFont), written as a Font element
+    /// </summary>
+    public class ExFont : IToXElement
     {
         public string FontName { get; set; }
         public int Size { get; set; }
-        public Color? Color { get; set; }
+        // Kept as "#RRGGBB", the form the template holds, so that fonts are written and cell runs
+        // read without loading WPF's Color
+        private string _color;
+        public Color? Color
+        {
+            get { return _color == null ? (Color?)null : Utils.ColorFromStr(_color); }
+            set { _color = value.HasValue ? ExStyle.ColorToStr(value.Value) : null; }
+        }
         public bool IsBold { get; set; }
         public bool IsItalic { get; set; }
         public bool IsUnderline { get; set; }
+
+        /// <summary>
+        /// Flags are written only when set, as the report side writes them
+        /// </summary>
+        public virtual XElement ToXElement()
+        {
+            var e = new XElement("Font");
+            if (_color != null) e.Add(new XAttribute("Color", _color));
+            if (FontName != null) e.Add(new XAttribute("FontName", FontName));
+            if (IsBold) e.Add(new XAttribute("IsBold", true));
+            if (Size > 0) e.Add(new XAttribute("Size", Size));
+            if (IsUnderline) e.Add(new XAttribute("IsUnderline", true));
+            if (IsItalic) e.Add(new XAttribute("IsItalic", true));
+            return e;
+        }
+
+        /// <summary>
+        /// Reads what ToXElement writes; the colour as it stands
+        /// </summary>
+        internal void Read(XElement x)
+        {
+            if (x.Attribute("Color") != null) _color = x.Attribute("Color").Value;
+            if (x.Attribute("FontName") != null) FontName = x.Attribute("FontName").Value;
+            if (x.Attribute("Size") != null) Size = int.Parse(x.Attribute("Size").Value);
+            IsBold = x.Attribute("IsBold") != null && bool.Parse(x.Attribute("IsBold").Value);
+            IsUnderline = x.Attribute("IsUnderline") != null && bool.Parse(x.Attribute("IsUnderline").Value);
+            IsItalic = x.Attribute("IsItalic") != null && bool.Parse(x.Attribute("IsItalic").Value);
+        }
     }
 }

@@ -4,7 +4,8 @@ namespace System.ObjectModel.DataProcessing
 {
     /// <summary>
     /// A date read by a free format pattern (yyyy, yy, MM, M, dd, d, HH, H, mm, m, ss, s; every other
-    /// character of the pattern must stand as it is). Parts that the pattern lacks stay null.
+    /// character of the pattern must stand as it is). Seconds are checked but not kept (no caller
+    /// uses them); parts that the pattern lacks stay null.
     /// </summary>
     public class Date
     {
@@ -13,7 +14,6 @@ namespace System.ObjectModel.DataProcessing
         public int? Day;
         public int? Hour;
         public int? Minute;
-        public int? Second;
 
         /// <summary>
         /// Reads the value by the format; null when the value does not match it.
@@ -57,7 +57,6 @@ namespace System.ObjectModel.DataProcessing
                     case 'd': result.Day = number; break;
                     case 'H': result.Hour = number; break;
                     case 'm': result.Minute = number; break;
-                    case 's': result.Second = number; break;
                 }
                 i += run;
             }
