@@ -21,7 +21,7 @@ namespace MonitoringInput
             lock (__locker)
             {
                 string folder = ConfigHelper.ArcFolderRoot;
-                if (!Directory.Exists(folder)) Directory.CreateDirectory(folder);
+                Directory.CreateDirectory(folder);
 
                 string name = Path.GetFileNameWithoutExtension(fullFileName);
                 string ext = Path.GetExtension(fullFileName);

@@ -4,8 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using System.Xml.Linq;
-using System.Xml.Serialization;
 using MonitoringInput.Classes;
+using Shared.Utils;
 
 namespace MonitoringInput
 {
@@ -38,8 +38,7 @@ namespace MonitoringInput
         {
             string configFileName = getConfigFileName();
             if (File.Exists(configFileName))
-                using (var stream = File.OpenRead(configFileName))
-                    Schedule = (Schedule)new XmlSerializer(typeof(Schedule)).Deserialize(stream);
+                Schedule = SerializeHelper.Deserialize<Schedule>(Converter.Utils.ReadFile(configFileName));
         }
 
         /// <summary>
@@ -90,9 +89,8 @@ namespace MonitoringInput
         {
             lock (__locker)
             {
-                if (!Directory.Exists(ConfigHelper.BackupFolder)) Directory.CreateDirectory(ConfigHelper.BackupFolder);
-                using (var stream = File.Create(getConfigFileName()))
-                    new XmlSerializer(typeof(Schedule)).Serialize(stream, Schedule);
+                Directory.CreateDirectory(ConfigHelper.BackupFolder);
+                Converter.Utils.WriteFile(getConfigFileName(), SerializeHelper.Serialize(Schedule));
             }
         }
 
@@ -110,15 +108,7 @@ namespace MonitoringInput
         /// </summary>
         public string MakeBackup(string fileName = null, bool isShowProgress = true)
         {
-            lock (__locker)
-            {
-                string result = null;
-                if (isShowProgress)
-                    showProgress(() => result = makeBackup(fileName));
-                else
-                    result = makeBackup(fileName);
-                return result;
-            }
+            return run(() => makeBackup(fileName), isShowProgress);
         }
 
         /// <summary>
@@ -127,23 +117,22 @@ namespace MonitoringInput
         /// </summary>
         public bool MakeRestore(string fileName, bool isShowProgress)
         {
-            lock (__locker)
-            {
-                bool result = false;
-                if (isShowProgress)
-                    showProgress(() => result = makeRestore(fileName));
-                else
-                    result = makeRestore(fileName);
-                return result;
-            }
+            return run(() => makeRestore(fileName), isShowProgress);
         }
 
-        private static void showProgress(Action work)
+        private static T run<T>(Func<T> work, bool isShowProgress)
+        {
+            lock (__locker)
+                return isShowProgress ? showProgress(work) : work();
+        }
+
+        // Apart from run, so that work without progress never loads the WPF cursor types.
+        private static T showProgress<T>(Func<T> work)
         {
             Mouse.OverrideCursor = Cursors.Wait;
             try
             {
-                work();
+                return work();
             }
             finally
             {
@@ -155,7 +144,7 @@ namespace MonitoringInput
         {
             if (fileName == null)
             {
-                if (!Directory.Exists(ConfigHelper.BackupFolder)) Directory.CreateDirectory(ConfigHelper.BackupFolder);
+                Directory.CreateDirectory(ConfigHelper.BackupFolder);
                 fileName = GenerateBackupFileName();
                 string name = Path.GetFileNameWithoutExtension(fileName);
                 for (int i = 2; File.Exists(fileName); i++)
@@ -229,10 +218,7 @@ namespace MonitoringInput
         private static void clearFolder(string folder)
         {
             foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
-            {
-                File.SetAttributes(file, FileAttributes.Normal);
-                File.Delete(file);
-            }
+                ConfigHelper.DeleteFile(file);
             foreach (string dir in Directory.GetDirectories(folder))
                 Directory.Delete(dir, true);
         }

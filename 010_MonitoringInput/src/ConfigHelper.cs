@@ -181,13 +181,31 @@ namespace MonitoringInput
             foreach (var f in files)
             {
                 var target = Path.Combine(targetFolder, Path.GetFileName(f));
-                // Saved files may be read-only, which File.Copy cannot overwrite.
-                if (File.Exists(target))
-                    File.SetAttributes(target, FileAttributes.Normal);
-                File.Copy(f, target, true);
+                CopyFile(f, target);
                 File.SetLastWriteTime(target, File.GetLastWriteTime(f));
             }
             return files.Any();
+        }
+
+        /// <summary>
+        /// Copies over the target, which may be read-only as saved files are: File.Copy cannot
+        /// overwrite those.
+        /// </summary>
+        public static void CopyFile(string source, string target)
+        {
+            if (File.Exists(target))
+                File.SetAttributes(target, FileAttributes.Normal);
+            File.Copy(source, target, true);
+        }
+
+        /// <summary>
+        /// Deletes the file if it is there, read-only or not.
+        /// </summary>
+        public static void DeleteFile(string fileName)
+        {
+            if (!File.Exists(fileName)) return;
+            File.SetAttributes(fileName, FileAttributes.Normal);
+            File.Delete(fileName);
         }
 
         #endregion

@@ -1,5 +1,5 @@
 using System.IO;
-using System.Xml.Serialization;
+using Shared.Utils;
 
 namespace MonitoringInput
 {
@@ -33,17 +33,13 @@ namespace MonitoringInput
         /// </summary>
         public static Settings Load()
         {
-            if (!IsFileExists)
-                return new Settings();
-            using (var stream = File.OpenRead(ConfigHelper.SettingsFileName))
-                return (Settings)new XmlSerializer(typeof(Settings)).Deserialize(stream);
+            return IsFileExists ? SerializeHelper.Deserialize<Settings>(Converter.Utils.ReadFile(ConfigHelper.SettingsFileName)) : new Settings();
         }
 
         public void Save()
         {
             lock (__locker)
-                using (var stream = File.Create(ConfigHelper.SettingsFileName))
-                    new XmlSerializer(typeof(Settings)).Serialize(stream, this);
+                Converter.Utils.WriteFile(ConfigHelper.SettingsFileName, SerializeHelper.Serialize(this));
         }
     }
 

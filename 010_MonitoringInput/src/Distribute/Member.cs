@@ -221,7 +221,7 @@ namespace MonitoringInput.Distribute
             return new ObservableCollection<Member>(root.Elements("Member").Select(e => Parse(e, null)));
         }
 
-        static void saveCollection(IEnumerable<Member> items, string fileName)
+        public static void SaveCollection(IEnumerable<Member> items, string fileName)
         {
             Converter.Utils.WriteFile(fileName, ToXElement(items).ToString());
         }
@@ -232,8 +232,7 @@ namespace MonitoringInput.Distribute
         /// </summary>
         public static void CreateDistributionFile(IEnumerable<Member> items)
         {
-            var own = Find(items, a => a.Code == CurrentUser.Instance.Code && !a.IsRemoved).FirstOrDefault();
-            var root = new XElement("Members", GetNotTransitChildren(own).Where(a => !a.IsRemoved).Select(a => a.ToXElement(false)));
+            var root = new XElement("Members", GetRecipients(items, CurrentUser.Instance.Code).Select(a => a.ToXElement(false)));
             Converter.Utils.WriteFile(ConfigHelper.DistributionFullFileName, root.ToString());
         }
 
@@ -258,6 +257,14 @@ namespace MonitoringInput.Distribute
             var result = new List<Member>();
             Execute(items, a => { if (predicate(a)) result.Add(a); });
             return result;
+        }
+
+        /// <summary>
+        /// The node with the code, removed ones left out.
+        /// </summary>
+        public static Member FindByCode(IEnumerable<Member> items, string code)
+        {
+            return Find(items, a => a.Code == code && !a.IsRemoved).FirstOrDefault();
         }
 
         public static IEnumerable<Member> FindIsChecked(IEnumerable<Member> items, bool isChecked)
@@ -314,7 +321,7 @@ namespace MonitoringInput.Distribute
         /// </summary>
         public static Member GetNotTransitParent(string code)
         {
-            var member = Find(LoadCollection(), a => a.Code == code && !a.IsRemoved).FirstOrDefault();
+            var member = FindByCode(LoadCollection(), code);
             return member == null ? null : member.FindUpToRoot(a => !a.IsTransit);
         }
 
@@ -332,12 +339,21 @@ namespace MonitoringInput.Distribute
         }
 
         /// <summary>
+        /// The organisations that the one with the code sends to: its children, those of transit
+        /// nodes in their place, removed ones left out.
+        /// </summary>
+        public static List<Member> GetRecipients(IEnumerable<Member> items, string code)
+        {
+            return GetNotTransitChildren(FindByCode(items, code)).Where(a => !a.IsRemoved).ToList();
+        }
+
+        /// <summary>
         /// The node with childCode below the node with parentCode, or null; with no items the
         /// working tree is read.
         /// </summary>
         public static Member ParentHasChild(string parentCode, string childCode, IEnumerable<Member> items)
         {
-            var parent = Find(items ?? LoadCollection(), a => a.Code == parentCode && !a.IsRemoved).FirstOrDefault();
+            var parent = FindByCode(items ?? LoadCollection(), parentCode);
             return parent == null ? null : Find(parent.Children, a => a.Code == childCode).FirstOrDefault();
         }
 
@@ -430,15 +446,11 @@ namespace MonitoringInput.Distribute
                         member.RemoveComment = script.AuthorDescription ?? script.Description;
                     }
             }
-            saveCollection(items, ConfigHelper.TreeFullFileName);
+            SaveCollection(items, ConfigHelper.TreeFullFileName);
 
             if (isUpdateDistributionFile) CreateDistributionFile(items);
             if (isRegisterScript) registerScript(script);
-            if (isDeleteFile && File.Exists(fileName))
-            {
-                File.SetAttributes(fileName, FileAttributes.Normal);
-                File.Delete(fileName);
-            }
+            if (isDeleteFile) ConfigHelper.DeleteFile(fileName);
             if (isShowResult) showMessage(owner, "В системе было обновлено дерево организаций.");
         }
 
@@ -447,9 +459,12 @@ namespace MonitoringInput.Distribute
             return Find(items, a => org.Id != Guid.Empty ? a.hasId(org.Id.ToString()) : a.Code == org.Code && !a.IsRemoved).FirstOrDefault();
         }
 
-        static Member findByCode(IEnumerable<Member> items, string code)
+        /// <summary>
+        /// The parent named by a script's ParentCode; none for a root (no code).
+        /// </summary>
+        static Member findParent(IEnumerable<Member> items, string code)
         {
-            return string.IsNullOrEmpty(code) ? null : Find(items, a => a.Code == code && !a.IsRemoved).FirstOrDefault();
+            return string.IsNullOrEmpty(code) ? null : FindByCode(items, code);
         }
 
         /// <summary>
@@ -459,7 +474,7 @@ namespace MonitoringInput.Distribute
         static void addOrganization(ObservableCollection<Member> items, Organization org, string parentCode, string editorCode)
         {
             if (findOrganization(items, org) != null) return;
-            var parent = findByCode(items, parentCode);
+            var parent = findParent(items, parentCode);
             if (parent == null && !string.IsNullOrEmpty(parentCode)) return;
 
             var member = new Member(org.Id, org.Name) { Code = org.Code, AppLevel = parseAppLevel(org.AppLevel), NodeEditorCode = editorCode, SubtreeEditorCode = editorCode };
@@ -483,7 +498,7 @@ namespace MonitoringInput.Distribute
             member.Code = to.Code;
             member.AppLevel = parseAppLevel(to.AppLevel);
 
-            var parent = to.ParentCode == pair.OrganizationFrom.ParentCode ? null : findByCode(items, to.ParentCode);
+            var parent = to.ParentCode == pair.OrganizationFrom.ParentCode ? null : findParent(items, to.ParentCode);
             if (parent == null || parent == member.Parent) return;
             (member.Parent == null ? items : member.Parent.Children).Remove(member);
             parent.addChild(member);
@@ -511,7 +526,7 @@ namespace MonitoringInput.Distribute
         {
             var items = LoadCollection(workTreeFileName);
             bool isChanged = mergeInto(items, null, LoadCollection(initTreeFileName), isUpdateExisting);
-            if (isChanged) saveCollection(items, workTreeFileName);
+            if (isChanged) SaveCollection(items, workTreeFileName);
             return isChanged;
         }
 
@@ -543,7 +558,7 @@ namespace MonitoringInput.Distribute
         public static void TryUpdateInitTreeFromWorkTree()
         {
             string code = CurrentUser.Instance.Code;
-            if (!Find(LoadCollection(), a => a.Code == code && !a.IsRemoved).Any())
+            if (FindByCode(LoadCollection(), code) == null)
                 throw new InvalidOperationException(string.Format("В дереве организаций не найдена организация с шифром \"{0}\"", code));
             MergeTreeFiles(ConfigHelper.InitTree, ConfigHelper.TreeFullFileName, false);
         }

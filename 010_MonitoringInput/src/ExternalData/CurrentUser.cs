@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using MonitoringInput.Distribute;
 
 namespace MonitoringInput.ExternalData
@@ -33,11 +32,7 @@ namespace MonitoringInput.ExternalData
         /// </summary>
         public IEnumerable<Member> ChildrenListWithUnderTransit
         {
-            get
-            {
-                var own = Member.Find(Member.LoadCollection(), a => a.Code == Code && !a.IsRemoved).FirstOrDefault();
-                return Member.GetNotTransitChildren(own).Where(a => !a.IsRemoved).ToList();
-            }
+            get { return Member.GetRecipients(Member.LoadCollection(), Code); }
         }
 
         /// <summary>

@@ -80,7 +80,7 @@ namespace MonitoringInput.Incoming
         /// </summary>
         public static Member GetOwnMember(string code)
         {
-            return Member.Find(Member.LoadCollection(), a => a.Code == code && !a.IsRemoved).FirstOrDefault();
+            return Member.FindByCode(Member.LoadCollection(), code);
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace MonitoringInput.Incoming
             var list = own.Parent == null ? items : own.Parent.Children;
             merged.Parent = own.Parent;
             list[list.IndexOf(own)] = merged;
-            Converter.Utils.WriteFile(ConfigHelper.TreeFullFileName, Member.ToXElement(items).ToString());
+            Member.SaveCollection(items, ConfigHelper.TreeFullFileName);
             Member.CreateDistributionFile(items);
         }
 
@@ -193,17 +193,13 @@ namespace MonitoringInput.Incoming
 
         public static void RemoveIncomingFile(CommonWrapper wrapper)
         {
-            if (!File.Exists(wrapper.FullFileName)) return;
-            File.SetAttributes(wrapper.FullFileName, FileAttributes.Normal);
-            File.Delete(wrapper.FullFileName);
+            ConfigHelper.DeleteFile(wrapper.FullFileName);
         }
 
         static string copyTo(string fileName, string folder)
         {
             var target = Path.Combine(folder, Path.GetFileName(fileName));
-            // Saved files may be read-only, which File.Copy cannot overwrite.
-            if (File.Exists(target)) File.SetAttributes(target, FileAttributes.Normal);
-            File.Copy(fileName, target, true);
+            ConfigHelper.CopyFile(fileName, target);
             return target;
         }
 
@@ -226,8 +222,7 @@ namespace MonitoringInput.Incoming
                     var target = (string)f.Attribute("KeyFolder") == "SystemFolder"
                         ? ConfigHelper.InitTree
                         : Path.Combine(ConfigHelper.SourceFolder, "Templates", (string)f.Attribute("TargetFileName"));
-                    if (File.Exists(target)) File.SetAttributes(target, FileAttributes.Normal);
-                    File.Copy(Path.Combine(tempFolder, "Files", (string)f.Attribute("PacketFileName")), target, true);
+                    ConfigHelper.CopyFile(Path.Combine(tempFolder, "Files", (string)f.Attribute("PacketFileName")), target);
                 }
             }
             finally
@@ -238,7 +233,7 @@ namespace MonitoringInput.Incoming
             ConfigHelper.CopySourceTemplates();
             if (File.Exists(ConfigHelper.InitTree) && CurrentUser.Instance.AppLevel != AppLevelEnum.Top)
             {
-                if (!Member.Find(Member.LoadCollection(ConfigHelper.InitTree), a => a.Code == CurrentUser.Instance.Code && !a.IsRemoved).Any())
+                if (Member.FindByCode(Member.LoadCollection(ConfigHelper.InitTree), CurrentUser.Instance.Code) == null)
                     Member.TryUpdateInitTreeFromWorkTree();
                 if (Member.MergeTreeFiles(ConfigHelper.TreeFullFileName, ConfigHelper.InitTree, false))
                     Member.CreateDistributionFile(Member.LoadCollection());
