@@ -25,7 +25,6 @@ namespace MonitoringInput.Incoming
     public class IncomingListViewModel : BasePropertyChanged, IDisposable
     {
         private IncomingListWindow _owner;
-        private BackgroundWorker _checkWorker;
 
         #region Properties
 
@@ -269,12 +268,12 @@ namespace MonitoringInput.Incoming
             var reports = CommonWrappers.Where(a => a.IsReport && a.CheckReportResult == CheckReportEnum.Unchcked).ToList();
             if (!reports.Any()) return;
 
-            _checkWorker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
-            _checkWorker.DoWork += checkWorker_DoWork;
-            _checkWorker.ProgressChanged += checkWorker_ProgressChanged;
-            _checkWorker.RunWorkerCompleted += checkWorker_RunWorkerCompleted;
+            var worker = new BackgroundWorker { WorkerReportsProgress = true };
+            worker.DoWork += checkWorker_DoWork;
+            worker.ProgressChanged += checkWorker_ProgressChanged;
+            worker.RunWorkerCompleted += checkWorker_RunWorkerCompleted;
             IsAsyncCheckExecuting = true;
-            _checkWorker.RunWorkerAsync(reports);
+            worker.RunWorkerAsync(reports);
         }
 
         void checkWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -282,7 +281,6 @@ namespace MonitoringInput.Incoming
             var worker = (BackgroundWorker)sender;
             foreach (var w in (List<CommonWrapper>)e.Argument)
             {
-                if (worker.CancellationPending) return;
                 var fileName = w.FullFileName;
                 worker.ReportProgress(0, new ReportCheckArg { FileName = fileName, CheckReport = CheckReportEnum.InProcess });
                 ReportCheckArg arg;
@@ -328,19 +326,17 @@ namespace MonitoringInput.Incoming
         {
             if (e.Error != null) Logger.Instance.Save(e.Error);
             IsAsyncCheckExecuting = false;
+            ((BackgroundWorker)sender).Dispose();
         }
 
         #endregion
 
+        /// <summary>
+        /// Nothing is left to release: the window stays open until the check has ended, and the
+        /// worker disposes itself when it completes.
+        /// </summary>
         public void Dispose()
         {
-            if (_checkWorker == null) return;
-            _checkWorker.CancelAsync();
-            _checkWorker.DoWork -= checkWorker_DoWork;
-            _checkWorker.ProgressChanged -= checkWorker_ProgressChanged;
-            _checkWorker.RunWorkerCompleted -= checkWorker_RunWorkerCompleted;
-            _checkWorker.Dispose();
-            _checkWorker = null;
         }
     }
 }

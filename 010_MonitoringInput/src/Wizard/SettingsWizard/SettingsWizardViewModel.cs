@@ -246,8 +246,8 @@ namespace MonitoringInput.Wizard.SettingsWizard
         }
 
         /// <summary>
-        /// Detaches the wizard from the tree nodes; called before the level window opens and when
-        /// the window closes.
+        /// Detaches the wizard from the tree nodes; the start-up calls it before the level window
+        /// opens. The trees are loaded for the wizard alone, so its closing needs no detaching.
         /// </summary>
         public void Unsubscriber()
         {

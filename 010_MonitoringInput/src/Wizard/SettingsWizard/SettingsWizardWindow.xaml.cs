@@ -26,11 +26,5 @@ namespace MonitoringInput.Wizard.SettingsWizard
         {
             InitializeComponent();
         }
-
-        protected override void OnClosed(System.EventArgs e)
-        {
-            base.OnClosed(e);
-            if (ViewModel != null) ViewModel.Unsubscriber();
-        }
     }
 }
