@@ -5,23 +5,20 @@ using System.Xml.Linq;
 using MonitoringInput;
 using MonitoringInput.Classes;
 using Xunit;
+using static Tests.Helpers;
 
 namespace Tests
 {
     [Collection("ConfigHelper")]
     public class BackupTests
     {
-        private readonly string _root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         private readonly BackupRestoreHelper _helper;
 
         public BackupTests()
         {
-            ConfigHelper.DataRoot = _root;
-            ConfigHelper.InitFolders();
+            NewDataFolders();
             _helper = BackupRestoreHelper.Instance;
         }
-
-        private string dir(string name) => Directory.CreateDirectory(Path.Combine(_root, name)).FullName;
 
         [Fact]
         public void RestoreBringsChangedAndDeletedFilesBack()
@@ -49,7 +46,7 @@ namespace Tests
             var report = Path.Combine(ConfigHelper.ReportFolder, "r.rptm");
             File.WriteAllText(report, "kept");
             File.WriteAllText(Path.Combine(ConfigHelper.SystemFolder, "r.rptm"), "other");
-            var zip = Path.Combine(_root, "other.mzip");
+            var zip = Path.Combine(ConfigHelper.DataRoot, "other.mzip");
             Zip.Zip.ZipFiles(ConfigHelper.SystemFolder, zip, "Reports");
 
             Assert.False(_helper.MakeRestore(zip, false));
@@ -101,9 +98,9 @@ namespace Tests
         [Fact]
         public void StoredProgramVersionIsListedAndRestored()
         {
-            var program = dir("Program");
+            var program = Directory.CreateDirectory(Path.Combine(ConfigHelper.DataRoot, "Program")).FullName;
             var exe = Path.Combine(program, "MonitoringInput.exe");
-            var helper = new ModulesBackupRestoreHelper(program, Path.Combine(_root, "Modules"));
+            var helper = new ModulesBackupRestoreHelper(program, Path.Combine(ConfigHelper.DataRoot, "Modules"));
             File.WriteAllText(exe, "1.2");
             helper.BackupCurrentVersion(new Version(1, 2));
             File.WriteAllText(exe, "1.10");

@@ -7,6 +7,7 @@ using Converter;
 using Converter.Data;
 using Converter.ExcelConvert;
 using Xunit;
+using static Tests.Helpers;
 using U = Converter.Utils;
 
 namespace Tests
@@ -14,11 +15,6 @@ namespace Tests
     public class ConverterTests
     {
         static readonly DateTime At = new DateTime(2024, 3, 5, 9, 7, 2);
-
-        static string NewDir()
-        {
-            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-        }
 
         static Interval January()
         {

@@ -4,6 +4,7 @@ using System.Linq;
 using MonitoringInput;
 using MonitoringInput.Service;
 using Xunit;
+using static Tests.Helpers;
 
 namespace Tests
 {
@@ -18,8 +19,7 @@ namespace Tests
         [Fact]
         public void TreeCheckFindsReportSendersMissingFromTheTree()
         {
-            ConfigHelper.DataRoot = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            ConfigHelper.InitFolders();
+            NewDataFolders();
             File.WriteAllText(ConfigHelper.TreeFullFileName,
                 "<Members><Member Code=\"01\"><Member Code=\"0102\" RetroDate=\"2020-01-01T00:00:00\"/></Member></Members>");
             foreach (var code in new[] { "01", "0102", "03" })

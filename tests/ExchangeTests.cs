@@ -11,6 +11,7 @@ using MonitoringInput.ExternalData;
 using MonitoringInput.Incoming;
 using MonitoringInput.Wrappers;
 using Xunit;
+using static Tests.Helpers;
 
 namespace Tests
 {
@@ -29,15 +30,12 @@ namespace Tests
 
         public ExchangeTests()
         {
-            ConfigHelper.DataRoot = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            ConfigHelper.InitFolders();
+            NewDataFolders();
             EntryPointHelper.InitLocalStorage();
             CurrentUser.Instance.Code = "02";
-            var top = new Member(Guid.NewGuid(), "Org 01") { Code = "01" };
-            var own = new Member(Guid.NewGuid(), "Org 02") { Code = "02", Parent = top };
-            top.Children.Add(own);
-            own.Children.Add(new Member(Guid.NewGuid(), "Org 02.1") { Code = "02.1", Parent = own });
-            Converter.Utils.WriteFile(ConfigHelper.TreeFullFileName, Member.ToXElement(new[] { top }).ToString());
+            var top = Node("01", null);
+            Node("02.1", Node("02", top));
+            SaveTree(ConfigHelper.TreeFullFileName, top);
         }
 
         // A template or a report of 02.1 to 02.
@@ -105,7 +103,7 @@ Revision=""1"" FullName=""Form 1"" Code=""A17"" UploadDate=""2024-05-01T10:00:00
             Converter.Utils.WriteFile(Path.Combine(In, "s.mdata"), "<Script TargetType=\"OrganizationTree\" CodeFrom=\"01\" CodeTo=\"02\">" +
                 "<OrganizationAdd><Organization Id=\"" + Guid.NewGuid() + "\" Code=\"02.2\" Name=\"Org 02.2\" ParentCode=\"02\" /></OrganizationAdd></Script>");
             // An update pack with a template (see MakeDataPack).
-            var pack = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var pack = NewPath();
             Directory.CreateDirectory(Path.Combine(pack, "Files"));
             File.Move(Form("t2.mrpt", false), Path.Combine(pack, "Files", "1.dat"));
             Converter.Utils.WriteFile(Path.Combine(pack, "files.xml"), "<Root><FilesToCopy SenderCode=\"01\" SenderName=\"Org 01\">" +
@@ -123,7 +121,7 @@ Revision=""1"" FullName=""Form 1"" Code=""A17"" UploadDate=""2024-05-01T10:00:00
             Assert.Contains(Storage.Instance.Templates.Receive, a => a.Id == IdTemplate && a.CodeTo == "02");
             Assert.Contains(Storage.Instance.Tickets.Receive, a => a.Id == ticket.Id);
             Assert.Contains(Storage.Instance.UserInformations.Receive, a => a.Id == user.Id);
-            Assert.Equal("02", Member.Find(Member.LoadCollection(), a => a.Code == "02.2").Single().Parent.Code);
+            Assert.Equal("02", Find("02.2").Parent.Code);
         }
 
         [Fact] // 02.1 asks by file, 02 answers by file (RequestAndResponseViewModel's code)

@@ -7,6 +7,7 @@ using MonitoringInput;
 using MonitoringInput.Distribute;
 using MonitoringInput.ExternalData;
 using Xunit;
+using static Tests.Helpers;
 
 namespace Tests
 {
@@ -16,26 +17,10 @@ namespace Tests
     {
         public MemberTests()
         {
-            ConfigHelper.DataRoot = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            ConfigHelper.InitFolders();
+            NewDataFolders();
             CurrentUser.Instance.Code = "01";
-            var root = node("01", null);
-            node("01.1", root).IsTransit = true;
-            node("01.1.1", root.Children[0]);
-            node("01.2", root);
-            save(ConfigHelper.TreeFullFileName, root);
+            SaveTree(ConfigHelper.TreeFullFileName, TransitTree());
         }
-
-        static Member node(string code, Member parent)
-        {
-            var m = new Member(Guid.NewGuid(), "Org " + code) { Code = code, Parent = parent };
-            parent?.Children.Add(m);
-            return m;
-        }
-
-        static void save(string fileName, params Member[] roots) => Converter.Utils.WriteFile(fileName, Member.ToXElement(roots).ToString());
-
-        static Member find(string code) => Member.Find(Member.LoadCollection(), a => a.Code == code).Single();
 
         [Fact]
         public void TreeIsSavedAndLoadedAgain()
@@ -44,12 +29,12 @@ namespace Tests
             var m = Member.Find(tree, a => a.Code == "01.1.1").Single();
             m.RetroDate = new DateTime(2020, 5, 1);
             m.RemoveComment = "closed";
-            save(ConfigHelper.TreeFullFileName, tree.ToArray());
+            SaveTree(ConfigHelper.TreeFullFileName, tree.ToArray());
 
             var back = Member.LoadCollection();
             Assert.True(XNode.DeepEquals(Member.ToXElement(tree), Member.ToXElement(back)));
-            Assert.True(find("01.1.1").IsRemoved);
-            Assert.Equal("01.1", find("01.1.1").Parent.Code);
+            Assert.True(Find("01.1.1").IsRemoved);
+            Assert.Equal("01.1", Find("01.1.1").Parent.Code);
         }
 
         [Fact]
@@ -69,7 +54,7 @@ namespace Tests
         [Fact]
         public void NewChildGetsItsParentsCodeAsPrefix()
         {
-            var parent = find("01.2");
+            var parent = Find("01.2");
             var info = Member.GetCodePrefixInfo(new Member(Guid.NewGuid(), "") { Parent = parent });
             Assert.Equal(("01.2.", ""), (info.CodePrefix, info.Code));
             Assert.Equal("01.2.7", Member.GetCodeWithPrefix(info.CodePrefix, "7"));
@@ -80,7 +65,7 @@ namespace Tests
         [Fact]
         public void ChangeScriptAddsEditsAndRemovesOrganisations()
         {
-            var id = new Guid(find("01.2").Id);
+            var id = new Guid(Find("01.2").Id);
             var add = new OrganizationAdd();
             add.OrganizationList.Add(new Organization { Id = Guid.NewGuid(), Code = "01.2.1", Name = "New", ParentCode = "01.2" });
             var edit = new OrganizationEdit();
@@ -95,11 +80,11 @@ namespace Tests
 
             Member.ChangeMembersTree(Script.ParseFromFile(file), file, null, false, false, false, true);
 
-            var renamed = find("01.3");
+            var renamed = Find("01.3");
             Assert.Equal(("Renamed", AppLevelEnum.Middle), (renamed.Name, renamed.AppLevel));
             Assert.Equal("01.2.1", renamed.Children.Single().Code);
-            Assert.Equal("reform", find("01.1.1").RemoveComment);
-            Assert.True(find("01.1.1").IsRemoved);
+            Assert.Equal("reform", Find("01.1.1").RemoveComment);
+            Assert.True(Find("01.1.1").IsRemoved);
             Assert.False(File.Exists(file));
         }
 
@@ -107,27 +92,17 @@ namespace Tests
         public void NewerInitialTreeIsMergedIntoTheWorkTree()
         {
             var root = Member.LoadCollection().Single();
-            node("01.3", root);
+            Node("01.3", root);
             root.Name = "Renamed";
             Directory.CreateDirectory(ConfigHelper.SourceFolder);
-            save(ConfigHelper.InitTree, root);
+            SaveTree(ConfigHelper.InitTree, root);
 
             Assert.True(Member.MergeTreeFiles(ConfigHelper.TreeFullFileName, ConfigHelper.InitTree, false));
-            Assert.Equal("01", find("01.3").Parent.Code);
-            Assert.Equal("Org 01", find("01").Name);
+            Assert.Equal("01", Find("01.3").Parent.Code);
+            Assert.Equal("Org 01", Find("01").Name);
             Assert.False(Member.MergeTreeFiles(ConfigHelper.TreeFullFileName, ConfigHelper.InitTree, false));
             Assert.True(Member.MergeTreeFiles(ConfigHelper.TreeFullFileName, ConfigHelper.InitTree, true));
-            Assert.Equal("Renamed", find("01").Name);
-        }
-
-        [Fact]
-        public void DistributionFileListsTheSubordinates()
-        {
-            Member.CreateDistributionFile(Member.LoadCollection());
-
-            var members = ConfigHelper.DistributeMembers.ToList();
-            Assert.Equal(new[] { "01.1.1", "01.2" }, members.Select(a => a.Code));
-            Assert.Equal(Path.Combine(ConfigHelper.OutgoingDownLevelFolder, "01.2"), members[1].UploadFolder.FullName);
+            Assert.Equal("Renamed", Find("01").Name);
         }
     }
 }

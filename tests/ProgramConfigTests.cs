@@ -4,6 +4,7 @@ using Converter.Data;
 using MonitoringInput;
 using MonitoringInput.ExternalData;
 using Xunit;
+using static Tests.Helpers;
 
 namespace Tests
 {
@@ -13,7 +14,7 @@ namespace Tests
     {
         public ProgramConfigTests()
         {
-            ConfigHelper.DataRoot = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            ConfigHelper.DataRoot = NewPath();
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using MonitoringInput;
 using MonitoringInput.ExternalData;
 using Utils;
 using Xunit;
+using static Tests.Helpers;
 
 namespace Tests
 {
@@ -19,8 +20,9 @@ namespace Tests
     {
         public ReportTests()
         {
-            ConfigHelper.DataRoot = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            ConfigHelper.InitFolders();
+            NewDataFolders();
+            // The templates below are not FGO; other tests may have left the shared user as one.
+            MonitoringInput.ExternalData.CurrentUser.Instance.IsFGO = false;
             LocalStorage.Storage.CreateInstace(Path.Combine(ConfigHelper.DataRoot, "storage.xml"), ConfigHelper.StorageBackupFolder, 3);
         }
 
@@ -70,12 +72,11 @@ namespace Tests
         {
             var file = Path.Combine(ConfigHelper.TemplateFolder, "Ф1$" + revision + ".mrpt");
             var period = new Period { Intervals = new System.Collections.ObjectModel.ObservableCollection<Interval>(Enumerable.Range(1, 4).Select(Quarter)) };
-            Converter.Utils.WriteFile(file, new XElement("Template",
+            WriteChecked(file, new XElement("Template",
                 new XElement("SendingData", new XElement("Sender", new XAttribute("Name", "Минстат"), new XAttribute("Id", Guid.NewGuid()))),
                 new XElement("Models", new XAttribute("GUID", Guid.NewGuid()), new XAttribute("Name", "Ф1"), new XAttribute("Code", "F1"),
                     new XAttribute("Revision", revision), new XAttribute("StartedAt", startedAt), new XAttribute("IsFGO", "false")),
                 period.ToXElement()).ToString());
-            Converter.Utils.SaveCheckSum(file);
             return file;
         }
 

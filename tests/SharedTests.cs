@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using Shared.Utils;
 using Xunit;
+using static Tests.Helpers;
 
 namespace Tests
 {
@@ -22,7 +23,7 @@ namespace Tests
         [Fact]
         public void FileHashIsUpperMd5AndStreamPositionIsKept()
         {
-            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var file = NewPath();
             File.WriteAllText(file, "abc");
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", HashHelper.GetFileHash(file));
 

@@ -9,6 +9,7 @@ using MonitoringInput.ExternalData;
 using MonitoringInput.Wizard.SettingsWizard;
 using MonitoringInput.Wrappers;
 using Xunit;
+using static Tests.Helpers;
 
 namespace Tests
 {
@@ -19,23 +20,10 @@ namespace Tests
     {
         public StartTests()
         {
-            ConfigHelper.DataRoot = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            ConfigHelper.DataRoot = NewPath();
             Directory.CreateDirectory(ConfigHelper.SourceFolder);
-            var root = node("01", null);
-            node("01.1", root).IsTransit = true;
-            node("01.1.1", root.Children[0]);
-            node("01.2", root);
-            Converter.Utils.WriteFile(ConfigHelper.InitTree, Member.ToXElement(new[] { root }).ToString());
+            SaveTree(ConfigHelper.InitTree, TransitTree());
         }
-
-        static Member node(string code, Member parent)
-        {
-            var m = new Member(Guid.NewGuid(), "Org " + code) { Code = code, Parent = parent };
-            parent?.Children.Add(m);
-            return m;
-        }
-
-        static Member find(string code) => Member.Find(Member.LoadCollection(), a => a.Code == code).Single();
 
         [Fact]
         public void FirstStartSavesTheOrganisationAndSuperiorChosenInTheWizard()
@@ -58,11 +46,11 @@ namespace Tests
                 (back.Code, back.IdOrganization, back.OrganizationName, back.HasTerritoryItems, back.ResponsibleFullName));
             Assert.Equal("01", BaseUser.Load<UpLevelUser>().Code);
             Assert.Equal(StartAppActionEnum.Normal, Settings.Load().OnAppStart.Action);
-            Assert.Equal("01.1", find("01.1.1").Parent.Code);   // the initial tree became the working tree
+            Assert.Equal("01.1", Find("01.1.1").Parent.Code);   // the initial tree became the working tree
             Assert.True(File.Exists(ConfigHelper.DistributionFullFileName));
 
             // a root has no superior
-            SettingsWizardHelper.Save(user, find("01"), null);
+            SettingsWizardHelper.Save(user, Find("01"), null);
             Assert.Equal((null, Guid.Empty), (BaseUser.Load<UpLevelUser>().GetCode(), BaseUser.Load<UpLevelUser>().IdOrganization));
             Assert.Equal(new[] { "01.1.1", "01.2" }, ConfigHelper.DistributeMembers.Select(a => a.Code));
         }
@@ -94,7 +82,7 @@ namespace Tests
                 Member.ChangeMembersTree(Script.ParseFromFile(w.FullFileName), w.FullFileName, null, false, false, false, true);
             EntryPointHelper.InitLocalStorage();
 
-            Assert.Equal("Renamed", find("01.3").Name);
+            Assert.Equal("Renamed", Find("01.3").Name);
             Assert.Empty(Directory.GetFiles(ConfigHelper.IncomingRootFolder));
             Assert.NotNull(LocalStorage.Storage.Instance);
         }
@@ -105,7 +93,7 @@ namespace Tests
             Assert.True(ConfigHelper.InitFolders());
             var work = Member.LoadCollection(ConfigHelper.InitTree);
             work.Single().Children.RemoveAt(1);   // 01.2 is new in the initial tree
-            Converter.Utils.WriteFile(ConfigHelper.TreeFullFileName, Member.ToXElement(work).ToString());
+            SaveTree(ConfigHelper.TreeFullFileName, work.ToArray());
             CurrentUser.Instance.Code = "01";
             CurrentUser.Instance.AppLevel = AppLevelEnum.Middle;
             var backup = BackupRestoreHelper.Instance;
@@ -118,7 +106,7 @@ namespace Tests
             var initRoot = Member.LoadCollection(ConfigHelper.InitTree);
             Assert.Single(Member.Find(initRoot, a => a.Code == CurrentUser.Instance.Code && !a.IsRemoved));
             Assert.True(Member.MergeTreeFiles(ConfigHelper.TreeFullFileName, ConfigHelper.InitTree, false));
-            Assert.Equal("01", find("01.2").Parent.Code);
+            Assert.Equal("01", Find("01.2").Parent.Code);
         }
     }
 }

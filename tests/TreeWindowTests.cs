@@ -9,6 +9,7 @@ using MonitoringInput;
 using MonitoringInput.Distribute;
 using MonitoringInput.ExternalData;
 using Xunit;
+using static Tests.Helpers;
 using U = Converter.Utils;
 
 namespace Tests
@@ -22,13 +23,12 @@ namespace Tests
         // Working tree 01 > 01.1, 01.2 of an organisation with its own data folders.
         static void organisation(string userCode)
         {
-            ConfigHelper.DataRoot = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            ConfigHelper.InitFolders();
+            NewDataFolders();
             CurrentUser.Instance.Code = userCode;
             var root = new Member(new Guid("11111111-1111-1111-1111-111111111111"), "Org 01") { Code = "01", AppLevel = AppLevelEnum.Top };
             foreach (var code in new[] { "01.1", "01.2" })
-                root.Children.Add(new Member(Guid.NewGuid(), "Org " + code) { Code = code, Parent = root, AppLevel = AppLevelEnum.Middle });
-            U.WriteFile(ConfigHelper.TreeFullFileName, Member.ToXElement(new[] { root }).ToString());
+                Node(code, root).AppLevel = AppLevelEnum.Middle;
+            SaveTree(ConfigHelper.TreeFullFileName, root);
         }
 
         [Fact]
@@ -53,7 +53,7 @@ namespace Tests
                 Assert.False(File.Exists(file));
             }
 
-            var own = Member.Find(Member.LoadCollection(), a => a.Code == "01.2").Single();
+            var own = Find("01.2");
             var child = own.Children.Single();
             Assert.Equal((added.Id, "School", AppLevelEnum.Down, "01"), (child.Id, child.Name, child.AppLevel, child.NodeEditorCode));
             Assert.Equal(new[] { "01.2.1" }, ConfigHelper.DistributeMembers.Select(a => a.Code));
@@ -66,12 +66,11 @@ namespace Tests
             Member.CreateDistributionFile(Member.LoadCollection());
             // Wizard: the template file with its checksum.
             var template = Path.Combine(ConfigHelper.TemplateFolder, "F1$1.0.mrpt");
-            U.WriteFile(template, new MTemplate
+            WriteChecked(template, new MTemplate
             {
                 SendingData = new SendingData { Sender = new Sender { Name = "Org 01", Id = Guid.NewGuid() } },
                 Models = new Models { Name = "F1", Code = "F1", Revision = "1.0", GUID = Guid.NewGuid() }
             }.ToXElement().ToString());
-            U.SaveCheckSum(template);
 
             // DistributeViewModel: members read from the distribution file, each copy in its upload folder.
             var members = XElement.Parse(U.ReadFile(ConfigHelper.DistributionFullFileName)).Elements("Member").Select(e => Member.Parse(e, null)).ToList();
@@ -79,8 +78,7 @@ namespace Tests
             {
                 var target = ConfigHelper.DistributeMembers.First(a => a.Code == m.Code);
                 var file = Path.Combine(target.UploadFolder.FullName, Path.GetFileName(template));
-                U.WriteFile(file, XElement.Parse(U.ReadFile(template)).ToString());
-                U.SaveCheckSum(file);
+                WriteChecked(file, XElement.Parse(U.ReadFile(template)).ToString());
             }
 
             foreach (var code in new[] { "01.1", "01.2" })

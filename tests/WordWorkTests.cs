@@ -3,6 +3,7 @@ using System.Linq;
 using System.Xml.Linq;
 using WordWork;
 using Xunit;
+using static Tests.Helpers;
 
 namespace Tests
 {
@@ -42,7 +43,7 @@ namespace Tests
         [Fact] // Word document added to a template (MTemplate.AddWordDocument): a bookmarked paragraph is an input field
         public void OpenedDocumentGivesTheXmlThatReportDataReads()
         {
-            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xml");
+            string file = NewPath() + ".xml";
             File.WriteAllText(file, @"<w:wordDocument xmlns:w=""http://schemas.microsoft.com/office/word/2003/wordml"" xmlns:aml=""http://schemas.microsoft.com/aml/2001/core""><w:body>
 <w:p><w:pPr><w:jc w:val=""right""/></w:pPr><w:r><w:rPr><w:b/><w:sz w:val=""28""/></w:rPr><w:t>Head</w:t></w:r></w:p>
 <w:p><w:r><w:t>Name: </w:t></w:r><aml:annotation aml:id=""0"" w:type=""Word.Bookmark.Start"" w:name=""Name""/><w:r><w:t>___</w:t></w:r><aml:annotation aml:id=""0"" w:type=""Word.Bookmark.End""/></w:p>

@@ -2,13 +2,12 @@ using System;
 using System.IO;
 using System.IO.Packaging;
 using Xunit;
+using static Tests.Helpers;
 
 namespace Tests
 {
     public class ZipTests
     {
-        static string NewDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-
         [Fact] // update pack: tempDir with files.xml and Files/*.dat zipped, then unzipped by the incoming-pack reader
         public void PackFolderComesBackWithSubfolders()
         {
