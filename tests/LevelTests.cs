@@ -25,8 +25,8 @@ namespace Tests
                 Assert.Equal("Справка по главному окну", item.Name);
                 Assert.Equal(Path.Combine(HelpContentHelper.GetAssemblyPath(), @"Help\MainWindowHelp.xps"), item.FileName);
 
-                // A level without its own HelpItems gets no menu at all.
-                CurrentUser.Instance.AppLevel = AppLevelEnum.Branch;
+                // A level without its own HelpItems (here a value that names no level) gets no menu at all.
+                CurrentUser.Instance.AppLevel = (AppLevelEnum)(-1);
                 Assert.Null(HelpContentHelper.GetHelpItems());
             }
             finally

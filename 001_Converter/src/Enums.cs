@@ -25,8 +25,6 @@ namespace Converter
 		ClosePeriod,
 		Deliver,
 		ExportReport,
-		OK,
-		RejectCheck,
 		TemplateDelivered
 	}
 

@@ -4,7 +4,7 @@ namespace MonitoringInput
 {
     /// <summary>
     /// Level of an organisation in the reporting tree: Down (primary), Middle (intermediate), Top
-    /// (federal), then the special roles the code compares with. The name is written into the
+    /// (federal). The name is written into the
     /// user file, tree change scripts (Organization.AppLevel) and Help.config (AppLevelCode), so
     /// each value keeps one spelling.
     /// </summary>
@@ -13,10 +13,6 @@ namespace MonitoringInput
     {
         Down,
         Middle,
-        Top,
-        LocalCuts,
-        WindowsUser,
-        Branch,
-        Minitstry
+        Top
     }
 }

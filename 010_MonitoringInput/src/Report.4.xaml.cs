@@ -499,7 +499,7 @@ namespace MonitoringInput
 				IdTo = report.IdFrom,
 				NameTo = report.NameFrom,
 				CodeTo = report.CodeFrom,
-				TicketType = TicketTypeEnum.OK,
+				TicketType = TicketTypeEnum.NotifySuccess,
 				CreationDate = DateTime.Now,
 				SourceData = report
 			};

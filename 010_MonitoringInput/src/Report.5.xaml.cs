@@ -39,7 +39,7 @@ namespace MonitoringInput
                 IdTo = tmpReport.IdFrom,
                 NameTo = tmpReport.NameFrom,
                 CodeTo = tmpReport.CodeFrom,
-                TicketType = TicketTypeEnum.RejectCheck, 
+                TicketType = TicketTypeEnum.NotifyError, 
                 CreationDate = DateTime.Now, 
                 SourceData = tmpReport
             };

@@ -234,8 +234,8 @@ namespace MonitoringInput.Dialogs
         /// </summary>
         public bool IsVisibleRunAsOptions
         {
-            // Branch-level users cannot act for another member.
-            get { return CurrentUser.Instance.AppLevel != MonitoringInput.AppLevelEnum.Branch; }
+            // Down-level users have no subordinate member to act for.
+            get { return CurrentUser.Instance.AppLevel != MonitoringInput.AppLevelEnum.Down; }
         }
 
         public List<Member> Members
@@ -650,7 +650,7 @@ namespace MonitoringInput.Dialogs
                                     continue;
 
                                 // Оборонке мы отображаем файлы только администраторов и своего филиала
-                                if (CurrentUser.Instance.AppLevel != AppLevelEnum.Minitstry)
+                                if (CurrentUser.Instance.AppLevel != AppLevelEnum.Top)
                                 {
                                     bool showIt = false;
                                     if (wrapper.DocType == DocTypeEnum.Report)
@@ -822,7 +822,7 @@ namespace MonitoringInput.Dialogs
                                 continue;
 
                             // Оборонке и субъектам мы отображаем файлы только администраторов и своего филиала
-                            if (CurrentUser.Instance.AppLevel != AppLevelEnum.Minitstry)
+                            if (CurrentUser.Instance.AppLevel != AppLevelEnum.Top)
                             {
                                 bool showIt = false;
                                 if (wrapper.DocType == DocTypeEnum.Report)

@@ -239,9 +239,9 @@ namespace MonitoringInput.Incoming
         #region IsVisibleClosePeriod Property
         public bool IsVisibleClosePeriod
         {
-            // Closing a period is offered only at the LocalCuts application level;
+            // Closing a period is offered only at the Top application level;
             // canClosePeriodCommand applies the same check.
-            get { return MonitoringInput.ExternalData.CurrentUser.Instance.AppLevel== AppLevelEnum.LocalCuts; }
+            get { return MonitoringInput.ExternalData.CurrentUser.Instance.AppLevel== AppLevelEnum.Top; }
         }
         #endregion
         #region IsVisibleSelectData Property
@@ -519,7 +519,7 @@ namespace MonitoringInput.Incoming
 
         private bool canClosePeriodCommand(object data)
         {
-            return MonitoringInput.ExternalData.CurrentUser.Instance.AppLevel== AppLevelEnum.LocalCuts;
+            return MonitoringInput.ExternalData.CurrentUser.Instance.AppLevel== AppLevelEnum.Top;
         }
         #endregion
         #endregion

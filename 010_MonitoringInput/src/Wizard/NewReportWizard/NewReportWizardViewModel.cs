@@ -380,8 +380,8 @@ namespace MonitoringInput.Wizard.NewReportWizard
 
         public bool IsVisibleRunAsOptions
         {
-            // Run-as options are hidden for the WindowsUser level.
-            get { return CurrentUser.Instance.AppLevel != AppLevelEnum.WindowsUser; }
+            // Run-as options are hidden for the Down level, which has no subordinates.
+            get { return CurrentUser.Instance.AppLevel != AppLevelEnum.Down; }
         }
 
         /// <summary>
