@@ -175,7 +175,7 @@ namespace MonitoringInput.Distribute {
 		public DelegateCommand AddRootNodeCommand { get; set; }
 		void onAddRootNodeCommand(object data) {
 
-			Member	newMember = new Member(Guid.NewGuid(), "");
+			Member	newMember = new Member(Guid.NewGuid(), "") { AppLevel = AppLevelEnum.Top };
 
 			MemberEditWindow	memberEditWindow = new MemberEditWindow();
 			MemberEditViewModel	memberEditViewModel = new MemberEditViewModel(memberEditWindow, newMember, new AppLevelEnum[]{ AppLevelEnum.Down, AppLevelEnum.Middle }, false, false, false, null);
@@ -287,7 +287,7 @@ namespace MonitoringInput.Distribute {
 			}
 
 			// A child's code is the parent-derived prefix joined to the entered code. The folders
-			// keep only the entered code.
+			// are named by that full code.
 			string memberCode = Member.GetCodeWithPrefix(memberEditViewModel.CodePrefix, memberEditViewModel.Code);
 			if (Member.Find(TreeItems, a => a.Code.ToLower() == memberCode.ToLower() && !a.IsRemoved).Any()) {
 				MessageBoxWindow.Show(_owner, "В дереве уже существует элемент с таким шифром", "Мониторинг", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -301,8 +301,8 @@ namespace MonitoringInput.Distribute {
 
 			newMember.Name = memberEditViewModel.Name;
 			newMember.Id = memberEditViewModel.Id.ToString();
-			newMember.UploadFolder = new UploadFolder { Name = memberEditViewModel.Code };
-			newMember.DownloadFolder = new DownloadFolder { Name = memberEditViewModel.Code };
+			newMember.UploadFolder = new UploadFolder { Name = memberCode };
+			newMember.DownloadFolder = new DownloadFolder { Name = memberCode };
 			newMember.AppLevel = memberEditViewModel.SelectedAppLevelWrapper.AppLevel;
 			newMember.Code = memberCode;
 			newMember.IsTransit = memberEditViewModel.IsTransit;
@@ -365,8 +365,8 @@ namespace MonitoringInput.Distribute {
 				}
 			}
 			SelectedTreeItem.Name = memberEditViewModel.Name;
-			SelectedTreeItem.UploadFolder = new UploadFolder { Name = memberEditViewModel.Code };
-			SelectedTreeItem.DownloadFolder = new DownloadFolder { Name = memberEditViewModel.Code };
+			SelectedTreeItem.UploadFolder = new UploadFolder { Name = memberCode };
+			SelectedTreeItem.DownloadFolder = new DownloadFolder { Name = memberCode };
 			SelectedTreeItem.AppLevel = memberEditViewModel.SelectedAppLevelWrapper.AppLevel;
 			SelectedTreeItem.IsTransit = memberEditViewModel.IsTransit;
 			SelectedTreeItem.Code = memberCode;
@@ -847,10 +847,11 @@ namespace MonitoringInput.Distribute {
 
 			ObservableCollection<Member> collection = TreeItems;
 
-			// Subtree search covers the children of the first checked node, not the node itself.
+			// Subtree search covers the children of the current user's organization, matched by Id,
+			// not the node itself; without that node nothing is found.
 			if (IsCurrentSubtreeFind) {
-				Member currentMember = Member.Find(TreeItems, a=> a.IsChecked).FirstOrDefault();
-				collection = currentMember.Children;
+				Member currentMember = Member.Find(TreeItems, a => new Guid(a.Id) == CurrentUser.Instance.IdOrganization).FirstOrDefault();
+				collection = currentMember?.Children ?? new ObservableCollection<Member>();
 			}
 
 			// Matching is a case-insensitive substring test and always skips removed nodes. When

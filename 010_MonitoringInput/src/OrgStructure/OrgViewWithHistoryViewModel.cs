@@ -59,9 +59,9 @@ namespace MonitoringInput.OrgStructure
         void onOpenOrgMemberCommand(object data)
         {
             OrgItemWindow window = new OrgItemWindow();
-            // Passes the node itself, not a clone, with the flag set to true, unlike the editor's
-            // false.
-            window.ViewModel = new OrgItemViewModel(window, SelectedOrgMember, true);
+            // Passes a clone, as the editor does, since Cancel disposes the member; the flag is
+            // true (read-only), unlike the editor's false.
+            window.ViewModel = new OrgItemViewModel(window, SelectedOrgMember.Clone(), true);
             window.Owner = _owner;            
             window.ShowDialog();
         }
