@@ -98,11 +98,11 @@ namespace MonitoringInput
             // bound to the view. The polling thread blocks until the pass is done.
             Dispatcher.Invoke(new Action(() =>
             {
+                bool Cur_Constraints = false;
                 foreach (ReportData.Model model in Cur_ReportObj.ReportObj.Models)
                 {
                     if (model.IsWord) continue;
                     
-                    bool Cur_Constraints = false;
                     string red = System.Drawing.Color.Red.ToString();
                     List<ReportData.Cell> b = new List<ReportData.Cell>();
                     List<Wintellect.PowerCollections.Pair<ReportData.Cell, Brush>> not_color = new List<Wintellect.PowerCollections.Pair<ReportData.Cell, Brush>>();
@@ -507,9 +507,6 @@ namespace MonitoringInput
 
                     // Constraints and the header and linked values are updated only while the
                     // shown report is the main one, matched by Models_GUID.
-                    if (Constraints != Cur_Constraints && ReportObj.Models_GUID == Cur_ReportObj.ReportObj.Models_GUID)
-                        Constraints = Cur_Constraints;
-
                     if (ReportObj.Models_GUID == Cur_ReportObj.ReportObj.Models_GUID)
                     {
                         foreach (var cell in model.Cells.Where(o => !string.IsNullOrEmpty(o.HeaderRef)))
@@ -534,6 +531,7 @@ namespace MonitoringInput
 
                 if (ReportObj.Models_GUID == Cur_ReportObj.ReportObj.Models_GUID)
                 {
+                    Constraints = Cur_Constraints;
                     foreach (Bind bind in addBinding)
                     {
                         string val = "";

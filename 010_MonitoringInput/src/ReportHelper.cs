@@ -60,7 +60,7 @@ namespace MonitoringInput
                     // already made is left in place.
                     if (fileData == null) return;
 
-                    foreach (var file in fileData.Wrappers)
+                    foreach (var file in fileData.Wrappers.Where(a => a.IsSelected))
                     {
                         // A file is only rewritten when at least one of the six fields differs, so
                         // files that already match keep their content and checksum.

@@ -123,10 +123,14 @@ namespace MonitoringInput
 
         private void onSendToWordCommand(object data)
         {
+            var word = WordWork.TWordWork.GetWordWork();
+            word.AddDocument("");
             foreach (StorageItemWrapper storageItem in StorageItemsView)
             {
-
+                word.TypeText(string.Format("{0}; {1}; {2}; {3}", storageItem.DocTypeText, getValue(storageItem, "Data.CreationDate"), storageItem.Data.CodeFrom, storageItem.Data.CodeTo));
+                word.PressEnter();
             }
+            word.Visible = true;
         }
 
         private bool canSendToWordCommand(object data)
@@ -285,7 +289,7 @@ namespace MonitoringInput
                     if (first == null) 
                         continue;
                 
-                    var matches = filterItems.Any(a => a.Data.ToString() == dataValue.ToString() && a.IsChecked);
+                    var matches = filterItems.Any(a => a.Data?.ToString() == dataValue?.ToString() && a.IsChecked);
 
                     if (!matches)
                         return false;

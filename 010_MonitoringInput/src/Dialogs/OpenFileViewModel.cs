@@ -474,10 +474,10 @@ namespace MonitoringInput.Dialogs
             SelectionMode = selectionMode;
 
             _fileNamesToSelect = fileNamesToSelect;
-            // The check column is shown only in selection mode, with a width of 40. Otherwise it
-            // keeps width 0.
-            IsCheckColumnVisible = _fileNamesToSelect != null;
-            if (_fileNamesToSelect != null)
+            // The check column is shown in selection mode and wherever several files can be
+            // chosen, with a width of 40. Otherwise it keeps width 0.
+            IsCheckColumnVisible = _fileNamesToSelect != null || selectionMode == SelectionMode.Extended;
+            if (IsCheckColumnVisible)
                 CheckColumnWidth = 40;
 
 

@@ -84,9 +84,6 @@ namespace MonitoringInput.Incoming
             else
             {                
                 SelectedCommonWrapper = CommonWrappers.FirstOrDefault(a => (a.Data as Template).Id == idTemplate);
-                // Assigning SelectedCommonWrapper already filled Years; this sets the current year
-                // again, or 0 when it lies outside the template's range.
-                Year = Years.SingleOrDefault(a => a == DateTime.Now.Year);
             }
             AddSortDescription("Data.Name");
             // Fills once more at the end; it returns at once if a fill started by the setters
@@ -124,9 +121,9 @@ namespace MonitoringInput.Incoming
                     Years.Add(nextTemplate.StartedAt.Year);
             }
             
-            // Year becomes 0 when the current year is not in the range; setting it refills
-            // intervals and members.
-            Year = Years.FirstOrDefault(a => a == DateTime.Now.Year);
+            // The revision's last year is taken when the current year is not in the range; setting
+            // it refills intervals and members.
+            Year = Years.Contains(DateTime.Now.Year) ? DateTime.Now.Year : Years.LastOrDefault();
         }
 
         /// <summary>
