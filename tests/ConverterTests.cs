@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 using Converter;
 using Converter.Data;
@@ -9,6 +10,7 @@ using Converter.ExcelConvert;
 using Xunit;
 using static Tests.Helpers;
 using U = Converter.Utils;
+using X = Microsoft.Office.Interop.Excel;
 
 namespace Tests
 {
@@ -155,18 +157,19 @@ namespace Tests
         [Fact]
         public void WorkbookBecomesATemplateWithSheetsCellsSourcesAndConditions()
         {
-            // No named style here: converting one names WPF's Color, which Mono cannot load.
+            // No style here: converting one names WPF's Color, which Mono cannot load. Excel writes ss:Index
+            // on the row after an empty one.
             var dir = NewDir();
             var book = Path.Combine(dir, "Форма.xls");
-            File.WriteAllText(book, Book);
+            File.WriteAllText(book, Book.Replace("ss:ExpandedRowCount='2'", "ss:ExpandedRowCount='3'").Replace("R2C1", "R3C1").Replace("<Row><Cell ss:Formula", "<Row ss:Index='3'><Cell ss:Formula"));
 
             var template = MTemplate.ParseFromExcelFile(book, new[] { "NoReadOnly" }, null);
             Assert.False(File.Exists(book + ".xml"));
             Assert.Equal(new[] { "Data", "Ref" }, template.Models.ModelList.Select(m => m.SheetName));
             var data = template.Models.ModelList[0];
-            Assert.Equal((2, 3), (data.Rows, data.Columns));
+            Assert.Equal((3, 3), (data.Rows, data.Columns));
             var id = template.Sources.Single().SheetNames.Single().ID; // both formulas share one source
-            Assert.Equal(new[] { "={" + id + "}R1C1>5", "={" + id + "}R1C1*2" }, data.Cells.Where(c => c.Row == 1).Select(c => c.Formula));
+            Assert.Equal(new[] { "={" + id + "}R1C1>5", "={" + id + "}R1C1*2" }, data.Cells.Where(c => c.Row == 2).Select(c => c.Formula));
             Assert.Equal("={" + id + "}R1C1>5", data.ConditionalFormattings.Single().Conditions.Single().Value);
 
             // Saved as the template wizard does it
@@ -187,7 +190,10 @@ namespace Tests
             Assert.Equal("<Cell Row=\"0\" Column=\"0\" ColumnSpan=\"2\" IsReadonly=\"true\" Width=\"100\" Height=\"20\"><Data Type=\"String\">Итого</Data></Cell>", cells[0].ToString(SaveOptions.DisableFormatting));
             Assert.Equal("2", cells[1].Attribute("Column").Value);
             var format = root.Descendants("ConditionalFormatting").Single();
-            Assert.Equal(("R1C0", "background:#FFC7CE"), (format.Element("Range").Value, format.Element("Condition").Element("Format").Attribute("Style").Value));
+            Assert.Equal(("R2C0", "background:#FFC7CE"), (format.Element("Range").Value, format.Element("Condition").Element("Format").Attribute("Style").Value));
+            // A hairline border has no ss:Weight; its Border as the conversion keeps it, read as the template editor reads it
+            var border = new ReportData.Border_(new XmlDocument { InnerXml = new Border { Position = "Bottom", LineStyle = "Continuous" }.ToXElement().ToString() }.DocumentElement);
+            Assert.Equal((X.XlBordersIndex.xlEdgeBottom, X.XlLineStyle.xlContinuous, (X.XlBorderWeight)0), (border.BordersIndex, border.LineStyle, border.Weight));
 
             U.WriteFile(file, U.ReadFile(file).Replace("Итого", "Всего"));
             Assert.Equal(CheckSumValidEnum.Invalid, U.ValidateCheckSum(file));

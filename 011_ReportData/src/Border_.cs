@@ -37,7 +37,7 @@ namespace ReportData
                     LineStyle = GetLineStyle(_node.Attributes["LineStyle"].Value);
                 // Weight is parsed by Enum.Parse, which takes either a member name or a number.
                 // AddToXml writes the number, so both forms read back.
-                if (_node.Attributes["Weight"] != null)
+                if (!string.IsNullOrEmpty(_node.Attributes["Weight"]?.Value))
                     Weight = (XlBorderWeight) Enum.Parse(typeof (XlBorderWeight), _node.Attributes["Weight"].Value);
             }
         }

@@ -419,6 +419,8 @@ namespace Converter.ExcelConvert
                 string workSheetName = workSheet.Attribute(GetXName("Name", SPREADSHEET_NS)).Value;
                 foreach (XElement row in table.Elements(GetXName("Row", SPREADSHEET_NS)))
                 {
+                    if (row.Attribute(GetXName("Index", SPREADSHEET_NS)) != null)
+                        rowIndex = int.Parse(row.Attribute(GetXName("Index", SPREADSHEET_NS)).Value) - 1;
                     double rowHeight = 0;
                     // Rows with no Height attribute use the table default, or 0 if there is none.
                     if (row.Attribute(GetXName("Height", SPREADSHEET_NS)) != null)
