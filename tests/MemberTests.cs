@@ -104,5 +104,26 @@ namespace Tests
             Assert.True(Member.MergeTreeFiles(ConfigHelper.TreeFullFileName, ConfigHelper.InitTree, true));
             Assert.Equal("Renamed", Find("01").Name);
         }
+
+        [Fact]
+        public void SubtreeRightLetsAChildEditOnlyBelowItsOwnNode()
+        {
+            // as the tree editor at 01 saves it: every node made by 01, and 01.2 may change its subtree
+            var tree = Member.LoadCollection();
+            foreach (var m in Member.Find(tree, a => true)) m.NodeEditorCode = m.SubtreeEditorCode = "01";
+            var child = Member.Find(tree, a => a.Code == "01.2").Single();
+            child.SubtreeEditorCode = MemberHelper.GetSubtreeEditorCode("01.", "2");
+            Node("01.2.1", child).NodeEditorCode = "01";
+            Directory.CreateDirectory(ConfigHelper.SourceFolder);
+            SaveTree(ConfigHelper.InitTree, tree.ToArray());
+
+            // the tree reaches 01.2, whose working tree is empty
+            File.Delete(ConfigHelper.TreeFullFileName);
+            CurrentUser.Instance.Code = "01.2";
+            Assert.True(Member.MergeTreeFiles(ConfigHelper.TreeFullFileName, ConfigHelper.InitTree, false));
+            Assert.Equal((true, false), (Find("01.2").CanEditSubtree, Find("01.2").CanEditNode));
+            Assert.True(Find("01.2.1").CanEditNode);
+            Assert.False(Find("01.1").CanEditNode || Find("01").CanEditSubtree);
+        }
     }
 }
