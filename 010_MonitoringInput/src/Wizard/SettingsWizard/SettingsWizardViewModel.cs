@@ -145,8 +145,9 @@ namespace MonitoringInput.Wizard.SettingsWizard
 
         protected override bool canNextCommand(object data)
         {
+            // With an empty tree (a top level that has not begun its tree) no organisation is needed.
             if (CurrentControl is Forms.OrganizationUC)
-                return SelectedMember != null && !SelectedMember.IsRemoved && SelectedAppLevelWrapper != null;
+                return (Tree.Count == 0 || SelectedMember != null && !SelectedMember.IsRemoved) && SelectedAppLevelWrapper != null;
             if (CurrentControl is Forms.UpLevelUC)
                 return SelectedUpLevelMember == null || (!SelectedUpLevelMember.IsRemoved && SelectedUpLevelMember.Id != SelectedMember.Id);
             return base.canNextCommand(data);
