@@ -35,7 +35,7 @@ namespace Converter.Data
         public override XElement ToXElement()
         {
             var e = new XElement(_nodeType);
-            e.Value = Value;
+            e.Value = Value ?? "";
             if (!String.IsNullOrEmpty(DataType)) e.Add(new XAttribute("DataType", DataType ?? ""));
             return e;
         }
