@@ -263,8 +263,8 @@ namespace Converter.Data
             rootElement.Add(new XAttribute("Year", Year));
             rootElement.Add(new XAttribute("CodeTemplate", CodeTemplate ?? ""));
             rootElement.Add(new XAttribute("RevisionTemplate", RevisionTemplate ?? ""));            
-            rootElement.Add(new XAttribute("MemberCode", MemberCode));
-            rootElement.Add(new XAttribute("MemberName", MemberName));
+            rootElement.Add(new XAttribute("MemberCode", MemberCode ?? ""));
+            rootElement.Add(new XAttribute("MemberName", MemberName ?? ""));
 
             // Interval is optional and written only when set. Parse leaves it null when the
             // element is absent.
