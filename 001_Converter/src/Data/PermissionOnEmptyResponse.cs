@@ -108,8 +108,8 @@ namespace Converter.Data
             
             res.Year = Year;
             // Interval is cloned, not shared, so editing the copy leaves the original alone; a
-            // null Interval throws here.
-            res.Interval = Interval.Clone();
+            // null Interval stays null.
+            res.Interval = Interval == null ? null : Interval.Clone();
 
             res.CodeFrom = CodeFrom;
             res.CodeTo = CodeTo;

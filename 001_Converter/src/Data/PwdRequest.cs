@@ -310,12 +310,12 @@ namespace Converter.Data
             res.NameTo = NameTo;
 
             // Cell and Interval are cloned, so the copy shares neither; a null Cell or Interval
-            // throws here.
-            res.Cell = Cell.Clone();
+            // stays null.
+            res.Cell = Cell != null ? Cell.Clone() : null;
             res.Transport = Transport;
             res.ReportName = ReportName;
             res.Year = Year;
-            res.Interval = Interval.Clone();
+            res.Interval = Interval != null ? Interval.Clone() : null;
 
             res.CodeFrom = CodeFrom;
             res.CodeTo = CodeTo;

@@ -101,11 +101,11 @@ namespace Converter.Data
             res.IdTo = IdTo;
             res.NameFrom = NameFrom;
             res.NameTo = NameTo;
-            res.Cell = Cell.Clone();
+            res.Cell = Cell != null ? Cell.Clone() : null;
             res.Transport = Transport;
             res.ReportName = ReportName;
             res.Year = Year;
-            res.Interval = Interval.Clone();
+            res.Interval = Interval != null ? Interval.Clone() : null;
             res.IdRequest = IdRequest;
             res.Kod = Kod;
             res.CodeFrom = CodeFrom;
