@@ -24,11 +24,11 @@ namespace Converter.ExcelConvert.Dimension
         }
 
         /// <summary>
-        /// SourceId must be set here: a null value throws on the ToString call.
+        /// SourceId is written only when it is set.
         /// </summary>
         public XElement ToXElement()
         {
-            return new XElement("Dimension", new XAttribute("SourceId", SourceId.ToString()));
+            return new XElement("Dimension", SourceId != null ? new XAttribute("SourceId", SourceId.ToString()) : null);
         }
 
         public static Dimension Parse(XElement e)
