@@ -116,10 +116,10 @@ namespace Converter.ExcelConvert
             if (Key != null) xml.Add(new XAttribute("Key", Key));
             if (PrevKey != null) xml.Add(new XAttribute("PrevKey", PrevKey));
             if (Name != null) xml.Add(new XAttribute("Name", Name));
-            // Start and End are written unconditionally, so a null Start or End throws here,
-            // though Parse and Clone allow them to be missing.
-            xml.Add(Start.ToXElement());
-            xml.Add(End.ToXElement());
+            // Start and End are written only when present, as Parse and Clone allow them to be
+            // missing.
+            if (Start != null) xml.Add(Start.ToXElement());
+            if (End != null) xml.Add(End.ToXElement());
             if (Present != null) xml.Add(Present.ToXElement());
 
             return xml;
