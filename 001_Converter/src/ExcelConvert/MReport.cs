@@ -213,10 +213,10 @@ namespace Converter.ExcelConvert
         public virtual XElement ToXElement()
         {
             XElement xroot = null;
-            // A child is written with its Name, Code and IsLoad attributes, and the top-level
+            // A child is written with its IsLoad attribute and its Name and Code when set, and the top-level
             // report is written as a bare Root element. Parse reads those same attributes back.
             if (IsChild)
-                xroot = new XElement("Child", new XAttribute("Name", Name), new XAttribute("Code", Code), new XAttribute("IsLoad", IsLoad));
+                xroot = new XElement("Child", Name != null ? new XAttribute("Name", Name) : null, Code != null ? new XAttribute("Code", Code) : null, new XAttribute("IsLoad", IsLoad));
             else
                 xroot = new XElement("Root");
 
