@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -262,9 +263,9 @@ namespace Converter.ExcelConvert
             if (table.Attribute(GetXName("ExpandedRowCount", SPREADSHEET_NS)) != null)
                 tableInfo.ExpandedRowCount = int.Parse(table.Attribute(GetXName("ExpandedRowCount", SPREADSHEET_NS)).Value);
             if (table.Attribute(GetXName("DefaultColumnWidth", SPREADSHEET_NS)) != null)
-                tableInfo.DefaultColumnWidth = double.Parse(table.Attribute(GetXName("DefaultColumnWidth", SPREADSHEET_NS)).Value.Replace(".", ","));
+                tableInfo.DefaultColumnWidth = double.Parse(table.Attribute(GetXName("DefaultColumnWidth", SPREADSHEET_NS)).Value, CultureInfo.InvariantCulture);
             if (table.Attribute(GetXName("DefaultRowHeight", SPREADSHEET_NS)) != null)
-                tableInfo.DefaultRowHeight = double.Parse(table.Attribute(GetXName("DefaultRowHeight", SPREADSHEET_NS)).Value.Replace(".", ","));
+                tableInfo.DefaultRowHeight = double.Parse(table.Attribute(GetXName("DefaultRowHeight", SPREADSHEET_NS)).Value, CultureInfo.InvariantCulture);
             if (table.Elements(GetXName("Column", SPREADSHEET_NS)).Any())
             {
                 tableInfo.Columns = new List<Column>();
@@ -274,7 +275,7 @@ namespace Converter.ExcelConvert
                     if (column.Attribute(GetXName("Index", SPREADSHEET_NS)) != null)
                         col.Index = int.Parse(column.Attribute(GetXName("Index", SPREADSHEET_NS)).Value);
                     if (column.Attribute(GetXName("Width", SPREADSHEET_NS)) != null)
-                        col.Width = double.Parse(column.Attribute(GetXName("Width", SPREADSHEET_NS)).Value.Replace(".", ","));
+                        col.Width = double.Parse(column.Attribute(GetXName("Width", SPREADSHEET_NS)).Value, CultureInfo.InvariantCulture);
                     if (column.Attribute(GetXName("Span", SPREADSHEET_NS)) != null)
                         col.Span = int.Parse(column.Attribute(GetXName("Span", SPREADSHEET_NS)).Value);
 
@@ -376,7 +377,7 @@ namespace Converter.ExcelConvert
                     resStyle.Font.FontName = fontNameAtrib.Value;
                 XAttribute sizeAtrib = font.Attribute(GetXName("Size", SPREADSHEET_NS));
                 if (sizeAtrib != null)
-                    resStyle.Font.Size = int.Parse(sizeAtrib.Value);
+                    resStyle.Font.Size = (int)Math.Round(double.Parse(sizeAtrib.Value, CultureInfo.InvariantCulture));
                 XAttribute colorAtrib = font.Attribute(GetXName("Color", SPREADSHEET_NS));
                 if (colorAtrib != null)
                     resStyle.Font.Color = Utils.ColorFromStr(colorAtrib.Value);
@@ -424,7 +425,7 @@ namespace Converter.ExcelConvert
                     double rowHeight = 0;
                     // Rows with no Height attribute use the table default, or 0 if there is none.
                     if (row.Attribute(GetXName("Height", SPREADSHEET_NS)) != null)
-                        rowHeight = double.Parse(row.Attribute(GetXName("Height", SPREADSHEET_NS)).Value.Replace(".", ","));
+                        rowHeight = double.Parse(row.Attribute(GetXName("Height", SPREADSHEET_NS)).Value, CultureInfo.InvariantCulture);
                     else
                     {
                         if (model.TableInfo.DefaultRowHeight.HasValue)
