@@ -62,8 +62,7 @@ namespace Converter.ExcelConvert
             switch (ArgumentContentType)
             {
                 case PartTypeEnum.Value:
-                    // A null Value causes a NullReferenceException here.
-                    xArgument.Value = (Value as string).ToString();
+                    xArgument.Value = (Value as string) ?? string.Empty;
                     break;
                 case PartTypeEnum.Reference:
                     Reference xRef = Value as Reference;

@@ -61,7 +61,7 @@ namespace Converter.ExcelConvert
             switch (PartType)
             {
                 case PartTypeEnum.Value:
-                    xPart.Value = (Value as string).ToString();
+                    xPart.Value = (Value as string) ?? string.Empty;
                     break;
                 case PartTypeEnum.Reference:
                     Reference xRef = Value as Reference;
