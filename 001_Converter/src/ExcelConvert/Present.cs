@@ -73,8 +73,8 @@ namespace Converter.ExcelConvert
         }
 
         /// <summary>
-        /// The mode comes from the value of Delta, not from which attributes exist. Delta="0"
-        /// therefore reads back as a Month/Day day.
+        /// The mode comes from which attributes exist: a Delta attribute means delta mode, even
+        /// when its value is 0.
         /// </summary>
         public static Present Parse(XElement e)
         {
@@ -84,7 +84,7 @@ namespace Converter.ExcelConvert
                 if (e.Attribute("Month") != null) p.Month = Int32.Parse(e.Attribute("Month").Value);
                 if (e.Attribute("Day") != null) p.Day = Int32.Parse(e.Attribute("Day").Value);
                 if(e.Attribute("Delta") != null) p.Delta = Int32.Parse(e.Attribute("Delta").Value);
-                p.IsDeltaUsed = p.Delta != 0;
+                p.IsDeltaUsed = e.Attribute("Delta") != null;
                 p.IsDayUsed = !p.IsDeltaUsed;
                 return p;
             }
