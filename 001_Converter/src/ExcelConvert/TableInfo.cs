@@ -71,9 +71,14 @@ namespace Converter.ExcelConvert
                     // columns, and the column itself then sits at position 4. A negative gap adds
                     // nothing.
                     addColumnRange(expanded, column.Index.Value - 1 - expanded.Count, null);
-                    Column c = column.Clone();
-                    expanded.Add(c);
-                    c.Index = expanded.IndexOf(c);
+                    if (column.Span != null)
+                        addColumnRange(expanded, column.Span.Value + 1, column.Width);
+                    else
+                    {
+                        Column c = column.Clone();
+                        expanded.Add(c);
+                        c.Index = expanded.IndexOf(c);
+                    }
                 }
             }
             // The list is padded up to ExpandedColumnCount, but it is never cut down.
@@ -120,7 +125,7 @@ namespace Converter.ExcelConvert
         {
             // The index is 0-based and is not checked. An index outside Columns throws.
             if (Columns == null)
-                return DEFAULT_COL_WIDTH;
+                return DefaultColumnWidth ?? DEFAULT_COL_WIDTH;
             else if (Columns[index].Width != null)
                 return Columns[index].Width.Value;
             else
