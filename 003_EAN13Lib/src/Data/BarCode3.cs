@@ -145,7 +145,10 @@ namespace EAN13Lib.Data
                 что Справка теоретически может действительная в течении двух лет (в экстренных случаях)
                Мы не будем делать меньше, т.к. в разметку не закладывались другие способы.
              */
-            sb.Append((DocumentDate.Year - 2014).ToString());
+            int yearOffset = DocumentDate.Year - 2014;
+            if (yearOffset < 0 || yearOffset > 9)
+                throw new InvalidOperationException("Поле \"Год\" превышает 1 символ");
+            sb.Append(yearOffset.ToString());
 
             //Номер раздела (1 - 9)
             sb.Append(SectionNumber);
