@@ -53,7 +53,7 @@ namespace Shared.Utils
 
                 // The stream must stay open until EndInit and CopyPixels have consumed it, hence
                 // the using around all the conversion work.
-                using (var stream = File.Open(sourceFileName, FileMode.Open))
+                using (var stream = File.Open(sourceFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     // load source image as file stream
                     var srcImg = new BitmapImage();
