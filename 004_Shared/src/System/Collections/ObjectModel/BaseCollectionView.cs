@@ -114,6 +114,7 @@ namespace System.Collections.ObjectModel
 
                 case NotifyCollectionChangedAction.Reset:
                     _suspend = true;
+                    InternalClearItems();
                     Clear();
 
                     foreach (var item in _source)
@@ -122,6 +123,16 @@ namespace System.Collections.ObjectModel
                     _suspend = false;
 
                     OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+                    break;
+
+                case NotifyCollectionChangedAction.Replace:
+                    foreach (TSource i in e.OldItems)
+                        onSourceItemRemoved(i, MapItem(i));
+                    foreach (TSource i in e.NewItems)
+                        onSourceItemAdded(i, MapItem(i));
+                    break;
+
+                case NotifyCollectionChangedAction.Move:
                     break;
 
                 default:
