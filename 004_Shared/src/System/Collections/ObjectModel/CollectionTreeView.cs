@@ -73,7 +73,7 @@ namespace System.Collections.ObjectModel
                 mappedItem.ChildNodeCollection.Clear();
             }
 
-            if (parentChanged)
+            if (parentChanged || keyChanged || Filter != null)
             {
                 InternalRemove(item, mappedItem);
                 InternalAdd(item, mappedItem);
