@@ -92,10 +92,13 @@ namespace Shared.Utils
         {
             using (var sourceMemoryStream = new MemoryStream())
             {
-                // The image is saved in its own RawFormat, then decoded again through the stream
-                // overload. The temporary stream can be disposed on return because the result is a
-                // separate stream.
-                streamSource.Save(sourceMemoryStream, streamSource.RawFormat);
+                // The image is saved in its own RawFormat (PNG for an in-memory bitmap), then decoded
+                // again through the stream overload. The temporary stream can be disposed on return
+                // because the result is a separate stream.
+                var format = streamSource.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.MemoryBmp)
+                    ? System.Drawing.Imaging.ImageFormat.Png
+                    : streamSource.RawFormat;
+                streamSource.Save(sourceMemoryStream, format);
                 return ScaleImageToStream(sourceMemoryStream, decodePixelWidth);
             }
         }
