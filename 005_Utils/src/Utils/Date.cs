@@ -237,7 +237,7 @@ namespace Utils
         {
             if (_b == null && _a == null)
                 return false;
-            if (_a == null && _b != null)
+            if (_a == null || _b == null)
                 return false;
             // Dates compare as the number year*10000+month*100+day, so 5 March 2021 is 20210305.
             // Unknown parts count as 0, which puts year-only 2021 before 1 January 2021.
@@ -255,11 +255,10 @@ namespace Utils
 
         public static bool operator >(Date _a, Date _b)
         {
-            // A null on one side only is handled for one order of operands. The other order
-            // reaches the field access with a null operand.
+            // A null on one side only gives false for either order of operands.
             if (_b == null && _a == null)
                 return false;
-            if (_a != null && _b == null)
+            if (_a == null || _b == null)
                 return false;
             if (_a.Year * 10000 + _a.Month * 100 + _a.Day > _b.Year * 10000 + _b.Month * 100 + _b.Day)
                 return true;
@@ -277,7 +276,7 @@ namespace Utils
         {
             if (_b == null && _a == null )
                 return false;
-            if (_a == null && _b != null)
+            if (_a == null || _b == null)
                 return false;
             if (_a.Year * 10000 + _a.Month * 100 + _a.Day <= _b.Year * 10000 + _b.Month * 100 + _b.Day)
                 return true;
@@ -296,7 +295,7 @@ namespace Utils
             // Unlike the other operators, two nulls count as true here.
             if (_b == null && _a == null)
                 return true;
-            if (_a != null && _b == null)
+            if (_a == null || _b == null)
                 return false;
 
             if (_a.Year * 10000 + _a.Month * 100 + _a.Day >= _b.Year * 10000 + _b.Month * 100 + _b.Day)
