@@ -761,19 +761,17 @@ namespace WordWork
         {
             if (m_document == null) return false;
             object docCustomProperties = m_document.CustomDocumentProperties;
-            //Obtain the required parameters list for the "Add" method.
-            object[] docCustomPropsAddMethodParams = {
-            propertyName, false, MsoDocProperties.msoPropertyTypeString};
-
             //Check if the property already exists.
             try
             {
                 Type typeDocCustomProps = docCustomProperties.GetType();
-                // Arguments shaped for Add are passed to Remove; any exception from that call is
+                // The property is looked up by name and deleted; any exception from that call is
                 // reported as false.
-                typeDocCustomProps.InvokeMember("Remove",
+                object docProp = typeDocCustomProps.InvokeMember("Item", BindingFlags.GetProperty,
+                    null, docCustomProperties, new object[] { propertyName });
+                docProp.GetType().InvokeMember("Delete",
                     BindingFlags.InvokeMethod,
-                    null, docCustomProperties, docCustomPropsAddMethodParams);
+                    null, docProp, new object[0]);
             }
             catch
             {
