@@ -47,6 +47,9 @@ namespace Controls.SplitButton
             // copy is rebuilt. The SetValue there gets an equal value, so it does not call back
             // here again.
             var sender = s as SplitButton;
+            var oldSource = e.OldValue as ObservableCollection<Control>;
+            if (oldSource != null)
+                oldSource.CollectionChanged -= sender.DropDownItemsSource_CollectionChanged;
             sender.DropDownItemsSource = e.NewValue as ObservableCollection<Control>;
         }));
 
@@ -88,6 +91,7 @@ namespace Controls.SplitButton
                     // Fill the copy before subscribing. A null value leaves the previous copy in
                     // place.
                     setMenuItems();
+                    DropDownItemsSource.CollectionChanged -= DropDownItemsSource_CollectionChanged;
                     DropDownItemsSource.CollectionChanged += DropDownItemsSource_CollectionChanged;
                 }
             }
