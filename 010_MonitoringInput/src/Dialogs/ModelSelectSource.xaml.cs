@@ -60,6 +60,7 @@ namespace MonitoringInput.Dialogs {
         /// </summary>
         private void Button_Ok_Click(object sender, RoutedEventArgs e) {
             if (RB.IsChecked == true) {
+                if (CB_Sheet.SelectedItem == null) return;
                 this.Interval = (Interval)CB_Intervals.SelectedItem;
                 this.SheetName = ((Model)CB_Sheet.SelectedItem).SheetName;
             }
