@@ -385,6 +385,8 @@ namespace MonitoringInput.Dialogs
         /// <param name="data"></param>
         private void onOpenCommand(object data)
         {
+            if (IsRunByOtherUser && SelectedMember == null) return;
+
             Result = new OpenFileData() 
             { 
                 IsCurrentUserSelected = IsRunByCurrentUser, 
