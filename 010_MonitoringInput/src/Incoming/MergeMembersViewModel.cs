@@ -188,11 +188,12 @@ namespace MonitoringInput.Incoming
         private void checkUniqCodes()
         {
             ObservableCollection<Member> treeItems = Member.LoadCollection();
-            ObservableCollection<Member> flatItems = Member.GetCollection(treeItems, a => a.Code == MergedTree.Code && !a.IsRemoved);
+            ObservableCollection<Member> flatItems = Member.GetCollection(treeItems, a => !a.IsRemoved);
             // Single throws unless exactly one non-removed member has the merged root's code.
             var flatItem = flatItems.Single(a => a.Code == MergedTree.Code && !a.IsRemoved);
-            flatItems.Remove(flatItem);
-            var codes = isExistsCode(treeItems, MergedTree);
+            foreach (var m in Member.Find(new[] { flatItem }, a => true))
+                flatItems.Remove(m);
+            var codes = isExistsCode(flatItems, MergedTree);
             if (codes.Any())
             {
                 IsUniqChecked = false;
