@@ -72,12 +72,13 @@ namespace MonitoringInput.Incoming
                 // list is chosen.
                 _selectedCommonWrapper = CommonWrappers.FirstOrDefault(a => (a.Data as Template).Code == templateCode);
                 _year = year;
-                // fillYears sets Year, which refills Intervals and members; the saved interval can
-                // be looked up only after that.
+                // fillYears sets Year, which refills Intervals; member fills are held back
+                // meanwhile. The saved interval can be looked up only after that.
+                FillMemberIsExecuting = true;
                 fillYears();
-                // Assigned to the field, so fillMembersAsync is not rerun for the saved interval;
-                // the member list stays as filled for the first interval until the interval
-                // changes.
+                FillMemberIsExecuting = false;
+                // Assigned to the field; the member list for the saved interval is filled once at
+                // the end of the constructor.
                 _selectedInterval = Intervals.FirstOrDefault(a => a.Equals(intervalStr));
                 RaisePropertyChanged("SelectedCommonWrapper", "Year", "SelectedInterval");
             }
@@ -169,9 +170,10 @@ namespace MonitoringInput.Incoming
             var xml = XElement.Parse(Converter.Utils.ReadFile(SelectedCommonWrapper.FullFileName));
             var xPeriod = xml.Element("Period");
             var period = ExcelConvert.Period.Parse(xPeriod);
+            if (Year != 0)
             foreach (var item in period.Intervals)
             {
-                // Throws ArgumentOutOfRangeException when Year is 0 or the interval starts 29
+                // Throws ArgumentOutOfRangeException when the interval starts 29
                 // February in a non-leap year.
                 DateTime start = new DateTime(Year, item.Start.Month, item.Start.Day);
 
@@ -1323,7 +1325,12 @@ namespace MonitoringInput.Incoming
 
             string msg = null;
 
-            if (e.Result != null)
+            if (e.Error != null)
+            {
+                Logger.Instance.Save(e.Error);
+                msg = string.Format("Ошибка сканирования на наличие новых отчетов:\r\n{0}", e.Error.Message);
+            }
+            else if (e.Result != null)
             {
                 if  (e.Result is string && (string)e.Result == NO_CONSOLIDATE_REPORT)
                 {
@@ -1621,7 +1628,8 @@ namespace MonitoringInput.Incoming
             foreach (object item in _owner.lstMembers.Items)
             {
                 var container = _owner.lstMembers.ItemContainerGenerator.ContainerFromItem(item) as ListViewItem;
-                container.IsSelected = false;
+                if (container != null)
+                    container.IsSelected = false;
             }
 
             if (string.IsNullOrEmpty(SearchString))
@@ -1633,7 +1641,8 @@ namespace MonitoringInput.Incoming
                 if ((item as MemberWrapper).Data.Name.ToLower().Contains(SearchString.ToLower()))
                 {
                     var container = _owner.lstMembers.ItemContainerGenerator.ContainerFromItem(item) as ListViewItem;
-                    container.IsSelected = true;
+                    if (container != null)
+                        container.IsSelected = true;
 
                     if (tmp == null)
                         tmp = item as MemberWrapper;
