@@ -63,7 +63,7 @@ namespace MonitoringInput.Incoming
 			foreach (var t in lstMembers.Items)
 			{
 				var isel = lstMembers.ItemContainerGenerator.ContainerFromItem(t) as ListViewItem;
-				if (isel.IsSelected)
+				if (isel != null && isel.IsSelected)
 				{
 					item = isel;
 					break;
