@@ -233,6 +233,7 @@ namespace MonitoringInput
 						{
 							System.Windows.Style style = cell.Style != null ? new System.Windows.Style(cell.Style.Style.TargetType, cell.Style.Style) : new System.Windows.Style();
 							UpdateStyle(style, cell.Values[0]);
+							tb.Style = style;
 							tb.Text = cell.Values[0].Value;	
 						}
 						// Cells with a check show a 16-pixel icon before the text. Later code
@@ -470,7 +471,8 @@ namespace MonitoringInput
 		void d_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName == "Text" || e.PropertyName == "Models_Revision" || e.PropertyName == "Models_Name" ||
-                e.PropertyName == "IsReadonly" || e.PropertyName == "Formula")
+                e.PropertyName == "IsReadonly" || e.PropertyName == "Formula" ||
+                e.PropertyName == "Excess" || e.PropertyName == "Increment")
 				IsChange = true;
 		}
 		#endregion

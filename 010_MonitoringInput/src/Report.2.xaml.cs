@@ -262,6 +262,7 @@ namespace MonitoringInput
                     {
                         var style = _cell.Style != null ? new Style(_cell.Style.Style.TargetType, _cell.Style.Style) : new Style(); 
                         UpdateStyle(style, _cell.Values[0]);
+                        ((TextBlock)element).Style = style;
                         if (string.IsNullOrEmpty(_cell.HeaderRef))
                             ((TextBlock)element).Text = _cell.Values[0].Value;
                         else
@@ -300,6 +301,7 @@ namespace MonitoringInput
                     {
                         var style = _cell.Style != null ? new Style(_cell.Style.Style.TargetType, _cell.Style.Style) : new Style(); 
                         UpdateStyle(style, _cell.Values[0]);
+                        ((TextBlock)element).Style = style;
                         ((TextBlock)element).Text = _cell.Values[0].Value;
                     }
                     else if (_cell.Value != null)
