@@ -100,6 +100,7 @@ namespace MonitoringInput.OrgStructure
             // Clones keep edits in this window off the caller's objects.
             foreach (var orgMember in orgMembers)
                 OrgMembers.Add(orgMember.Clone());
+            HasChanges = false;
             
         }
         #endregion
