@@ -88,17 +88,17 @@ namespace MonitoringInput.Outgoing
 			var ticket = new Ticket
 			{
 				CheckSum = Kod,
-				CodeFrom = this.Report.CodeTo,
-				CodeTo = this.Report.CodeFrom,
+				CodeFrom = this.DeliveredReport.CodeTo,
+				CodeTo = this.DeliveredReport.CodeFrom,
 				CreationDate = DateTime.Now,
 				Data = "Отчет доставлен успешно",
 				Id = Guid.NewGuid(),
-				IdFrom = this.Report.IdTo,
-				IdTo = this.Report.IdFrom,
+				IdFrom = this.DeliveredReport.IdTo,
+				IdTo = this.DeliveredReport.IdFrom,
 				NameFrom = UpLevelUser.Instance.OrganizationName,
 				NameTo = CurrentUser.Instance.OrganizationName,
 				Period = null,
-				SourceData = this.Report,
+				SourceData = this.DeliveredReport,
 				TicketType = TicketTypeEnum.TemplateDelivered,
 				Transport = TransportEnum.ByPhone,
 				Version = "1.0.0.8"
