@@ -505,7 +505,13 @@ namespace MonitoringInput
 			};
 			// The ticket goes to the upload folder of the distribution member that sent the
 			// report. FirstOrDefault gives null when that sender is not configured.
-			string folderName = ConfigHelper.DistributeMembers.FirstOrDefault(o => o.Id.ToLower() == ReportObj.SendingData_Sender_Id.ToString().ToLower()).UploadFolder.FullName;
+			var distributeMember = ConfigHelper.DistributeMembers.FirstOrDefault(o => o.Id.ToLower() == ReportObj.SendingData_Sender_Id.ToString().ToLower());
+			if (distributeMember == null)
+			{
+				MessageBox.Show("Не найден участник распределения", "Мониторинг", MessageBoxButton.OK, MessageBoxImage.Error);
+				return;
+			}
+			string folderName = distributeMember.UploadFolder.FullName;
 			string fullFileName = Path.Combine(folderName, tiket.FileName);
 			if (File.Exists(fullFileName))
 			{

@@ -45,8 +45,15 @@ namespace MonitoringInput
             };
 
             // The rejection goes into the upload folder of the member whose Id matches the
-            // report's sender, compared without regard to case. If there is no match, this throws.
-            ExchangeFolder receiveFolder = ConfigHelper.DistributeMembers.FirstOrDefault(o => o.Id.ToLower() == ReportObj.SendingData_Sender_Id.ToString().ToLower()).UploadFolder;
+            // report's sender, compared without regard to case. If there is no match, the user is
+            // told and nothing is written.
+            var distributeMember = ConfigHelper.DistributeMembers.FirstOrDefault(o => o.Id.ToLower() == ReportObj.SendingData_Sender_Id.ToString().ToLower());
+            if (distributeMember == null)
+            {
+                MessageBox.Show("Не найден участник распределения", "Мониторинг", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            ExchangeFolder receiveFolder = distributeMember.UploadFolder;
             string dir = receiveFolder.FullName;
             string fileName = Path.Combine(dir, ticket.FileName);
             if (File.Exists(fileName))
