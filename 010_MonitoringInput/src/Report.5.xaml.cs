@@ -176,13 +176,16 @@ namespace MonitoringInput
 
                 object gg1 = newbook.GetType().InvokeMember("Worksheets", System.Reflection.BindingFlags.GetProperty, null, newbook, null);
                 
+                Excel.Worksheet prevSheet = null;
                 foreach (ReportData.Model item_model in Cur_ReportObj.ReportObj.Models.Where(o => !o.IsWord))
                 {
-                    // The first worksheet is fetched again for every model. The sheet is renamed
-                    // and printed over each time, so several non-Word models end up written to the
-                    // same sheet.
-                    Excel.Worksheet sheet = (Excel.Worksheet)gg1.GetType().InvokeMember("Item", System.Reflection.BindingFlags.GetProperty, null, gg1, new object[] { 1 });
+                    // The first model uses the first worksheet; each following model gets a new
+                    // sheet added after the previous one.
+                    Excel.Worksheet sheet = prevSheet == null
+                        ? (Excel.Worksheet)gg1.GetType().InvokeMember("Item", System.Reflection.BindingFlags.GetProperty, null, gg1, new object[] { 1 })
+                        : (Excel.Worksheet)excel.Worksheets.Add(Type.Missing, prevSheet, Type.Missing, Type.Missing);
                     sheet.Name = item_model.SheetName;
+                    prevSheet = sheet;
 
                     AddBarcode(sheet, im);
 
@@ -246,10 +249,14 @@ namespace MonitoringInput
 
                 object gg1 = newbook.GetType().InvokeMember("Worksheets", System.Reflection.BindingFlags.GetProperty, null, newbook, null);
 
+                Excel.Worksheet prevSheet = null;
                 foreach (ReportData.Model item_model in ReportObj.Models.Where(o => !o.IsWord))
                 {
-                    Excel.Worksheet sheet = (Excel.Worksheet)gg1.GetType().InvokeMember("Item", System.Reflection.BindingFlags.GetProperty, null, gg1, new object[] { 1 });
+                    Excel.Worksheet sheet = prevSheet == null
+                        ? (Excel.Worksheet)gg1.GetType().InvokeMember("Item", System.Reflection.BindingFlags.GetProperty, null, gg1, new object[] { 1 })
+                        : (Excel.Worksheet)excel.Worksheets.Add(Type.Missing, prevSheet, Type.Missing, Type.Missing);
                     sheet.Name = item_model.SheetName;
+                    prevSheet = sheet;
 
                     AddBarcode(sheet, im);
 
@@ -292,6 +299,7 @@ namespace MonitoringInput
                             // on this model keep writing to it.
                             sheet = (Excel.Worksheet)excel.Worksheets.Add(Type.Missing, sheet, Type.Missing, Type.Missing);
                             sheet.Name = item_model.SheetName + "_" + count_sheet;
+                            prevSheet = sheet;
 
                             AddBarcode(sheet, im);
 
