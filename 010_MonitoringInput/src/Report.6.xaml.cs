@@ -318,13 +318,13 @@ namespace MonitoringInput
                         if (p + i == pairs.Count - 1) // первый раз всегда последний
                         {
                             if (pair.Second > 0) { pairs[q] = new Pair<Cell, int>(pair.First, pair.Second - 1); break; }
-                            else { i++; p = -1; }
                         }
 
                         p++;
                     }
 
                     i++;
+                    if (i >= pairs.Count) i = 0;
                     sum = pairs.Sum(o => o.Second);
                 }
                 else
@@ -333,10 +333,10 @@ namespace MonitoringInput
                     {
                         var pair = pairs[q];
                         // On the first pass this matches the first member. Later passes move
-                        // forward, and members at zero are passed over.
+                        // forward, and members at zero are passed over unless none is above zero.
                         if (p == i)
                         {
-                            if (pair.Second > 0) { pairs[q] = new Pair<Cell, int>(pair.First, pair.Second + 1); break; }
+                            if (pair.Second > 0 || !pairs.Any(o => o.Second > 0)) { pairs[q] = new Pair<Cell, int>(pair.First, pair.Second + 1); break; }
                             else i++;
                         }
 
@@ -344,6 +344,7 @@ namespace MonitoringInput
                     }
 
                     i++;
+                    if (i >= pairs.Count) i = 0;
                     sum = pairs.Sum(o => o.Second);
                 }
             }
@@ -433,11 +434,10 @@ namespace MonitoringInput
 
 
                 // Repeats once for each original block and takes the first block every time,
-                // because each block added to the parent leaves the child document. A block that
-                // is not a Paragraph is not moved, so it stays first.
+                // because each block added to the parent leaves the child document.
                 for (int i = 0, count = _child_doc.Blocks.Count; i < count; i++)
                 {
-                    var result = _child_doc.Blocks.FirstBlock as Paragraph;
+                    var result = _child_doc.Blocks.FirstBlock;
                     if (result != null) _cur_doc.Blocks.Add(result);
                 }
             }
