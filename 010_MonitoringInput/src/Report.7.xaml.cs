@@ -193,8 +193,8 @@ namespace MonitoringInput
         }
 
         private void cCanUpdateTemplate(object sender, CanExecuteRoutedEventArgs e) {
-            // A template can be swapped only while the displayed report has no child reports.
-            e.CanExecute = Cur_ReportObj.ReportObj.Children.Count == 0;
+            // A template can be swapped only while the main report has no child reports.
+            e.CanExecute = ReportObj.Children.Count == 0;
         }
 
         private void cUpdateTemplate(object sender, ExecutedRoutedEventArgs e) {
