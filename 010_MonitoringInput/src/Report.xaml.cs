@@ -358,7 +358,7 @@ namespace MonitoringInput {
                     // grid.
                     DockPanel.SetDock(sv_header, Dock.Top);
                     dp.Children.Add(sv);
-                    int max_row_header = 0;
+                    int max_row_header = -1;
                     int start_row_header = 0;
 
                     // This is recomputed for every spreadsheet model, and all later column loops
@@ -369,7 +369,7 @@ namespace MonitoringInput {
                         max_row_header = _model.Cells.Where(cell => cell.IsHeader).Max(cell => cell.Row);
                         // Header rows above the first header row in column 0 get no controls, and
                         // they keep no minimum height.
-                        start_row_header =_model.Cells.Where(cell => cell.IsHeader && cell.Column == 0).Min(cell => cell.Row);
+                        start_row_header =_model.Cells.Where(cell => cell.IsHeader && cell.Column == 0).Select(cell => cell.Row).DefaultIfEmpty(start_row_header).Min();
                         for (int r = 0; r <= max_row_header; r++) {
                             RowDefinition row = new RowDefinition();
                             // Rows after the first header row get a minimum height of 30. The
@@ -485,12 +485,12 @@ namespace MonitoringInput {
         }
 
         private string UpdateKeyFieldInWord(string _text) {
-            if (_text.Contains("$")) {
+            if (_text.Contains("$") && _text.IndexOf('$', _text.IndexOf('$') + 1) > 0) {
                 object o = Cur_ReportObj.ReportObj;
-                // The property name is the text between the first and last dollar signs, so only
+                // The property name is the text between the first two dollar signs, so only
                 // one placeholder per paragraph is replaced. Example: "Year $Properties_Year$"
                 // gets the report year.
-                string prop = _text.Substring(_text.IndexOf('$') + 1, _text.LastIndexOf('$') - _text.IndexOf('$') - 1);
+                string prop = _text.Substring(_text.IndexOf('$') + 1, _text.IndexOf('$', _text.IndexOf('$') + 1) - _text.IndexOf('$') - 1);
                 o = o.GetProperty<object>(prop);
                 _text = _text.Replace(string.Format("${0}$",prop), o.ToString());
             }
