@@ -120,7 +120,7 @@ namespace MonitoringInput
             int year = startYear;
             // Nothing is listed when the start interval already contains the end date, or when the
             // start year is after the end year.
-            if (interval.ContainsDate(year, stopDate) || year > stopDate.Year) return;
+            if (interval == null || interval.ContainsDate(year, stopDate) || year > stopDate.Year) return;
 
             string tCode = reminde.Template.Element("Models").Attribute("Code").Value;
             string tRevision = reminde.Template.Element("Models").Attribute("Revision").Value;
@@ -225,8 +225,7 @@ namespace MonitoringInput
             lock (__locker)
             {
                 // Only top-level template files are searched, unlike the recursive searches
-                // elsewhere. Every file must have the StartedAt, Revision and IsFGO attributes, or
-                // Parse throws.
+                // elsewhere. Every file must have the Revision attribute, or the query throws.
                 var files = Directory.GetFiles(ConfigHelper.TemplateFolder, "*", SearchOption.TopDirectoryOnly).Where(a => Path.GetExtension(a) == ".mrpt").ToList();
                 //дата из входных данных
                 var startIntervalDate = new DateTime(year, interval.Start.Month, interval.Start.Day);
@@ -241,12 +240,13 @@ namespace MonitoringInput
                                 {
                                     a,
                                     startedAt =
+                                    a.a.e.Element("Models").Attribute("StartedAt") == null ? new DateTime(2015, 01, 01) :
                                     DateTime.Parse(a.a.e.Element("Models").Attribute("StartedAt").Value)
                                 })
                         .Select(
                             a =>
                                 new {a, revision = a.a.a.e.Element("Models").Attribute("Revision").Value})
-                        .Select(a => new {a, isFgo = bool.Parse(a.a.a.a.e.Element("Models").Attribute("IsFGO").Value) })
+                        .Select(a => new {a, isFgo = a.a.a.a.e.Element("Models").Attribute("IsFGO") != null && bool.Parse(a.a.a.a.e.Element("Models").Attribute("IsFGO").Value) })
                         .Where(a => a.a.a.a.code == templateCode &&
                         a.a.a.startedAt <= startIntervalDate 
                             && a.isFgo ==  CurrentUser.Instance.IsFGO)
