@@ -150,7 +150,7 @@ namespace MonitoringInput {
                 #endregion
                 #region Проверка таблиц
                 foreach (var cell in model.Cells) {
-                    if (cell.Excess && cell.Column < (model.Columns - Delta_Count_columns)) {
+                    if ((cell.Excess || cell.Increment) && cell.Column < (model.Columns - Delta_Count_columns)) {
                         ReportObj prev_report = null;
                         string sheet_name = "";
                         int delta_R = 0;
