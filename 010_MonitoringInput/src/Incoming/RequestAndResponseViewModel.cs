@@ -207,7 +207,7 @@ namespace MonitoringInput.Incoming
 		}
 		private bool canCreateAcceptCommand(object data)
 		{
-			return true;
+			return SelectedMember != null && SelectedTemplate != null;
 		}
 
 		public DelegateCommand CreateRejectCommand { get; set; }
@@ -242,7 +242,7 @@ namespace MonitoringInput.Incoming
 		}
 		private bool canCreateRejectCommand(object data)
 		{
-			return true;
+			return SelectedMember != null && SelectedTemplate != null;
 		}
 
 		public DelegateCommand CloseCommand { get; set; }

@@ -66,6 +66,7 @@ namespace MonitoringInput.ResponseWindows
                 // permission command depends on it.
                 RaisePropertyChanged("SelectedMember", "SelectedMemberName", "IsMemberFound");
                 CreateAcceptCommand.RaiseCanExecuteChanged();
+                CreateRejectCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -78,6 +79,7 @@ namespace MonitoringInput.ResponseWindows
                 _selectedSubMember = value;
                 RaisePropertyChanged("SelectedSubMember", "IsSubMemberFound");
                 CreateAcceptCommand.RaiseCanExecuteChanged();
+                CreateRejectCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -225,7 +227,7 @@ namespace MonitoringInput.ResponseWindows
 
         private bool canCreateRejectCommand(object data)
         {
-            return true;
+            return SelectedMember != null && SelectedSubMember != null;
         }
 
         public DelegateCommand CloseCommand { get; set; }
@@ -329,7 +331,7 @@ namespace MonitoringInput.ResponseWindows
         }
         private PermissionOnEmptyResponse getResponse(PermissionOnEmptyRequest request)
         {
-            // Needs SelectedTemplate, SelectedMember and SelectedSubMember to be set. IdTo is
+            // Needs SelectedMember and SelectedSubMember to be set. IdTo is
             // parsed from the member's string Id, so a non-GUID value throws FormatException.
             // Interval is cloned so the response does not share the request's instance.
             PermissionOnEmptyResponse response = new PermissionOnEmptyResponse()
@@ -340,8 +342,8 @@ namespace MonitoringInput.ResponseWindows
                 Id = Guid.NewGuid(),
                 IdPermissionOnEmptyRequest = request.Id,
                 IdFrom = CurrentUser.Instance.IdOrganization,
-                CodeTemplate = SelectedTemplate.Code,
-                RevisionTemplate = SelectedTemplate.Revision,
+                CodeTemplate = request.CodeTemplate,
+                RevisionTemplate = request.RevisionTemplate,
                 IdTo = new Guid(SelectedMember.Id),
                 Interval = Request.Interval.Clone(),
                 Kod = Kod,
