@@ -104,9 +104,9 @@ namespace MonitoringInput.ResponseWindows
       {
         _selectedSubMember = value;
         RaisePropertyChanged("SelectedSubMember");
-        // Only the accept check reads the sub-unit. The reject check never does, so only accept is
-        // re-evaluated.
+        // Both the accept and the reject checks read the sub-unit, so both are re-evaluated.
         CreateAcceptCommand.RaiseCanExecuteChanged();
+        CreateRejectCommand.RaiseCanExecuteChanged();
       }
     }
 
@@ -224,7 +224,7 @@ namespace MonitoringInput.ResponseWindows
 
     private bool canCreateRejectCommand(object data)
     {
-      return true;
+      return SelectedTemplate != null && SelectedInterval != null && SelectedMember != null && SelectedSubMember != null;
     }
 
     public DelegateCommand CloseCommand { get; set; }
