@@ -348,12 +348,10 @@ namespace MonitoringInput {
                         continue;
                     }
                     try {
-                        // The revisions are parsed with en-US rules so that "1.5" reads the same
-                        // on any machine. A revision that cannot be parsed is skipped by the empty
+                        // The revisions are compared part by part as integers, so "1.10" is newer
+                        // than "1.2". A revision that cannot be parsed is skipped by the empty
                         // catch.
-                        double d1 = Convert.ToDouble (mo.Models_Revision, culture);
-                        double d2 = Convert.ToDouble (modelObj.Models_Revision, culture);
-                        if (d1 > d2) {
+                        if (Wizard.NewReportWizard.NewReportWizardViewModel.compareVersions (mo.Models_Revision, modelObj.Models_Revision, culture) > 0) {
                             string period = ReportObj.GetPeriod (ro.Properties_Year, ro.Interval);
                             var period2 = period.Split ('-');
                             var dateBegin = period2 [0].ToDateTime ();

@@ -228,8 +228,10 @@ namespace MonitoringInput.Wizard.NewReportWizard
 
             if (CurrentControl is TemplateSelectorControl)
             {
-                // Finishing requires a selected template without errors.
-                return SelectedTemplateWrapper != null && !SelectedTemplateWrapper.HasError;
+                // Finishing requires a selected template without errors and, when acting for
+                // another member, a selected member.
+                return SelectedTemplateWrapper != null && !SelectedTemplateWrapper.HasError
+                    && (!IsRunByOtherUser || SelectedMember != null);
             }
 
             return false;
@@ -270,6 +272,7 @@ namespace MonitoringInput.Wizard.NewReportWizard
                 RaisePropertyChanged("IsRunByOtherUser");
 
                 IsRunByCurrentUser = !IsRunByOtherUser;
+                NextCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -289,6 +292,8 @@ namespace MonitoringInput.Wizard.NewReportWizard
             {
                 _selectedMember = value;
                 RaisePropertyChanged("SelectedMember");
+
+                NextCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -512,8 +517,8 @@ namespace MonitoringInput.Wizard.NewReportWizard
         private void HideTemplate()
         {
             // en-US makes '.' the decimal separator for the version after '$'. For "Form$1.2.mrpt"
-            // the parts are "Form" and "1.2". The version is compared as a double, so "1.10" reads
-            // as 1.1 and counts as older than "1.2".
+            // the parts are "Form" and "1.2". The version is compared part by part as integers,
+            // so "1.10" counts as newer than "1.2".
             CultureInfo provider = CultureInfo.CreateSpecificCulture("en-US");
             List<CommonWrapper> potential = new List<CommonWrapper>();
             foreach (CommonWrapper template in TemplateWrapperCollection)
@@ -524,7 +529,7 @@ namespace MonitoringInput.Wizard.NewReportWizard
                 {
                     CommonWrapper wrapper = template;
                     // Other templates are matched by the prefix before '$'.
-                    foreach (CommonWrapper other_template in TemplateWrapperCollection.Where(o => !o.Equals(wrapper) && o.FileName.StartsWith(template_name[0])))
+                    foreach (CommonWrapper other_template in TemplateWrapperCollection.Where(o => !o.Equals(wrapper) && o.FileName.StartsWith(template_name[0] + "$")))
                     {
                         string[] other = other_template.FileName.Replace(".mrpt", "")
                                              .Split(new[] { '$' });
@@ -534,7 +539,7 @@ namespace MonitoringInput.Wizard.NewReportWizard
                             // uncompared.
                             try
                             {
-                                if (Convert.ToDouble(template_name[1], provider) < Convert.ToDouble(other[1], provider))
+                                if (compareVersions(template_name[1], other[1], provider) < 0)
                                 {
                                     potential.Add(template);
                                     break;
@@ -559,6 +564,19 @@ namespace MonitoringInput.Wizard.NewReportWizard
                 foreach (CommonWrapper template in potential)
                     TemplateWrapperCollection.Remove(template);
             }
+        }
+
+        internal static int compareVersions(string a, string b, IFormatProvider provider)
+        {
+            int[] x = a.Split('.').Select(s => int.Parse(s, provider)).ToArray();
+            int[] y = b.Split('.').Select(s => int.Parse(s, provider)).ToArray();
+            for (int i = 0; i < Math.Max(x.Length, y.Length); i++)
+            {
+                int p = i < x.Length ? x[i] : 0;
+                int q = i < y.Length ? y[i] : 0;
+                if (p != q) return p.CompareTo(q);
+            }
+            return 0;
         }
 
         #endregion
