@@ -387,7 +387,7 @@ namespace MonitoringInput.Wrappers
 		{
 			// The data is cloned, so changes to the copy do not touch the original item; the
 			// fields below are copied by value.
-			CommonWrapper cw = new CommonWrapper((BaseItemData)Data.Clone())
+			CommonWrapper cw = new CommonWrapper(Data != null ? (BaseItemData)Data.Clone() : null)
 			                   	{
 			                   		FullFileName = FullFileName,
 			                   		DocType = DocType,
