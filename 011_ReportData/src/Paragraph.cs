@@ -36,11 +36,9 @@ namespace ReportData
                 int number = 0;
                 foreach (XmlNode row in _node.ChildNodes)
                 {
-                    XmlNode col = row.SelectSingleNode("Col");
-                    if (col != null)
+                    foreach (XmlNode col in row.SelectNodes("Col"))
                     {
-                        XmlNode par = col.SelectSingleNode("Paragraph");
-                        if (par != null)
+                        foreach (XmlNode par in col.SelectNodes("Paragraph"))
                         {
                             Paragraphs.Add(new Paragraph(par, string.Format("{0}.{1}", _number, number)));
                             number++;
