@@ -65,7 +65,7 @@ namespace ReportData
             get
             {
                 foreach (var s in CanEmptyValuesPrevPeriods)
-                    if (s.First == this.Properties_Year && s.Second.Key == Interval.Key)
+                    if (s.First == this.Properties_Year && s.Second != null && s.Second.Key == Interval.Key)
                         return true;
                 return false;
             }
