@@ -172,9 +172,10 @@ namespace ReportData
                 if (xmlNode != null)
                 {
                     // Each argument is either its text or an Element/Attribute Pair from
-                    // Reference. A child with no children makes FirstChild null, and this line
-                    // then throws.
-                    if (xmlNode.FirstChild.NodeType == XmlNodeType.Text)
+                    // Reference. An empty argument element is empty text; a comment adds none.
+                    if (xmlNode.NodeType == XmlNodeType.Element && xmlNode.FirstChild == null)
+                        Arguments.Add("");
+                    else if (xmlNode.FirstChild != null && xmlNode.FirstChild.NodeType == XmlNodeType.Text)
                         Arguments.Add(xmlNode.FirstChild.Value);
                     else
                     {
