@@ -135,6 +135,11 @@ namespace Tests
             nextYear.Name = OperationValueEnum.Subtraction;
             nextYear.Arguments[0] = Arg(PartTypeEnum.Reference, new Reference { Element = "Models", Attribute = "Code" });
             Assert.Throws<InvalidOperationException>(() => rule.GetValue(root)); // text cannot be subtracted
+
+            // An empty text argument, as the template saves it, keeps its place when the report reads it
+            var written = new Operation { Name = OperationValueEnum.Addition, Arguments = new[] { Arg(PartTypeEnum.Value, ""), Arg(PartTypeEnum.Reference, year) }.ToList() }.ToXElement();
+            var read = new ReportData.Operation(new XmlDocument { InnerXml = written.ToString() }.DocumentElement);
+            Assert.Equal(new object[] { "", new Wintellect.PowerCollections.Pair<string, string>("Period", "Year") }, read.Arguments);
         }
 
         const string Book = @"<?xml version='1.0'?>
@@ -197,6 +202,11 @@ namespace Tests
 
             U.WriteFile(file, U.ReadFile(file).Replace("Итого", "Всего"));
             Assert.Equal(CheckSumValidEnum.Invalid, U.ValidateCheckSum(file));
+
+            // Excel writes widths with a decimal point, and ss:Index with ss:Span after a gap
+            File.WriteAllText(book, Book.Replace("<Column ss:Width='60'/><Column ss:Width='40'/>", "<Column ss:Width='60.5'/><Column ss:Index='2' ss:Span='1' ss:Width='40'/>"));
+            var widths = MTemplate.ParseFromExcelFile(book, new[] { "NoReadOnly" }, null).Models.ModelList[0].Cells.Where(c => c.Row == 0).Select(c => c.Width);
+            Assert.Equal(new[] { 100.5, 40 }, widths);
         }
 
         // The data files shipped beside the program (copied into this output folder with it)
@@ -234,6 +244,8 @@ namespace Tests
             var year = periods[1].Intervals.Single();
             Assert.Equal(("Годовой период", year), (year.Name, periods[1].FindNextInterval(year)));
             Assert.All(periods.SelectMany(p => p.Intervals), i => Assert.Equal<CalendarDay>(i.End, i.Present));
+            // "Сдача: смещение" of 0 days, as the template editor saves it, reads back as a delta
+            Assert.True(Present.Parse(new Present { IsDeltaUsed = true, Delta = 0 }.ToXElement()).IsDeltaUsed);
         }
     }
 }

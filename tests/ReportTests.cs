@@ -89,6 +89,12 @@ namespace Tests
             Assert.Equal("2", ReportHelper.GetTemplateRevisionOnDate("F1", 2016, Quarter(3)));
             Assert.Equal("1", ReportHelper.GetTemplateRevisionOnDate("F1", 2016, Quarter(2)));
             Assert.Null(ReportHelper.GetTemplateRevisionOnDate("F1", 2014, Quarter(4)));
+
+            // an older template without StartedAt and IsFGO counts from 2015 and is not FGO
+            WriteChecked(Path.Combine(ConfigHelper.TemplateFolder, "Ф2$1.mrpt"), new XElement("Template",
+                new XElement("Models", new XAttribute("Code", "F2"), new XAttribute("Revision", "1"))).ToString());
+            Assert.Equal("2", ReportHelper.GetTemplateRevisionOnDate("F1", 2016, Quarter(3)));
+            Assert.Equal("1", ReportHelper.GetTemplateRevisionOnDate("F2", 2015, Quarter(1)));
         }
 
         [Fact] // installed two years ago, nothing sent: every quarter since is due, the year turning after IV
