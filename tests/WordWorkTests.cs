@@ -13,7 +13,7 @@ namespace Tests
             ? string.Join("|", x.Elements("Row").Select(r => (string)r.Element("Col").Element("Paragraph").Element("Range").Element("Text")))
             : (string)x.Element("Range").Element("Text")).ToArray();
 
-        [Fact] // report print to Word (Report.5): a formatted line, a one-column table of paragraphs, more text
+        [Fact] // report print to Word (Report.Print.xaml.cs): a formatted line, a one-column table of paragraphs, more text
         public void TypedDocumentReadsBackAsTyped()
         {
             var word = TWordWork.GetWordWork();
