@@ -386,14 +386,14 @@ namespace MonitoringInput
                                                 bool IsResolve = cell.IsResolve(LocalStorage.Storage.Instance.PwdResponses);
                                                 cell.IsError = true;
                                                 if (!IsResolve && cell.IsError) Cur_Constraints = true;
-                                                int dix = 0;
-                                                if (cell.IsSelect) { dix = 0; }
+                                                int colorIndex = 0;
+                                                if (cell.IsSelect) { colorIndex = 0; }
                                                 else
-                                                    if (IsResolve) { dix = 1; }
+                                                    if (IsResolve) { colorIndex = 1; }
                                                     else
-                                                        if (cell.IsRequest(LocalStorage.Storage.Instance.PwdRequests)) { dix = 2; }
+                                                        if (cell.IsRequest(LocalStorage.Storage.Instance.PwdRequests)) { colorIndex = 2; }
                                                         else
-                                                        { dix = 7; }
+                                                        { colorIndex = 7; }
 
                                                 cell.IsExcess = prevCell.Value;
                                                 // A cell already showing this marker stays in b so
@@ -401,10 +401,10 @@ namespace MonitoringInput
                                                 // it. Only a null or 0 colour is replaced, so
                                                 // condition colours set earlier in this pass are
                                                 // kept.
-                                                if (cell.Color is int && (int)cell.Color == dix) { if (!b.Contains(cell)) { b.Add(cell); } }
+                                                if (cell.Color is int && (int)cell.Color == colorIndex) { if (!b.Contains(cell)) { b.Add(cell); } }
                                                 if ((cell.Color == null || (cell.Color is int && (int)cell.Color == 0)) && !cell.IsSelect)
                                                 {
-                                                    cell.Color = dix; 
+                                                    cell.Color = colorIndex; 
                                                     if (!b.Contains(cell)) { b.Add(cell); }
                                                 }
                                             }
@@ -435,20 +435,20 @@ namespace MonitoringInput
                                                         bool IsResolve = cell.IsResolve(LocalStorage.Storage.Instance.PwdResponses);
                                                         cell.IsError = true;
                                                         if (!IsResolve && cell.IsError) Cur_Constraints = true;
-                                                        int dix = 0;
-                                                        if (cell.IsSelect) { dix = 0; }
+                                                        int colorIndex = 0;
+                                                        if (cell.IsSelect) { colorIndex = 0; }
                                                         else
-                                                        if (IsResolve) { dix = 1; }
+                                                        if (IsResolve) { colorIndex = 1; }
                                                         else
-                                                        if (cell.IsRequest(LocalStorage.Storage.Instance.PwdRequests)) { dix = 2; }
+                                                        if (cell.IsRequest(LocalStorage.Storage.Instance.PwdRequests)) { colorIndex = 2; }
                                                         else
-                                                            { dix = 8; }
+                                                            { colorIndex = 8; }
 
                                                         cell.IsIncrement = prevCell.Value;
-                                                        if (cell.Color is int && (int)cell.Color == dix) { if (!b.Contains(cell)) { b.Add(cell); } }
+                                                        if (cell.Color is int && (int)cell.Color == colorIndex) { if (!b.Contains(cell)) { b.Add(cell); } }
                                                         if ((cell.Color == null || (cell.Color is int && (int)cell.Color == 0)) && !cell.IsSelect)
                                                         {
-                                                            cell.Color = dix;
+                                                            cell.Color = colorIndex;
                                                             if (!b.Contains(cell)) { b.Add(cell); }
                                                         }
                                                     }

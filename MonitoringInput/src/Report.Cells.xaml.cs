@@ -24,17 +24,17 @@ namespace MonitoringInput
     {
         /// <summary>
         /// Builds one bordered grid element for a cell and places it by the cell's row, column and
-        /// spans. The border's Tag carries _z, and every inner control gets the same Tag. Readonly
+        /// spans. The border's Tag carries _modelIndex, and every inner control gets the same Tag. Readonly
         /// cells become a TextBlock and editable ones a TextBox. Previous-period cells that fail to
         /// resolve fall back to a TextBox. Notes add an info icon beside the content.
         /// </summary>
-        private void AddCell(Grid _grid, Model _model, Cell _cell, int _z)
+        private void AddCell(Grid _grid, Model _model, Cell _cell, int _modelIndex)
         {
             var border = new Border()
                 {
                     BorderThickness = new Thickness(1),
                     BorderBrush = new SolidColorBrush(Colors.Black),
-                    Tag = _z
+                    Tag = _modelIndex
                 };
             if (_cell.Style != null)
             {
@@ -49,7 +49,7 @@ namespace MonitoringInput
 
             if (_cell.IsReadonly)
             {
-                element = new TextBlock{Tag = _z};
+                element = new TextBlock{Tag = _modelIndex};
                 if (_cell.Style != null)
                     ((TextBlock)element).Style = _cell.Style.Style;
                 ((TextBlock)element).Margin = new Thickness(1);
@@ -240,7 +240,7 @@ namespace MonitoringInput
                             // this cell and every later previous-period cell are built as
                             // TextBoxes. That holds even if this cell's own lookup succeeded.
                             if (error)
-                                element = AddTextBox(border, _cell, _z);
+                                element = AddTextBox(border, _cell, _modelIndex);
                         }
                     }
                     else if (_cell.Values.Count > 1)
@@ -284,7 +284,7 @@ namespace MonitoringInput
                     // In other reports, a previous-period cell is shown as a TextBox bound to its
                     // stored Value, and no lookup is done.
                     if (_cell.IsPrevPeriod)
-                        element = AddTextBox(border, _cell, _z);
+                        element = AddTextBox(border, _cell, _modelIndex);
                     else if (_cell.Values.Count > 1)
                     {
                         foreach (var val in _cell.Values)
@@ -310,7 +310,7 @@ namespace MonitoringInput
             }
             else
             {
-                element = AddTextBox(border, _cell, _z);
+                element = AddTextBox(border, _cell, _modelIndex);
             }
             if (_cell.Notes != null)
             {
@@ -435,10 +435,10 @@ namespace MonitoringInput
         /// cell starts in view mode. Key and mouse handlers are attached only when editing is
         /// allowed.
         /// </summary>
-        private UIElement AddTextBox(Border _border, Cell _cell, int _z)
+        private UIElement AddTextBox(Border _border, Cell _cell, int _modelIndex)
         {
             _border.BorderBrush = new SolidColorBrush(Colors.LightBlue);
-            var textBox = new TextBox{Tag = _z};
+            var textBox = new TextBox{Tag = _modelIndex};
             var bind = new Binding("Value")
                 {
                     Source = _cell,

@@ -174,7 +174,7 @@ namespace MonitoringInput
 
                 object newbook = workbooks.GetType().InvokeMember("Add", System.Reflection.BindingFlags.InvokeMethod, null, workbooks, null);
 
-                object gg1 = newbook.GetType().InvokeMember("Worksheets", System.Reflection.BindingFlags.GetProperty, null, newbook, null);
+                object worksheets = newbook.GetType().InvokeMember("Worksheets", System.Reflection.BindingFlags.GetProperty, null, newbook, null);
                 
                 Excel.Worksheet prevSheet = null;
                 foreach (ReportData.Model item_model in Cur_ReportObj.ReportObj.Models.Where(o => !o.IsWord))
@@ -182,7 +182,7 @@ namespace MonitoringInput
                     // The first model uses the first worksheet; each following model gets a new
                     // sheet added after the previous one.
                     Excel.Worksheet sheet = prevSheet == null
-                        ? (Excel.Worksheet)gg1.GetType().InvokeMember("Item", System.Reflection.BindingFlags.GetProperty, null, gg1, new object[] { 1 })
+                        ? (Excel.Worksheet)worksheets.GetType().InvokeMember("Item", System.Reflection.BindingFlags.GetProperty, null, worksheets, new object[] { 1 })
                         : (Excel.Worksheet)excel.Worksheets.Add(Type.Missing, prevSheet, Type.Missing, Type.Missing);
                     sheet.Name = item_model.SheetName;
                     prevSheet = sheet;
@@ -247,13 +247,13 @@ namespace MonitoringInput
 
                 object newbook = workbooks.GetType().InvokeMember("Add", System.Reflection.BindingFlags.InvokeMethod, null, workbooks, null);
 
-                object gg1 = newbook.GetType().InvokeMember("Worksheets", System.Reflection.BindingFlags.GetProperty, null, newbook, null);
+                object worksheets = newbook.GetType().InvokeMember("Worksheets", System.Reflection.BindingFlags.GetProperty, null, newbook, null);
 
                 Excel.Worksheet prevSheet = null;
                 foreach (ReportData.Model item_model in ReportObj.Models.Where(o => !o.IsWord))
                 {
                     Excel.Worksheet sheet = prevSheet == null
-                        ? (Excel.Worksheet)gg1.GetType().InvokeMember("Item", System.Reflection.BindingFlags.GetProperty, null, gg1, new object[] { 1 })
+                        ? (Excel.Worksheet)worksheets.GetType().InvokeMember("Item", System.Reflection.BindingFlags.GetProperty, null, worksheets, new object[] { 1 })
                         : (Excel.Worksheet)excel.Worksheets.Add(Type.Missing, prevSheet, Type.Missing, Type.Missing);
                     sheet.Name = item_model.SheetName;
                     prevSheet = sheet;

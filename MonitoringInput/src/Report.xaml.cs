@@ -413,8 +413,8 @@ namespace MonitoringInput {
 
                     // Only non-header cells below the last header row go into the scrolling grid,
                     // so no cell is placed twice.
-                    foreach (Cell _header in _model.Cells.Where(cell => !cell.IsHeader && cell.Row > max_row_header && cell.Column < _model.Columns - Delta_Count_columns)) {
-                        AddCell(grid, _model, _header, m);
+                    foreach (Cell _cell in _model.Cells.Where(cell => !cell.IsHeader && cell.Row > max_row_header && cell.Column < _model.Columns - Delta_Count_columns)) {
+                        AddCell(grid, _model, _cell, m);
                     }
 
                     TabItem tabIt = new TabItem { Header = _model.SheetName, Content = dp};

@@ -1424,9 +1424,9 @@ namespace MonitoringInput.Incoming
 
                 //Определяем последний консолидированный отчет
                 var item = reports.OrderBy(a => a.Key.SendDate).LastOrDefault();
-                var fileName3 = item.Value;
-                var xml3 = XElement.Parse(Converter.Utils.ReadFile(fileName3));
-                var childrenEl = xml3.Element("Children");
+                var lastReportFileName = item.Value;
+                var lastReportXml = XElement.Parse(Converter.Utils.ReadFile(lastReportFileName));
+                var childrenEl = lastReportXml.Element("Children");
 
 
                 foreach (var memberWrapper in Members)
