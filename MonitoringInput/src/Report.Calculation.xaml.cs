@@ -118,7 +118,7 @@ namespace MonitoringInput
                                 ending_ranges = range.Substring(range.IndexOf(':') + 1);
                             }
                             else
-                                starting_ranges = ending_ranges = range.ToString();
+                                starting_ranges = ending_ranges = range;
 
                             int starting_row = Utils.Extensions.ToInt(starting_ranges.Substring(1, starting_ranges.IndexOf('C') - 1));
                             int starting_column = Utils.Extensions.ToInt(starting_ranges.Substring(starting_ranges.IndexOf('C') + 1));

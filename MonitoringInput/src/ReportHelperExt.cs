@@ -166,7 +166,7 @@ namespace MonitoringInput
                     }
                     else dateStartDelivery = new DateTime(year - deltaYear, interval.Present.Month, interval.Present.Day);
 
-                    ia.IsDeliveryIntervalClosed = stopDate > dateStartDelivery ? true : false;
+                    ia.IsDeliveryIntervalClosed = stopDate > dateStartDelivery;
 
                 }
                 else

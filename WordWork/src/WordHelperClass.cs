@@ -179,7 +179,7 @@ namespace WordWork
                     try
                     {
                         object missing = System.Type.Missing;
-                        object nospecify = (bool)false;
+                        object nospecify = false;
 
                         if (m_document != null)
                         {
@@ -396,8 +396,8 @@ namespace WordWork
                 Word.ApplicationClass wdApp = new Word.ApplicationClass();
 
                 object NilObject = Type.Missing;
-                object falseValue = (object)false;
-                object trueValue = (object)true;
+                object falseValue = false;
+                object trueValue = true;
                 object wdFileN = (object)_FileName;
                 object AddToRecentFilesValue = falseValue;
                 object ReadOnlyValue = trueValue;

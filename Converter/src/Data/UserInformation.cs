@@ -45,7 +45,6 @@ namespace Converter.Data
 
         public override string FileExtention
         {
-            // Was MREQUEST_EXTENTION, so user information was saved, and then read, as a request.
             get { return USERINFO_EXTENTION; }
         }
 

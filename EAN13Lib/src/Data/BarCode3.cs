@@ -145,7 +145,7 @@ namespace EAN13Lib.Data
                 что Справка теоретически может действительная в течении двух лет (в экстренных случаях)
                Мы не будем делать меньше, т.к. в разметку не закладывались другие способы.
              */
-            int yearOffset = DocumentDate.Year - 2014;
+            int yearOffset = DocumentDate.Year - Spravka4Ean13.SPRAVKA_START_DATE;
             if (yearOffset < 0 || yearOffset > 9)
                 throw new InvalidOperationException("Поле \"Год\" превышает 1 символ");
             sb.Append(yearOffset.ToString());
@@ -170,7 +170,7 @@ namespace EAN13Lib.Data
             // digits.
             if (pageNum > 99)
                 throw new InvalidOperationException(string.Format("Поле \"Номер страницы в разделе\" превышает {0}", 99));
-            var pageNIS = (pageNum).ToString();
+            var pageNIS = pageNum.ToString();
             pageNIS = pageNIS.PadLeft(2, '0');
             sb.Append(pageNIS);
 
@@ -197,9 +197,8 @@ namespace EAN13Lib.Data
             //Дата и время выдачи справки
             ret.DaysCountInCurrentYear = uint.Parse(data.Substring(5, 3));
             var yr = int.Parse(data.Substring(8, 1));
-            // 1 + yr + 2013 equals yr + 2014, which mirrors DocumentDate.Year - 2014 in GetData.
-            // The time of day is lost.
-            ret.DocumentDate = new DateTime(1 + yr+ 2013, 1, 1).AddDays(ret.DaysCountInCurrentYear);
+            // Mirrors DocumentDate.Year - SPRAVKA_START_DATE in GetData. The time of day is lost.
+            ret.DocumentDate = new DateTime(yr + Spravka4Ean13.SPRAVKA_START_DATE, 1, 1).AddDays(ret.DaysCountInCurrentYear);
 
             //Номер раздела (1 - 9)
             ret.SectionNumber = byte.Parse(data.Substring(9, 1));

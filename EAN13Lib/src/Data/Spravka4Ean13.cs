@@ -209,7 +209,7 @@ namespace EAN13Lib.Data
 
             // The birthday check runs after assignment but before the barcodes are built, so
             // earlier dates never reach BarCode1.
-            var dtMin = new DateTime(1900, 1, 1);
+            var dtMin = new DateTime(BarCode1.BIRTHDAY_START, 1, 1);
             if (Birthday < dtMin)
                 throw new ArgumentException(string.Format("Дата рождения не может быть меньше чем {0}", dtMin));
 

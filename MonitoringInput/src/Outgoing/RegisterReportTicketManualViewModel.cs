@@ -101,7 +101,7 @@ namespace MonitoringInput.Outgoing
 				SourceData = this.DeliveredReport,
 				TicketType = TicketTypeEnum.TemplateDelivered,
 				Transport = TransportEnum.ByPhone,
-				Version = "1.0.0.8"
+				Version = BaseItemServiceData.VERSION
 			};
 
 			Storage.Instance.Tickets.Receive.Add(ticket);

@@ -616,7 +616,7 @@ namespace MonitoringInput.Start
 		public DelegateCommand UnZipDataCommand { get; set; }
 		private void onUnZipDataCommand(object data)
 		{
-			OpenFileDialog dialog = new OpenFileDialog() { Multiselect = false, InitialDirectory = ConfigHelper.BackupFolder, Filter = String.Format("Monitoring backup files|*{0}", ".mzip") };
+			OpenFileDialog dialog = new OpenFileDialog() { Multiselect = false, InitialDirectory = ConfigHelper.BackupFolder, Filter = String.Format("Monitoring backup files|*{0}", BackupRestoreHelper.BACKUP_EXTENSION) };
 			if(dialog.ShowDialog() == true)
 			{
 				// GetTempFileName creates an empty file; it is deleted so MakeBackup gets a path
