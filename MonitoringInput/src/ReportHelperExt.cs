@@ -22,6 +22,8 @@ namespace MonitoringInput
 {
     public static partial class ReportHelper
     {
+        //Стартовая дата начала сбора статистики
+        static readonly DateTime defaultStartAt = new DateTime(2015, 01, 01);
 
         #region Напоминание о отправке
 
@@ -35,8 +37,6 @@ namespace MonitoringInput
             // StartedAt.
             lock (__locker)
             {
-                //Стартовая дата начала сбора статистики
-                DateTime defaultStartAt = new DateTime(2015, 01, 01);
                 //Конечная дата 
                 DateTime stopDate = DateTime.Now;
 
@@ -240,7 +240,7 @@ namespace MonitoringInput
                                 {
                                     a,
                                     startedAt =
-                                    a.a.e.Element("Models").Attribute("StartedAt") == null ? new DateTime(2015, 01, 01) :
+                                    a.a.e.Element("Models").Attribute("StartedAt") == null ? defaultStartAt :
                                     DateTime.Parse(a.a.e.Element("Models").Attribute("StartedAt").Value)
                                 })
                         .Select(
