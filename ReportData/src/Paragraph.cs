@@ -176,7 +176,7 @@ namespace ReportData
                 if (doc != null && doc.FirstChild != null)
                 {
                     MemoryStream mem = new MemoryStream(Convert.FromBase64String(doc.FirstChild.Value));
-                    this.Document = (FlowDocument)XamlReader.Load(mem);
+                    this.Document = (FlowDocument)XamlReader.Load(new DocumentXamlReader(mem));
                 }
                 else
                     this.Document = new FlowDocument();
@@ -261,6 +261,44 @@ namespace ReportData
                 if (_node1.Attributes["Alignment"] != null)
                     this.Style.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, Style_.GetHorizontalAlignment(_node1.Attributes["Alignment"].Value)));
             }
+        }
+    }
+
+    /// <summary>
+    /// Reads the markup of an editable paragraph's document and refuses every object that such a
+    /// document does not hold: flow content, its formatting (styles, setters, brushes, fonts,
+    /// decorations) and plain values. Markup in a received file thus cannot create other types or
+    /// call their code.
+    /// </summary>
+    internal class DocumentXamlReader : System.Xaml.XamlXmlReader
+    {
+        private static readonly string[] allowedNamespaces = { "System.Windows", "System.Windows.Documents", "System.Windows.Media" };
+
+        public DocumentXamlReader(Stream _stream)
+            : base(_stream, System.Windows.Markup.XamlReader.GetWpfSchemaContext())
+        {
+        }
+
+        public override bool Read()
+        {
+            bool result = base.Read();
+            if (result && NodeType == System.Xaml.XamlNodeType.StartObject && !isAllowed(Type.UnderlyingType))
+                throw new XamlParseException(string.Format("\"{0}\" is not allowed in a document", Type.Name));
+            // A factory method could call any static method, and a dictionary's Source loads other markup unchecked.
+            if (result && NodeType == System.Xaml.XamlNodeType.StartMember && (Member == System.Xaml.XamlLanguage.FactoryMethod
+                || Member.Name == "Source" && Member.DeclaringType != null && Member.DeclaringType.UnderlyingType == typeof(ResourceDictionary)))
+                throw new XamlParseException(string.Format("\"{0}\" is not allowed in a document", Member.Name));
+            return result;
+        }
+
+        private static bool isAllowed(Type _type)
+        {
+            if (_type == null) return false;
+            if (_type == typeof(TypeExtension) || _type == typeof(NullExtension)) return true;
+            if (typeof(MarkupExtension).IsAssignableFrom(_type)) return false;
+            if (_type.Assembly == typeof(object).Assembly) return _type.IsValueType || _type == typeof(string);
+            return allowedNamespaces.Contains(_type.Namespace)
+                && (_type.Assembly == typeof(FlowDocument).Assembly || _type.Assembly == typeof(Brush).Assembly || _type.Assembly == typeof(DependencyObject).Assembly);
         }
     }
 }
