@@ -131,6 +131,7 @@ namespace Tests
                 }
             };
             Assert.Equal("Отчет_A17_2025", rule.GetValue(root));
+            Assert.Equal("Отчет_A17_2025", FileNameCreationRule.Parse(rule.ToXElement()).GetValue(root)); // as saved and read back
 
             nextYear.Name = OperationValueEnum.Subtraction;
             nextYear.Arguments[0] = Arg(PartTypeEnum.Reference, new Reference { Element = "Models", Attribute = "Code" });
@@ -180,6 +181,8 @@ namespace Tests
             // Saved as the template wizard does it
             template.SendingData = new SendingData { Sender = new Sender { Name = "Область", Id = Guid.NewGuid() } };
             template.Models.GUID = Guid.NewGuid();
+            data.Dimensions = new Converter.ExcelConvert.Dimension.Dimensions();
+            data.Dimensions.RowCollection.Add(new Converter.ExcelConvert.Dimension.Row { Number = 2 });
             var file = Path.Combine(dir, "F1$1.mrpt");
             U.WriteFile(file, template.ToXElement().ToString());
             Assert.Equal(CheckSumValidEnum.None, U.ValidateCheckSum(file));
@@ -196,6 +199,10 @@ namespace Tests
             Assert.Equal("2", cells[1].Attribute("Column").Value);
             var format = root.Descendants("ConditionalFormatting").Single();
             Assert.Equal(("R2C0", "background:#FFC7CE"), (format.Element("Range").Value, format.Element("Condition").Element("Format").Attribute("Style").Value));
+            // The models read back as a report's are (MReport.Parse) keep the conditions and the rows' numbers
+            var read = ReportModels.Parse(root.Element("Models")).ModelList[0];
+            Assert.Equal(("R2C0", "={" + id + "}R1C1>5"), (read.ConditionalFormattings.Single().Range.Value, read.ConditionalFormattings.Single().Conditions.Single().Value));
+            Assert.Equal(2, read.Dimensions.RowCollection.Single().Number);
             // A hairline border has no ss:Weight; its Border as the conversion keeps it, read as the template editor reads it
             var border = new ReportData.Border_(new XmlDocument { InnerXml = new Border { Position = "Bottom", LineStyle = "Continuous" }.ToXElement().ToString() }.DocumentElement);
             Assert.Equal((X.XlBordersIndex.xlEdgeBottom, X.XlLineStyle.xlContinuous, (X.XlBorderWeight)0), (border.BordersIndex, border.LineStyle, border.Weight));

@@ -111,8 +111,8 @@ namespace MonitoringInput
                             // was marked read-only.
                             File.SetAttributes(file.FullFileName, FileAttributes.Normal);
                             // Only SendingData is replaced in the file as read: MReport does not carry
-                            // every part of a report (conditional formats, comments, children's
-                            // permissions, OrgMembers, Tree), so its ToXElement would drop them.
+                            // every part of a report (comments, children's permissions, OrgMembers,
+                            // Tree), so its ToXElement would drop them.
                             root.Element("SendingData").ReplaceWith(report.SendingData.ToXElement());
                             Converter.Utils.WriteFile(file.FullFileName, root.ToString());
                             // The checksum is saved after the content is written, so it covers the

@@ -99,5 +99,24 @@ namespace Converter.ExcelConvert
                     return null;
             }
         }
+
+        /// <summary>
+        /// Reads what ToXElement writes: a Reference or an Operation child, or else literal text
+        /// </summary>
+        public static Argument Parse(XElement e)
+        {
+            Argument argument = new Argument { ArgumentContentType = PartTypeEnum.Value, Value = e.Value };
+            if (e.Element("Reference") != null)
+            {
+                argument.ArgumentContentType = PartTypeEnum.Reference;
+                argument.Value = Reference.Parse(e.Element("Reference"));
+            }
+            else if (e.Element("Operation") != null)
+            {
+                argument.ArgumentContentType = PartTypeEnum.Operation;
+                argument.Value = Operation.Parse(e.Element("Operation"));
+            }
+            return argument;
+        }
     }
 }

@@ -22,6 +22,22 @@ namespace Converter.ExcelConvert
                     e.Add(condition.ToXElement());
             return e;
         }
+
+        /// <summary>
+        /// Reads what ToXElement writes: the range and each condition with its value and format
+        /// </summary>
+        public static ConditionalFormatting Parse(XElement e)
+        {
+            return new ConditionalFormatting
+            {
+                Range = e.Element("Range") != null ? new Range { Value = e.Element("Range").Value } : null,
+                Conditions = e.Elements("Condition").Select(c => new Condition
+                {
+                    Value = (string)c.Element("Value"),
+                    Format = c.Element("Format") != null ? new Format { Style = (string)c.Element("Format").Attribute("Style") } : null
+                }).ToList()
+            };
+        }
     }
 
     /// <summary>

@@ -150,8 +150,7 @@ namespace Converter.ExcelConvert
                 // never writes them back for one.
                 if (e.Element("Dimensions") != null) instance.Dimensions = Dimension.Dimensions.Parse(e.Element("Dimensions"));
 
-                // ConditionalFormattings and TableInfo are never read here, so they are lost on a
-                // write and parse round trip.
+                // TableInfo is never read here, so it is lost on a write and parse round trip.
                 if (e.Element("Cells") != null)
                 {
                     // An empty Cells element yields an empty list; no Cells element leaves the
@@ -160,6 +159,12 @@ namespace Converter.ExcelConvert
 
                     foreach (var cellXML in e.Element("Cells").Elements("Cell"))
                         instance.Cells.Add(CellTemplate.Parse(cellXML));
+                }
+                if (e.Element("ConditionalFormattings") != null)
+                {
+                    instance.ConditionalFormattings = new List<ConditionalFormatting>();
+                    foreach (var formattingXML in e.Element("ConditionalFormattings").Elements("ConditionalFormatting"))
+                        instance.ConditionalFormattings.Add(ConditionalFormatting.Parse(formattingXML));
                 }
                 return instance;
             }

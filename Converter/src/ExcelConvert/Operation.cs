@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Contracts;
@@ -34,6 +35,15 @@ namespace Converter.ExcelConvert
                     xOperation.Add(arg.ToXElement());
             }
             return xOperation;
+        }
+
+        public static Operation Parse(XElement e)
+        {
+            return new Operation
+            {
+                Name = (OperationValueEnum)Enum.Parse(typeof(OperationValueEnum), e.Attribute("Name").Value),
+                Arguments = e.Elements("Argument").Select(Argument.Parse).ToList()
+            };
         }
 
         public object GetValue(XElement root)

@@ -108,10 +108,11 @@ namespace Converter.ExcelConvert
             lock (__locker)
             {
                 Part part = new Part();
-                // Every parsed part is a literal Value holding the element's full text content,
-                // even when the saved XML contained a Reference or an Operation.
-                part.PartType = PartTypeEnum.Value;
-                part.Value = e.Value;
+                // A part is read as an argument is: a Reference or an Operation child, or else
+                // literal text.
+                Argument content = Argument.Parse(e);
+                part.PartType = content.ArgumentContentType;
+                part.Value = content.Value;
                 return part;
             }
         }

@@ -38,6 +38,11 @@ namespace Converter.ExcelConvert
             return e;
         }
 
+        public static Reference Parse(XElement e)
+        {
+            return new Reference { Element = (string)e.Attribute("Element"), Attribute = (string)e.Attribute("Attribute") };
+        }
+
         /// <summary>
         /// Element is a dot-separated path, such as "A.B", searched from the children of root. Each
         /// step takes the first child with that name, and First throws when there is none.

@@ -42,11 +42,11 @@ namespace Converter.ExcelConvert.Dimension
         #endregion
 
         /// <summary>
-        /// Writes only the dimensions, under the given element name.
+        /// Writes the number and the dimensions, under the given element name.
         /// </summary>
         protected XElement getElement(string name)
         {
-            var e = new XElement(name);
+            var e = new XElement(name, new XAttribute("Number", Number));
             foreach (var item in Dimensioncollection) e.Add(item.ToXElement());
             return e;
         }
