@@ -267,11 +267,12 @@ namespace MonitoringInput.Wizard.DistributeTemplate
             }
             else if (CurrentControl is Forms.DownloadFileUC)
             {
-                // On the last page, Next acts as finish: it writes the file and closes the wizard.
+                // On the last page, Next acts as finish: it writes the file and closes the wizard
+                // once the template is saved under the chosen name.
                 if (DownloadCommand.CanExecute(null))
                 {
                     DownloadCommand.Execute(null);
-                    _owner.Close();
+                    if (MTemplate.DownloadFileName == DownloadFileName) _owner.Close();
                 }
             }
             else
@@ -313,54 +314,54 @@ namespace MonitoringInput.Wizard.DistributeTemplate
             MTemplate.Models.IsFGO = true;
 
             // The periods file is read as UTF-8. Every Period child of its root becomes an entry
-            // after the placeholder at index 0.
+            // after the placeholder at index 0; without the file only the placeholder is offered.
+            XElement el = new XElement("Periods");
+            PeriodCollection = new ObservableCollection<Period>();
             if (File.Exists(_periodsFileName))
             {
-                XElement el = null;
-                PeriodCollection = new ObservableCollection<Period>();
                 using (var fs = File.OpenRead(_periodsFileName))
                 using (var sr = new StreamReader(fs, System.Text.Encoding.UTF8))
                 {
                     el = XElement.Parse(sr.ReadToEnd());
                 }
-                PeriodCollection.Add(new Period()
-                {
-                    Name = "Не выбран", 
-                    IsFake = true
-                });
-                foreach (var p in el.Elements("Period")) PeriodCollection.Add(Period.Parse(p));
-
-                // Selecting the placeholder keeps Next disabled until a real period is chosen.
-                SelectedPeriod = PeriodCollection[0];
-
-                // The source page is included only when the template has sources.
-                if (MTemplate.Sources != null)
-                {
-                    SelectedSource = MTemplate.Sources.FirstOrDefault();
-                    _controls = new List<UserControl>()
-                    {
-                        new Forms.MainDataUC()  { DataContext = this },
-                        new Forms.SourceEditUC() { DataContext = this },
-                        new Forms.DownloadFileUC() { DataContext = this }
-                    };
-                }
-                else
-                {
-                    _controls = new List<UserControl>()
-                    {
-                        new Forms.MainDataUC()  { DataContext = this },
-                        new Forms.DownloadFileUC() { DataContext = this }
-                    };
-                }
-
-                // The list always has 2 or 3 pages here, so both buttons are shown.
-                IsNextVisible = _controls.Count > 1;
-                IsPrevVisible = _controls.Count > 1;
-                CurrentControl = _controls.First();
-
-                // Unsubscribed in Dispose.
-                MTemplate.PropertyChanged += MTemplate_PropertyChanged;
             }
+            PeriodCollection.Add(new Period()
+            {
+                Name = "Не выбран", 
+                IsFake = true
+            });
+            foreach (var p in el.Elements("Period")) PeriodCollection.Add(Period.Parse(p));
+
+            // Selecting the placeholder keeps Next disabled until a real period is chosen.
+            SelectedPeriod = PeriodCollection[0];
+
+            // The source page is included only when the template has sources.
+            if (MTemplate.Sources != null)
+            {
+                SelectedSource = MTemplate.Sources.FirstOrDefault();
+                _controls = new List<UserControl>()
+                {
+                    new Forms.MainDataUC()  { DataContext = this },
+                    new Forms.SourceEditUC() { DataContext = this },
+                    new Forms.DownloadFileUC() { DataContext = this }
+                };
+            }
+            else
+            {
+                _controls = new List<UserControl>()
+                {
+                    new Forms.MainDataUC()  { DataContext = this },
+                    new Forms.DownloadFileUC() { DataContext = this }
+                };
+            }
+
+            // The list always has 2 or 3 pages here, so both buttons are shown.
+            IsNextVisible = _controls.Count > 1;
+            IsPrevVisible = _controls.Count > 1;
+            CurrentControl = _controls.First();
+
+            // Unsubscribed in Dispose.
+            MTemplate.PropertyChanged += MTemplate_PropertyChanged;
         }
 
         protected override void currentControl_changed()
