@@ -130,12 +130,12 @@ namespace MonitoringInput
                                 for (int j = starting_column; j <= ending_column; j++)
                                 {
                                     // Cells in the trailing Delta_Count_columns columns are never
-                                    // checked. IsError is cleared first so that it reflects only
-                                    // this pass.
+                                    // checked. IsError is cleared while no rule has matched the
+                                    // cell yet, so that it reflects only this pass.
                                     ReportData.Cell cell = model.Cells.FirstOrDefault(o => o.Row == i && o.Column == j && o.Column < model.Columns - Delta_Count_columns);
                                     if (cell != null)
                                     {
-                                        cell.IsError = false;
+                                        if (!b.Contains(cell)) cell.IsError = false;
 
                                         foreach (ReportData.Conditional cond in CF.Conditional)
                                         {
@@ -523,7 +523,7 @@ namespace MonitoringInput
                                 strRef = strRef.Substring(strRef.IndexOf('.') + 1);
                             }
                             obj = Utils.Extensions.GetProperty<object>(obj, strRef.Replace("(", "_").Replace(")", ""));
-                            cell.Value = obj.ToString();
+                            cell.Value = obj?.ToString();
                         }
                     }
 
@@ -564,7 +564,7 @@ namespace MonitoringInput
                                         property = property.Substring(property.IndexOf('.') + 1);
                                     }
                                     obj = Utils.Extensions.GetProperty<object>(obj, property.Replace("(", "_").Replace(")", ""));
-                                    val += obj.ToString();
+                                    val += obj?.ToString();
                                 }
                                 else
                                     val += item;

@@ -492,7 +492,7 @@ namespace MonitoringInput {
                 // gets the report year.
                 string prop = _text.Substring(_text.IndexOf('$') + 1, _text.IndexOf('$', _text.IndexOf('$') + 1) - _text.IndexOf('$') - 1);
                 o = o.GetProperty<object>(prop);
-                _text = _text.Replace(string.Format("${0}$",prop), o.ToString());
+                _text = _text.Replace(string.Format("${0}$",prop), o?.ToString());
             }
             return _text;
         }
