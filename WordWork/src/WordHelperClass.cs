@@ -343,8 +343,8 @@ namespace WordWork
             {
                 object missing = Type.Missing;
                 object gg = _filename;
-                // Failures are swallowed, so the caller cannot tell whether the file was written;
-                // the path is recorded for lock-file cleanup only on success.
+                // A failure reaches the caller; the path is recorded for lock-file cleanup only on
+                // success.
                 m_word.ActiveDocument.SaveAs(ref gg, ref missing, ref missing, ref missing, ref missing,
                 ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing,
                 ref missing, ref missing, ref missing, ref missing);
@@ -353,7 +353,7 @@ namespace WordWork
             }
             catch (Exception)
             {
-
+                throw;
             }
 
         }
