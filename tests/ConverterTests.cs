@@ -199,7 +199,7 @@ namespace Tests
             Assert.Equal("2", cells[1].Attribute("Column").Value);
             var format = root.Descendants("ConditionalFormatting").Single();
             Assert.Equal(("R2C0", "background:#FFC7CE"), (format.Element("Range").Value, format.Element("Condition").Element("Format").Attribute("Style").Value));
-            // The models read back as a report's are (MReport.Parse) keep the conditions and the rows' numbers
+            // Read back as MReport.Parse reads a report's models, they keep the conditions and the rows' numbers
             var read = ReportModels.Parse(root.Element("Models")).ModelList[0];
             Assert.Equal(("R2C0", "={" + id + "}R1C1>5"), (read.ConditionalFormattings.Single().Range.Value, read.ConditionalFormattings.Single().Conditions.Single().Value));
             Assert.Equal(2, read.Dimensions.RowCollection.Single().Number);
